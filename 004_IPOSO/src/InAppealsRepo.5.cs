@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Data.Entity;
+using EdCore.InputControls;
+using System.Linq.Expressions;
+using IPO_SO_Shared;
+
+
+namespace IPO_SO
+{
+    internal sealed partial class InAppealsRepo
+    {
+        /// <summary>
+        /// Returns ids of appeals owned by the current user's organisation that are not removed,
+        /// not registered and not marked as not to be registered. An appeal without a status record
+        /// is left out by the inner join.
+        /// </summary>
+        public async Task<int[]> GetIdsAsync()
+        {
+            // Stays empty if the query finds nothing.
+            int[] result = new int[0];
+
+            {
+                using (var DB = DCC.Get())
+                {
+                    DB.Fux();
+
+                    var InAppealQuery = DB.Table_In_Appeals;
+                    var AppealsStatusesQuery = DB.Table_AppealsStatuses;
+
+                    // An appeal with several status records sharing its identification number
+                    // yields its id once per record, so ids can repeat.
+                    result = await InAppealQuery.Join(AppealsStatusesQuery,
+                        e => e.IdentificationNumber,
+                        s => s.IdentificationNumber,
+                        (e, s) => new
+                        {
+                            e,
+                            s
+                        })
+                        .Where(h => h.e.APPEAL_VISIBILITY != IPO_SO_Shared.InAppealVisibilityKind.Removed &&
+                                    h.e.IsRegistered == false &&
+                                    h.e.NonReg == false &&
+                                    (h.e.OwnerOrg.Id == AppVariables.CurrentUserOrgId))
+                        .Select(h => h.e.Id)
+                        .ToArrayAsync();
+                }
+            }
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Globalization;
+
+namespace IPO_SO_Shared
+{
+    /// <summary>
+    /// Extension helpers that convert host names between Unicode and punycode (IDNA ASCII form) via
+    /// IdnMapping.
+    /// </summary>
+    public static class PunyExtensions
+    {
+        /// <summary>
+        /// Метод расширения: Пуниконишь
+        /// </summary>
+        public static string ToPunycode(this string source)
+        {
+            // IdnMapping.GetAscii throws ArgumentException for null, empty or invalid labels, so
+            // callers must pass a non-empty host name.
+            var iproject = new IdnMapping();
+            var result_1 = iproject.GetAscii(source);
+            return result_1;
+        }
+        /// <summary>
+        /// Метод расширения: ИзПуникода
+        /// </summary>
+        public static string FromPunycode(this string source)
+        {
+            // Inverse of ToPunycode; an "xn--" label comes back as its Unicode form, and plain
+            // ASCII passes through unchanged.
+            var iproject = new IdnMapping();
+            var result_1 = iproject.GetUnicode(source);
+            return result_1;
+        }
+
+        //MISC
+
+        public static string Urlfy(string sourceUrl)
+        {
+            if (string.IsNullOrEmpty(sourceUrl))
+                return null;
+
+            // Only addresses containing the Cyrillic fragment are punycoded; the check uses a
+            // trimmed lowercase copy, but the untrimmed original is what gets converted.
+            var cleanedUrl = sourceUrl.Trim().ToLower().Contains("обращ")
+                ?
+                ToPunycode(sourceUrl)
+                :
+                sourceUrl
+                ;
+            return "https://" + cleanedUrl + "/openapi";
+        }
+    }
+}

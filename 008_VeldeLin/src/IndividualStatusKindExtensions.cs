@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+
+namespace VeldeLin
+{
+    /// <summary>
+    /// Display captions for the individual status kinds.
+    /// </summary>
+    public static class IndividualStatusKindExtensions
+    {
+        static Dictionary<IndividualStatusKind, string> _captions;
+        public static string GetCaption(this IndividualStatusKind source)
+        {
+            // The dictionary is filled once on first use. A kind that is not listed throws
+            // KeyNotFoundException.
+            if (_captions == null)
+            {
+                _captions = new Dictionary<IndividualStatusKind, string>();
+                _captions.Add(IndividualStatusKind._1_Гражданин, "Гражданин РБ");
+                _captions.Add(IndividualStatusKind._2_Иностранец, "Иностранный гражданин");
+                _captions.Add(IndividualStatusKind._3_ЛицоБезГражданства, "Лицо без гражданства");
+            }
+
+
+            return _captions[source];
+        }
+    }
+}
