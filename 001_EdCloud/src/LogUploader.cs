@@ -16,7 +16,7 @@ namespace EdCloud
             using (var wc = Clients.WebClientHelperV2.GetNew())
             {
                 var uploadFolder = aof.GetUploadFolder();
-                var targetUrl = "ftp://updates.example:2112/" +
+                var targetUrl = FtpUrls._main_url +
                                      uploadFolder + "/" +
                                      System.DateTime.Now.ToString(ftp_dat_template) + "_" +
                                      remoteFileNameWithoutExt + "." +

@@ -16,7 +16,7 @@ using ToastNotifications.Lifetime;
 using ToastNotifications.Position;
 using ToastNotifications.Lifetime.Clear;
 using ToastNotifications.Core;
-using EdUpdater;
+using EdCloud;
 using System.Windows.Threading;
 using EdCryptoW.CryptAPI;
 using EdCryptoW.CryptAPI.Avest;
@@ -75,9 +75,8 @@ namespace IPO_SO
 				{
 					try
 					{
-						// An empty corporate update path turns on the backup update source.
-						bool tryBackup = string.IsNullOrEmpty(AppSettingsHelper.Main.CorporateUpdatePath);
-						var updMan = new UpdateManager(AppForUpdate.ipo_so, Assembly.GetExecutingAssembly(), tryBackup, AppSettingsHelper.Main.CorporateUpdatePath);
+						// An empty corporate update path turns on the backup (FTP) update source.
+						var updMan = new UpdateManagerV2(AppOnFtp._2_SOBR, Assembly.GetExecutingAssembly(), AppSettingsHelper.Main.CorporateUpdatePath);
 						// With -update the app only updates and then exits: it closes either when
 						// no update exists or after a successful download. If the download fails,
 						// startup goes on normally.

@@ -274,7 +274,7 @@ namespace IPO_SO
                 // sent.
                 if (AppVariables.CurrentUserOrgClientId != null)
                 {
-                    await LogUploader.UploadAsync(AppOnFtp.SoEd, zipPath, AppVariables.CurrentUserOrgClientId.Value.ToString(), "zip");
+                    await LogUploader.UploadAsync(AppOnFtp._2_SOBR, zipPath, AppVariables.CurrentUserOrgClientId.Value.ToString(), "zip");
                     EdMessa.ShowInfo("Отправка завершена успешно.", "Информация");
                 }
                 else
