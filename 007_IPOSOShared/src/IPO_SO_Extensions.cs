@@ -9,7 +9,7 @@ namespace IPO_SO_Shared {
     /// <param name="fieldsNames"></param>
     /// <param name="emptyFields"></param>
     /// <returns></returns>
-    public static bool IsNotFilled(string[] fields, string[] fieldsNames, out string emptyFields) {
+    public static bool IsNotFilled(this string[] fields, string[] fieldsNames, out string emptyFields) {
       emptyFields = string.Empty;
       for (int i = 0; i < fields.Length; i++) {
         if (string.IsNullOrEmpty(fields[i])) {
@@ -54,7 +54,7 @@ namespace IPO_SO_Shared {
     /// Compares sets, not lists: duplicates and order are ignored, so {1,1,2} equals {2,1}. Null
     /// arrays throw.
     /// </summary>
-    public static bool IsListsEquals<T>(T[] list1, T[] list2) {
+    public static bool IsListsEquals<T>(this T[] list1, T[] list2) {
       var l1 = list1.Except(list2).Any();
       var l2 = list2.Except(list1).Any();
       return (!l1 && !l2);

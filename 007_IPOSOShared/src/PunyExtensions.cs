@@ -33,7 +33,7 @@ namespace IPO_SO_Shared
 
         //MISC
 
-        public static string Urlfy(string sourceUrl)
+        public static string Urlfy(this string sourceUrl)
         {
             if (string.IsNullOrEmpty(sourceUrl))
                 return null;

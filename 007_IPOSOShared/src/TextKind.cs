@@ -2,6 +2,7 @@ using System.ComponentModel;
 
 namespace IPO_SO_Shared
 {
+    // Номер по порядку, затем по алфавиту
     /// <summary>
     /// Типы текстовых полей обращения.
     /// </summary>
@@ -14,5 +15,10 @@ namespace IPO_SO_Shared
         [Description("Уведомление для заявителя")] _0_NoticeForApplicant,
         [Description("Текст сопроводительного письма")] _1_TransmitLetterText,  // Описание в назначении обращения.
         [Description("Причина изменения срока исполнения")] _2_ExecDateEditReason,
+
+        // Имена, под которыми тексты берёт проверка РК (те же значения и подписи)
+        [Description("Уведомление для заявителя")] UvTextForApplicant = _0_NoticeForApplicant,
+        [Description("Текст сопроводительного письма")] TransferText = _1_TransmitLetterText,
+        [Description("Причина изменения срока исполнения")] ZaprosDopSvedennyi_EReason = _2_ExecDateEditReason,
     }
 }

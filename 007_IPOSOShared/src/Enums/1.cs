@@ -1,27 +1,20 @@
 using System.ComponentModel;
 using EdExtensions;
 
-namespace IPO_SO_Shared.Enums
+namespace IPO_SO_Shared
 {
     public enum ObjKind
     {
         Входящий,
         Исходящий,
         Справочник,
-    }
 
-    /// <summary>
-    /// Stored as byte, so every value has to stay within 0..255.
-    /// </summary>
-    public enum SendProgressKind : byte
-    {
-        [Description("Создаётся")]                      _0_Создаётся = 0,
-        [Description("Ожидает отправки")]               _1_ОжидаетОтправки = 1,
-        [Description("Отправляется...")]                _2_Отправляется = 2,
-        [Description("Доставлен")]                      _3_Доставлен = 3,
-        [Description("Не доставлен")]                   _4_НеДоставлен = 4,
-        [Description("Заблокирован другим пользователем")]   _5_ЗаблокированДругимПользователем = 5,
-        [Description("Неуспешно")]                      _6_НеУспешно = 6
+        // имена, под которыми объект берут блокировки и просмотр пакетов
+        InAppeal = Входящий,
+        OutAppeal = Исходящий,
+        Dictionary = Справочник,
+        Ipoess,
+        REG_CARD__REF_REGCARDDOC,
     }
 
     /// <summary>
@@ -73,22 +66,6 @@ namespace IPO_SO_Shared.Enums
         Плохая = 2
     }
 
-    // Номер по порядку, затем по алфавиту
-    public enum TextKind
-    {
-        /// <summary>
-        /// Values are explicit and sequential from zero; new members should continue the numbering.
-        /// </summary>
-        [Description("Уведомление для заявителя")]
-        _0_NoticeForApplicant = 0,
-
-        [Description("Текст сопроводительного письма")]
-        _1_TransmitLetterText = 1,
-
-        [Description("Причина изменения срока исполнения")]
-        _2_ExecDateEditReason = 2,
-    }
-
     /// <summary>
     /// Категория Заявителя
     /// </summary>
@@ -102,7 +79,20 @@ namespace IPO_SO_Shared.Enums
         Коллективное = 2,
         Анонимное = 3,
         Запрос = 4,
-        Ответ_На_Запрос = 5
+        Ответ_На_Запрос = 5,
+
+        // имена, под которыми категорию берут регистрация, списки и СО (синонимы - то же значение)
+        Гражданин = ФизЛицо,
+        Физическое_или_должностное_лицо = ФизЛицо,
+        Организация = ЮрЛицо,
+        ГруппаЛиц = Коллективное,
+        Коллективное_обращение = Коллективное,
+        Представитель_инициативной_группы = 6,
+        Член_общественного_совета = 7,
+        UL = 8,
+        Predpr = 9,
+        IP = 10,
+        GSU = 11
     }
 
     /// <summary>
@@ -129,6 +119,11 @@ namespace IPO_SO_Shared.Enums
         /// Оставить обращение без ответа по существу
         /// </summary>
         _3_Оставить_без_регистрации,
+
+        /// <summary>
+        /// Автоматический пересчёт (проверка дублей при регистрации)
+        /// </summary>
+        RecountAutomatic,
     }
 
     /// <summary>
@@ -151,5 +146,21 @@ namespace IPO_SO_Shared.Enums
 
         [Description("Обновлен более 7 дней назад")]
         _3_Obsolete,
+
+        // имена, под которыми статус ставят справочники и их обновление (синонимы - то же значение и подпись)
+        [Description("Файл словаря не найден")]
+        NotExists = _0_Missing,
+        [Description("Загружается обновление")]
+        Updating = _1_Downloading,
+        [Description("Актуальный")]
+        Actual = _2_Valid,
+        [Description("Актуальный")]
+        _0_Ok = _2_Valid,
+        [Description("Обновлен более 7 дней назад")]
+        Outdated = _3_Obsolete,
+        [Description("Обновлён")]
+        Updated,
+        [Description("Ошибка обновления")]
+        Failed,
     }
 }
