@@ -1,5 +1,4 @@
 using EdExtensions;
-using EdStorage;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

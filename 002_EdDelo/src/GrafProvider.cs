@@ -1,8 +1,5 @@
-using EdDelo.Abstract;
 using EdExtensions;
 using EdModels;
-using EdStorage.Extensions;
-using EdStorage.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -145,10 +142,9 @@ namespace EdDelo
                         binArr.SaveToFile(unloadFile);
                     }
 
-                    // If the entry has no "info" element, nothing is written, and with a new GUID
-                    // folder the folder was still created, so a non-null result does not prove a
-                    // file exists.
-                    return Directory.Exists(baseName) ? baseName : null;
+                    // Callers read the unloaded file, so its path is returned; if the entry has no
+                    // "info" element, nothing is written and the result is null.
+                    return File.Exists(unloadFile) ? unloadFile : null;
                 }
 
                 return null;

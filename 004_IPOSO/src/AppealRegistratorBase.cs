@@ -41,7 +41,7 @@ namespace IPO_SO
             if (Statiko.RAK == AppealActionKind.RecountAutomatic)
             {
                 Trace__Logger.Instance.Write("Проверка существования РК для обр " + ap.AppealDetails.IdentificationNumber + "...", nameof(AddRc_1_Async));
-                if (Hatiko.ApiKind == DeloApiKind.Ed46)
+                if (Hatiko.ApiKind == DeloApiKind.Direct)
                 {
                     // Single quotes are doubled so the identification number cannot end the SQL
                     // literal; a null number gives an empty pattern that matches every card.
@@ -133,7 +133,7 @@ namespace IPO_SO
                 // keeps it; otherwise it is forced to 0.
                 if (!ss.KeepAnonimFlagToRc) aIsAnonim = 0;
 
-                if (Hatiko.ApiKind == DeloApiKind.Ed46)
+                if (Hatiko.ApiKind == DeloApiKind.Direct)
                 {
 
                     // The delivery kind from settings is checked before reserving a number, so a
@@ -347,7 +347,7 @@ namespace IPO_SO
 
 
                 int rcIsn = 0;
-                if (Hatiko.ApiKind == DeloApiKind.Ed46)
+                if (Hatiko.ApiKind == DeloApiKind.Direct)
                 {
                     int dc = await Hatiko.CurrentProvider.ExecuteScalarAsync<int>($"select count(isn_lclassif) from delivery_cl where isn_lclassif={ss.DeliveryKindIsn}");
                     if (dc == 0) throw new Exception($"Вид доставки с isn {ss.DeliveryKindIsn} не найден в БД СЭД, проверьте настройки");
@@ -433,7 +433,7 @@ namespace IPO_SO
                     string zapOrOtv = !isZapros ? "запрос" : "ответ";
                     string link = "со " + zapOrOtv + ":" + aplReqId.ToLower();
 
-                    if (Hatiko.ApiKind == DeloApiKind.Ed46)
+                    if (Hatiko.ApiKind == DeloApiKind.Direct)
                     {
                         Trace__Logger.Instance.Write("line 327", nameof(AddRc_2_Async));
                         // The note is lowercased so the search ignores case; quotes are doubled to
@@ -508,7 +508,7 @@ namespace IPO_SO
         {
             AddedRc addedRc = null;
 
-            if (Hatiko.ApiKind == DeloApiKind.Ed46)
+            if (Hatiko.ApiKind == DeloApiKind.Direct)
             {
                 // The join with DEPARTMENT gives the due code of the registration card for the
                 // AddedRc.
@@ -657,7 +657,7 @@ namespace IPO_SO
 
                         // The Ed46 API gets -1 for the citizen, the GraphQL API gets the citizen
                         // isn.
-                        if (Hatiko.ApiKind == DeloApiKind.Ed46)
+                        if (Hatiko.ApiKind == DeloApiKind.Direct)
                             await Hatiko.CurrentProvider.StoredProcedures.AddCoverDocAsync(rcIsn, orgDue, letId, letDate, -1, letPers, letText, null);
                         else
                             await Hatiko.CurrentProvider.StoredProcedures.AddCoverDocAsync(rcIsn, orgDue, letId, letDate, cisn, letPers, letText, null);

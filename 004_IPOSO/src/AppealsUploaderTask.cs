@@ -28,7 +28,7 @@ namespace IPO_SO
             Trace__Logger.Instance.Write("get sender name line 291");
             // Cits takes the classic interface with a synchronous GetRc; any other API kind builds
             // a query string and awaits the provider.
-            if (Hatiko.ApiKind == DeloApiKind.Cits)
+            if (Hatiko.ApiKind == DeloApiKind.Direct)
             {
                 Trace__Logger.Instance.Write("GetRc line 294");
                 var rc = EosLogic.GetRc(vm.Isn);

@@ -37,7 +37,7 @@ namespace IPO_SO
         // The group name is fetched only for the error text, by SQL on the current API and by a
         // graph query otherwise; if this lookup throws too, its exception replaces the original
         // one.
-        var dgName = Hatiko.ApiKind == DeloApiKind.Current ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select DOCGROUP_CL.CLASSIF_NAME from DOC_RC join DOCGROUP_CL on DOCGROUP_CL.DUE = DOC_RC.DUE_DOCGROUP where DOC_RC.ISN_DOC = {isn}") :
+        var dgName = Hatiko.ApiKind == DeloApiKind.Direct ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select DOCGROUP_CL.CLASSIF_NAME from DOC_RC join DOCGROUP_CL on DOCGROUP_CL.DUE = DOC_RC.DUE_DOCGROUP where DOC_RC.ISN_DOC = {isn}") :
           await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"{{getDocRc(isnDoc:{isn}){{docgroupCl{{classifName}}}}}}");
         var msg = msg1 + $"\r\n\r\nРезультат: {ex.GetRootMessage()}" +
           $"\r\n\r\nПроверьте наличие доп. реквизита \"{apiName}\" в группе документов \"{dgName}\".";
@@ -62,7 +62,7 @@ namespace IPO_SO
       }
       catch (Exception ex)
       {
-        var dgName = Hatiko.ApiKind == DeloApiKind.Current ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select DOCGROUP_CL.CLASSIF_NAME from DOC_RC join DOCGROUP_CL on DOCGROUP_CL.DUE = DOC_RC.DUE_DOCGROUP where DOC_RC.ISN_DOC = {isn}") :
+        var dgName = Hatiko.ApiKind == DeloApiKind.Direct ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select DOCGROUP_CL.CLASSIF_NAME from DOC_RC join DOCGROUP_CL on DOCGROUP_CL.DUE = DOC_RC.DUE_DOCGROUP where DOC_RC.ISN_DOC = {isn}") :
           await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"{{getDocRc(isnDoc:{isn}){{docgroupCl{{classifName}}}}}}");
         var msg = msg1 + $"\r\n\r\nРезультат: {ex.GetRootMessage()}" +
           $"\r\n\r\nПроверьте наличие доп. реквизита \"{apiName}\" в группе документов \"{dgName}\".";

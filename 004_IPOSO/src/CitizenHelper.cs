@@ -129,7 +129,7 @@ namespace IPO_SO
     {
       var fl_status = string.Format($"so_stat_zay:{(int)idd.IndividualStatus}");
       string CITIZEN_STATE = null;
-      if (Hatiko.ApiKind == DeloApiKind.Current)
+      if (Hatiko.ApiKind == DeloApiKind.Direct)
       {
         if (led == null)
           CITIZEN_STATE = await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($"select due from CITSTATUS_CL where lower(note) like '%{fl_status}%'");
@@ -198,7 +198,7 @@ namespace IPO_SO
       var ADDR_CATEGORY = (string)null;
       if (led != null && string.IsNullOrEmpty(led.UNP))
       {
-        var res = Hatiko.ApiKind == DeloApiKind.Current ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select ISN_LCLASSIF from ADDR_CATEGORY_CL where lower(classif_name) = 'обособленное подразделение'") :
+        var res = Hatiko.ApiKind == DeloApiKind.Direct ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select ISN_LCLASSIF from ADDR_CATEGORY_CL where lower(classif_name) = 'обособленное подразделение'") :
            await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"{{addrCategoryClsPg(filter:{{classifName:{{equal:{{value:""обособленное подразделение""}}}}}}){{items{{isnLclassif}}}}}}");
         ADDR_CATEGORY = res;
       }

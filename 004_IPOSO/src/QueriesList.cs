@@ -14,7 +14,7 @@ namespace IPO_SO
     {
       string auth = null;
       string note;
-      if (Hatiko.ApiKind == DeloApiKind.Hornwell)
+      if (Hatiko.ApiKind == DeloApiKind.Direct)
       {
         var sourceQuery = @"
 select RESOLUTION.NOTE, DEPARTMENT.SURNAME, RESOLUTION.ISN_RESOLUTION 
@@ -63,7 +63,7 @@ where isn_ref_doc =<p1> and (lower(RESOLUTION.note) like '%со:%' or lower(RESO
           : $"<Не принято в СО {replyDate}>";
         Trace__Logger.Instance.Write("Новое примечание: " + newNote);
 
-        if (Hatiko.ApiKind == DeloApiKind.Hornwell)
+        if (Hatiko.ApiKind == DeloApiKind.Direct)
         {
           // The filter also matches notes already rewritten by an earlier run only if they still
           // contain "со:"; the "со:со:контроль" pattern is covered by "%со:%" as well, so every

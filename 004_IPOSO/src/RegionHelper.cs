@@ -20,7 +20,7 @@ namespace IPO_SO
             if (string.IsNullOrEmpty(soato))
                 return null;
 
-            if (Hatiko.ApiKind == DeloApiKind.Local)
+            if (Hatiko.ApiKind == DeloApiKind.Direct)
             {
                 var qq = "select isn_node, due, classif_name, cod_okato from region_cl where cod_okato like '%" + soato?.Trim().Replace("'", "''") + "%'";
 

@@ -22,7 +22,7 @@ namespace IPO_SO
         {
             bool stopReg = false;
             List<ParentDoc> pdocs = new List<ParentDoc>();
-            if (Hatiko.ApiKind == DeloApiKind.Sql)
+            if (Hatiko.ApiKind == DeloApiKind.Direct)
             {
                 using (var rsw = new ResultSetWrapper("Table"))
                 {

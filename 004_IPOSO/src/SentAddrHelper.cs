@@ -15,7 +15,7 @@ namespace IPO_SO
         {
             var ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
             // Only the stored-procedure path passes the card due and the current user's cabinet.
-            if (Hatiko.ApiKind == EdDelo.DeloApiKind.Uniframe)
+            if (Hatiko.ApiKind == EdDelo.DeloApiKind.Direct)
                 await Hatiko.CurrentProvider.StoredProcedures.AddSentAsync(
                     refDocIsn: rcIsn,
                     regNumPlusClassif: aCardDue,

@@ -174,7 +174,7 @@ namespace IPO_SO
             }
 
             // Which document-system fields are required depends on whether the web API is used.
-            var isDeloConnInfoCorrect = AppSettingsHelper.Main.Connections.ConnSedDataComplete( Hatiko.ApiKind==DeloApiKind.Web);
+            var isDeloConnInfoCorrect = AppSettingsHelper.Main.Connections.ConnSedDataComplete( Hatiko.ApiKind==DeloApiKind.Graf);
 
             if (!isDeloConnInfoCorrect)
             {
@@ -265,7 +265,7 @@ namespace IPO_SO
             {
                 // The executable-based API logs in with the office ini flag and the database
                 // owner. The other API takes only server, user and password.
-                if (Hatiko.ApiKind == DeloApiKind.Win_By_Exe)
+                if (Hatiko.ApiKind == DeloApiKind.Direct)
                     await Hatiko.CurrentProvider.LoginAsync(uof, srv, own, usr, pwd);
                 else
                     await Hatiko.CurrentProvider.LoginAsync(srv, usr, pwd);

@@ -30,7 +30,7 @@ namespace PRIDENIA
             if (_vm.SelectedSedCitizen.Addresses.Any(x => x.Region != null) || string.IsNullOrEmpty(_idd?.Address?.AdministrativeTerritoryCode))
                 return true;
 
-            if (Hatiko.ApiKind == DeloApiKind.Regular)
+            if (Hatiko.ApiKind == DeloApiKind.Direct)
             {
                 DataTable dt = await Hatiko.CurrentProvider.ExecuteDynamicAsync($"select * from citizen where isn_citizen = {SelectedIsn}");
 
