@@ -754,7 +754,7 @@ namespace IPO_SO
                     string city = null;
                     if (!string.IsNullOrEmpty(adr?.AdministrativeTerritoryCode))
                     {
-                        var adm = ReAdministrativeTerritories_Table.Instance.FindBy_SOATO(adr.AdministrativeTerritoryCode);
+                        var adm = ReAdministrativeTerritories_SPR.Instance.FindBy_SOATO(adr.AdministrativeTerritoryCode);
                         // The city is the short locality type and the name, found by the SOATO
                         // code; with no code or no match it stays null.
                         if (adm != null) city = adm.GetReLocalityType()?.nameShort + " " + adm.name;
@@ -781,7 +781,7 @@ namespace IPO_SO
                     string city = null;
                     if (!string.IsNullOrEmpty(adr?.AdministrativeTerritoryCode))
                     {
-                        var adm = ReAdministrativeTerritories_Table.Instance.FindBy_SOATO(adr.AdministrativeTerritoryCode);
+                        var adm = ReAdministrativeTerritories_SPR.Instance.FindBy_SOATO(adr.AdministrativeTerritoryCode);
                         if (adm != null) city = adm.GetReLocalityType()?.nameShort + " " + adm.name;
                     }
                     var r2 = await Hatiko.CurrentProvider.StoredProcedures.SaveOrganizWebAsync("I", 0, null, ss.NewOrgVertexDCode, orgName, null, city, null, null, null, orgUnp, null, email);

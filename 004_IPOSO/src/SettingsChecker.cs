@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using VeldeLin;
 
 namespace IPO_SO
 {
@@ -121,11 +122,11 @@ namespace IPO_SO
                     if (!AppVariables.Offline)
                     {
                         AppVariables.ConnectedToSo = false;
-                        if (!String.IsNullOrEmpty(SoProvider.SoCore.ClientID))
+                        if (!String.IsNullOrEmpty(SoCore.ClientID))
                         {
                             // A false result shuts the application down. A thrown error is instead
                             // collected below, and work continues offline.
-                            bool success = await SoTester.TestConnectionOrShutdownAsync(ss.SO_URL, SoProvider.SoCore.ClientID, ss.SO_KEY);
+                            bool success = await SoTester.TestConnectionOrShutdownAsync(ss.SO_URL, SoCore.ClientID, ss.SO_KEY);
                             if (!success)
                             {
                                 System.Windows.Application.Current.Shutdown();

@@ -19,7 +19,9 @@ namespace IPO_SO_Persistent
     {
         Видимый=0,
         Скрыт=1,
-        Удалён=2
+        Удалён=2,
+        Restricted=Скрыт,
+        Removed=Удалён
     }
     /// <summary>
     /// признак того что запись организации авторизована и можно посылать запросы
@@ -54,7 +56,25 @@ namespace IPO_SO_Persistent
         [Description(@"Скачивание справочников")]
         _3_Скачивание_справочников = 3,
         [Description(@"Очистка БД")]
-        _4_Очистка_БД = 4
+        _4_Очистка_БД = 4,
+        [Description(@"Редактирование")]
+        Edit = 5,
+        [Description(@"Создание РК")]
+        CreateRC = 6,
+        [Description(@"Редактирование РК")]
+        EditRC = 7,
+        [Description(@"Регистрация в СЭД")]
+        Register = _0_Регистрация_в_СЭД,
+        [Description(@"Регистрация в СЭД")]
+        Obj = _0_Регистрация_в_СЭД,
+        [Description(@"Отправка в СО")]
+        Rc_sender = _1_Отправка_в_СО,
+        [Description(@"Проверка")]
+        Control = _2_Проверка,
+        [Description(@"Скачивание справочников")]
+        DOWN_SPR = _3_Скачивание_справочников,
+        [Description(@"Очистка БД")]
+        Cleaner = _4_Очистка_БД
     }
     /// <summary>
     /// Values are written to DB_UserLog.Kind; changing numbers would change what existing rows
@@ -67,6 +87,13 @@ namespace IPO_SO_Persistent
         очистка_логов = 2,
         действие_с_обращением = 3,
         активация_лицензии = 4,
-        действие_с_пользователем = 5
+        действие_с_пользователем = 5,
+        // имена, под которыми пишут и читают вызывающие; история очистки читает ClearHistory, очистка пишет RcDeleting
+        JustInformation = действие_с_пользователем,
+        RcDeleting = очистка_базы,
+        ClearHistory = очистка_базы,
+        UserLog = очистка_логов,
+        InAppealLeavedNonReg = действие_с_обращением,
+        Info = активация_лицензии
     }
 }

@@ -1,0 +1,9 @@
+namespace VeldeLin
+{
+    /// <summary>
+    /// Элемент справочника СО, читаемый BaseSoDictionary из файла json.
+    /// </summary>
+    public interface ISoDictionaryItem
+    {
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Data.Common;
+using System.Data.Entity;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Xml;
+using IPO_SO_Persistent;
+using Xunit;
+
+namespace IPO_SO.Tests.Persistent {
+  // Модель SQL Server без сервера: токен версии задан, инициализатор БД выключен.
+  public class NoServerDbConfiguration : DbConfiguration {
+    public NoServerDbConfiguration() {
+      SetManifestTokenResolver(new Token2008());
+      SetDatabaseInitializer<IpoContext>(null);
+    }
+    class Token2008 : IManifestTokenResolver {
+      public string ResolveManifestToken(DbConnection connection) => "2008";
+    }
+  }
+
+  public class ModelTests {
+    static ModelTests() { DbConfiguration.SetConfiguration(new NoServerDbConfiguration()); }
+
+    // Таблицы и колонки, которые называет SQL в исходниках (Cleaner, репозитории 004, DbUpdater)
+    static readonly (string table, string[] columns)[] RawSql = {
+      ("USER_REQUEST", new[] { "id", "REQUEST_DATA_Id" }),
+      ("USER_REQUEST_DATA", new[] { "Id", "DATA" }),
+      ("APPEALS_FILES", new[] { "id", "FILE_DATA_Id" }),
+      ("APPEAL_FILE_DATA", new[] { "Id", "FILE_CONTENT" }),
+      ("checkins", new[] { "serviceUid", "userid" }),
+      ("ipo_users_activities", new[] { "userId" }),
+      ("ipo_users", new[] { "id", "IsDeleted" }),
+      ("owner_stream_actual", new[] { "UserId" }),
+      ("SO_Dictionaries", new[] { "ZipContent" }),
+      ("IN_APPEALS", new[] { "IsControl" }),
+      ("OUT_APPEALS", new[] { "IsControl", "ReportText", "ReportSig" }),
+      ("CONTROL_ORGS", new[] { "Id", "ControlOrgFullName", "ControlOrgId", "CompleteControlStatus", "InAppealId", "CREATE_DATE", "CREATE_WHO", "CHANGE_DATE", "CHANGE_WHO" }),
+      ("IPO_SO_ORGANIZATIONS", new[] { "SelectMainCard" }),
+      ("USER_LOGS", new[] { "Kind" }),
+    };
+
+    [Fact]
+    public void ModelValidatesForSqlServerAndMapsTheTablesOfRawSql() {
+      using (var db = new IpoContext("Data Source=localhost;Initial Catalog=IPO_SO;Integrated Security=True")) {
+        EdmxWriter.WriteEdmx(db, XmlWriter.Create(new StringWriter()));
+        var sets = ((IObjectContextAdapter)db).ObjectContext.MetadataWorkspace
+          .GetItems<EntityContainer>(DataSpace.SSpace).Single().BaseEntitySets.OfType<EntitySet>()
+          .ToDictionary(s => s.Table ?? s.Name, s => s.ElementType.Properties.Select(p => p.Name).ToArray(), StringComparer.OrdinalIgnoreCase);
+        foreach (var (table, columns) in RawSql) {
+          Assert.True(sets.ContainsKey(table), table);
+          foreach (var c in columns) Assert.Contains(c, sets[table], StringComparer.OrdinalIgnoreCase);
+        }
+        var sql = db.Table_In_Appeals.Include(nameof(DB_InAppeal.Files)).Where(x => x.OwnerOrg != null && new[] { 1 }.Contains(x.OwnerOrg.Id)).ToString();
+        Assert.Contains("[dbo].[APPEALS_FILES]", sql);
+      }
+    }
+
+    [Fact]
+    public void RequestIsAnErrorUnlessAnswered200() {
+      var r = new DB_UserRequest();
+      r.FillRequestedData("u", "https://h/openapi/x", HttpStatusCode.OK);
+      Assert.False(r.IS_ERROR);
+      r.FillRequestedData("u", "https://h/openapi/x", HttpStatusCode.BadRequest);
+      Assert.True(r.IS_ERROR);
+      r.FillRequestedData("u", "https://h/openapi/x", null);
+      Assert.True(r.IS_ERROR);
+    }
+  }
+}
