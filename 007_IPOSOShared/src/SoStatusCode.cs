@@ -93,7 +93,7 @@ namespace IPO_SO_Shared {
     }
 
     //2022-11-21 нужно для переключения миниформ в BaseDetailsFooter.xaml
-    public static SoStatusCode? Parse(string source) {
+    public static SoStatusCode? Parse(this string source) {
       LoggerBase<Trace__Logger>.Instance.Write($"Попытка преобразования к типу:'{source}'", nameof(Parse));
       SoStatusCode? result = null;
       var str = source?.Trim();
