@@ -22,15 +22,13 @@ namespace EdDelo
     /// </summary>
     public abstract class BaseProvider
     {
-        protected BaseProvider(AppTag tag)
+        protected BaseProvider()
         {
-            Tag = tag;
             StoredProcedures = new StoredProcedures(this);
             Vocabularies = new Vocabularies(this);
             MutationsCL = new MutationsCL(this);
         }
 
-        public AppTag Tag { get; }
         public string DB_SERVER { get; protected set; }
         public string DB_OWNER { get; protected set; }
         public string DB_VERSION { get; protected set; }
@@ -50,7 +48,6 @@ namespace EdDelo
 
         public void CheckVersions()
         {
-            if (string.IsNullOrEmpty(DB_VERSION)) throw new Exception("Нет подключения к СЭД");
             if (!CustomStorageFlags.HideSedVersionIncompatibility && new AppVersionInfo(DB_VERSION).CompareTo(new AppVersionInfo(MinVersion)) < 0)
                 throw new Exception($"Версия СЭД {DB_VERSION} ниже поддерживаемой {MinVersion}");
         }
@@ -83,7 +80,6 @@ namespace EdDelo
 
         protected Task<HttpClient> GetClient()
         {
-            if (_grClient == null) throw new Exception("Нет подключения к СЭД");
             _deloPathNav.Append('/');
             return Task.FromResult(_grClient.Http);
         }
@@ -164,7 +160,7 @@ namespace EdDelo
 
         static DpWho Who(JObject r, string p) => new DpWho
         {
-            Isn = I(r, p + "isnNode"), Due = S(r, p + "due"), Surname = S(r, p + "surname"), LastName = S(r, p + "lastName"),
+            Isn = I(r, p + "isnNode"), Surname = S(r, p + "surname"), LastName = S(r, p + "lastName"),
             FirstName = S(r, p + "firstName"), MiddleName = S(r, p + "middleName"), Position = S(r, p + "duty")
         };
 
@@ -174,7 +170,7 @@ namespace EdDelo
 
         public async Task<RcAddr> GetRefSendByIsnAsync(int isnRefSend) => (await RowsAsync("RefSend", isnRefSend)).Select(r => new RcAddr
         {
-            Isn = I(r, "isnRefSend"), IsnRefDoc = I(r, "isnRefDoc"), IsnContact = NI(r, "isnContact"), SendPerson = S(r, "sendPerson"),
+            IsnRefSend = I(r, "isnRefSend"), IsnRefDoc = I(r, "isnRefDoc"), IsnContact = NI(r, "isnContact"), SendPerson = S(r, "sendPerson"),
             IsnDelivery = NI(r, "isnDelivery"), Note = S(r, "note"), CategoryIsn = NI(r, "isnAddrCategory")
         }).FirstOrDefault();
 
@@ -187,7 +183,7 @@ namespace EdDelo
                 if (NI(r, "organizCl.isnNode") != null)
                     c.Organiz = new Organiz_CL
                     {
-                        Isn = I(r, "organizCl.isnNode"), DCode = S(r, "organizCl.due"), Name = S(r, "organizCl.classifName"), UNP = S(r, "organizCl.inn"),
+                        Isn = I(r, "organizCl.isnNode"), Name = S(r, "organizCl.classifName"), UNP = S(r, "organizCl.inn"),
                         PIndex = S(r, "organizCl.zipcode"), Address = S(r, "organizCl.address"), Email = S(r, "organizCl.eMail"),
                         Note = S(r, "organizCl.note"), Region = Region(r, "organizCl.region"),
                         Representatives = (await RowsAsync("Contacts", I(r, "organizCl.isnNode"))).Select(x => new DpContact { Phone = S(x, "phone") }).ToArray()
@@ -224,9 +220,9 @@ namespace EdDelo
                 foreach (var p in await RowsAsync("Replies", rs.Isn))
                     replies.Add(new EdReply
                     {
-                        Isn = I(p, "isnReply"), FactDate = D(p, "factDate"), Main = I(p, "mainFlag") == 1, OrderExec = I(p, "orderExec"),
+                        FactDate = D(p, "factDate"), Main = I(p, "mainFlag") == 1, OrderExec = I(p, "orderExec"),
                         StationK = new NamedItem { Name = S(p, "stationK.classifName") },
-                        Executor = new NamedItem { Isn = I(p, "executor.isnNode"), Surname = S(p, "executor.surname") },
+                        Executor = new NamedItem { Surname = S(p, "executor.surname") },
                         Files = (await RowsAsync("ReplyFiles", I(p, "isnReply"))).Select(f => new ReplyFile { Description = S(f, "description"), SigCount = I(f, "sigCount") }).ToArray()
                     });
                 rs.Replies = replies.ToArray();
@@ -241,21 +237,21 @@ namespace EdDelo
         {
             logger?.Write($"Поиск организаций ({condition}): {value}", caller);
             return (await RowsAsync("Organiz" + condition, value, withDeleted ? 1 : 0))
-                .Select(r => new OrganizModel { DCode = S(r, "due"), Name = S(r, "classifName"), Inn = S(r, "inn") }).ToList();
+                .Select(r => new OrganizModel { DCode = S(r, "due"), Name = S(r, "classifName"), Inn = S(r, "inn"), Deleted = I(r, "deleted") == 1 }).ToList();
         }
 
         public async Task<NomenclModel> SelectNomenclAsync()
         {
             var items = (await RowsAsync("Nomencl")).Select(r => new ClassifItem { Isn = I(r, "isnLclassif"), Name = S(r, "classifName") }).ToArray();
             var sel = ClassifPicker.Pick("Номенклатура", items).FirstOrDefault();
-            return sel == null ? null : new NomenclModel { ISN_LCLASSIF = sel.Isn, Name = sel.Name };
+            return sel == null ? null : new NomenclModel { ISN_LCLASSIF = sel.Isn };
         }
 
         internal async Task<EosRc> GetEosRcAsync(int isn) => new EosRc
         {
             Corresp = await GetRcCorrespsAsync(isn),
-            Author = (await GetRcAuthorsAsync(isn)).Select(a => new EosAuthor { Citizen = new NamedItem { Isn = a.Isn, Name = a.SignerName } }).ToArray(),
-            PersonSign = (await RowsAsync("Signs", isn)).Select(r => new NamedItem { Isn = I(r, "person.isnNode"), Name = S(r, "person.surname") }).FirstOrDefault()
+            Author = (await GetRcAuthorsAsync(isn)).Select(a => new EosAuthor { Citizen = new NamedItem { Name = a.SignerName } }).ToArray(),
+            PersonSign = (await RowsAsync("Signs", isn)).Select(r => new NamedItem { Name = S(r, "person.surname") }).FirstOrDefault()
         };
         #endregion
     }

@@ -17,8 +17,6 @@ namespace EdDelo
     {
         string _connStr;
 
-        public DirectProvider(AppTag tag) : base(tag) { }
-
         protected override string MinVersion => "10.0";
 
         public override async Task LoginAsync(string useOfficeIni, string server, string owner, string user, string password)
@@ -111,8 +109,8 @@ namespace EdDelo
         public Task ViewRcAsync(int isn) => throw new NotSupportedException("Просмотр РК открывается в веб-интерфейсе СЭД (режим Graf)");
 
         const string Region = "g.ISN_NODE [{0}region.isnNode], g.DUE [{0}region.due], g.CLASSIF_NAME [{0}region.classifName], g.COD_OKATO [{0}region.codOkato]";
-        const string Dep = "d.ISN_NODE [{0}isnNode], d.DUE [{0}due], d.SURNAME [{0}surname], d.LAST_NAME [{0}lastName], d.FIRST_NAME [{0}firstName], d.MIDDLE_NAME [{0}middleName], d.DUTY [{0}duty]";
-        const string Org = "select DUE due, CLASSIF_NAME classifName, INN inn from ORGANIZ_CL where DELETED <= @p1 and ";
+        const string Dep = "d.ISN_NODE [{0}isnNode], d.SURNAME [{0}surname], d.LAST_NAME [{0}lastName], d.FIRST_NAME [{0}firstName], d.MIDDLE_NAME [{0}middleName], d.DUTY [{0}duty]";
+        const string Org = "select DUE due, CLASSIF_NAME classifName, INN inn, DELETED deleted from ORGANIZ_CL where DELETED <= @p1 and ";
 
         static readonly Dictionary<string, string> Queries = new Dictionary<string, string>
         {
@@ -132,7 +130,7 @@ namespace EdDelo
             ["DepartmentByDue"] = "select " + string.Format(Dep, "") + " from DEPARTMENT d where d.DUE = @p0",
             ["RefSend"] = "select ISN_REF_SEND isnRefSend, ISN_REF_DOC isnRefDoc, ISN_CONTACT isnContact, SEND_PERSON sendPerson, ISN_DELIVERY isnDelivery, NOTE note, "
                 + "ISN_ADDR_CATEGORY isnAddrCategory from REF_SEND where ISN_REF_SEND = @p0",
-            ["Corresps"] = "select r.KORRESP_SIGN korrespSign, o.ISN_NODE [organizCl.isnNode], o.DUE [organizCl.due], o.CLASSIF_NAME [organizCl.classifName], o.INN [organizCl.inn], "
+            ["Corresps"] = "select r.KORRESP_SIGN korrespSign, o.ISN_NODE [organizCl.isnNode], o.CLASSIF_NAME [organizCl.classifName], o.INN [organizCl.inn], "
                 + "o.ZIPCODE [organizCl.zipcode], o.ADDRESS [organizCl.address], o.E_MAIL [organizCl.eMail], o.NOTE [organizCl.note], " + string.Format(Region, "organizCl.")
                 + " from REF_CORRESP r left join ORGANIZ_CL o on o.DUE = r.DUE_ORGANIZ left join REGION_CL g on g.ISN_NODE = o.ISN_REGION where r.ISN_DOC = @p0",
             ["Contacts"] = "select PHONE phone from CONTACT where ISN_ORGANIZ = @p0",
@@ -143,10 +141,10 @@ namespace EdDelo
             ["CitizenStatuses"] = "select s.NOTE [citstatusCl.note] from CITIZEN_STATUS c join CITSTATUS_CL s on s.ISN_NODE = c.ISN_STATUS where c.ISN_CITIZEN = @p0",
             ["Resolutions"] = "select ISN_RESOLUTION isnResolution, NOTE note, WEIGHT weight, FACT_DATE factDate from RESOLUTION where ISN_REF_DOC = @p0",
             ["Replies"] = "select r.ISN_REPLY isnReply, r.FACT_DATE factDate, r.MAIN_FLAG mainFlag, r.ORDER_EXEC orderExec, s.CLASSIF_NAME [stationK.classifName], "
-                + "d.ISN_NODE [executor.isnNode], d.SURNAME [executor.surname] from REPLY r left join STATION_K_CL s on s.ISN_LCLASSIF = r.ISN_STATION_K "
+                + "d.SURNAME [executor.surname] from REPLY r left join STATION_K_CL s on s.ISN_LCLASSIF = r.ISN_STATION_K "
                 + "left join DEPARTMENT d on d.DUE = r.DUE_EXECUTOR where r.ISN_RESOLUTION = @p0",
             ["ReplyFiles"] = "select f.DESCRIPTION description, (select count(*) from FILE_SIGN s where s.ISN_REF_FILE = f.ISN_REF_FILE) sigCount from REF_FILE f where f.ISN_REF_DOC = @p0",
-            ["Signs"] = "select d.ISN_NODE [person.isnNode], d.SURNAME [person.surname] from DOC_SIGN s join DEPARTMENT d on d.DUE = s.DUE_PERSON where s.ISN_DOC = @p0",
+            ["Signs"] = "select d.SURNAME [person.surname] from DOC_SIGN s join DEPARTMENT d on d.DUE = s.DUE_PERSON where s.ISN_DOC = @p0",
             ["DocGroupAr"] = "select a.API_NAME apiName from AR_DOCGROUP a join DOCGROUP_CL g on g.DUE = a.DUE_DOCGROUP where g.ISN_NODE = @p0 and a.API_NAME = @p1",
             ["OrganizUnp"] = Org + "INN = @p0",
             ["OrganizNameOrAcr"] = Org + "(CLASSIF_NAME like '%' + @p0 + '%' or ACRONYM like '%' + @p0 + '%')",

@@ -38,5 +38,5 @@ namespace EdDelo
 
     public enum DataTypeKind { String }
 
-    public enum LinkCategory { Нет = 0, Повторное_обращение = 1 }
+    public enum LinkCategory { Повторное_обращение = 1 }
 }

@@ -12,8 +12,6 @@ namespace EdDelo
     /// </summary>
     public sealed partial class GrafProvider
     {
-        public GrafProvider(AppTag tag) : base(tag) { }
-
         protected override string MinVersion => "1.0";
 
         public override async Task LoginAsync(string useOfficeIni, string server, string owner, string user, string password)
@@ -21,10 +19,10 @@ namespace EdDelo
             CoreHost.BaseUrl = server.TrimEnd('/');
             baseUrl = CoreHost.BaseUrl + "/files";
             _grClient = new GrafClient(CoreHost.BaseUrl, user, password);
-            var resp = await _grClient.PostQueryAsync("{user:getCurrentUserCl{isnLclassif,classifName},info:getSystemInfo{dbOwner,dbVersion}}");
+            var resp = await _grClient.PostQueryAsync("{info:getSystemInfo{dbOwner,dbVersion}}");
             ErrorsProcessor.ProcessRequestErrors(resp);
             var r = (JObject)resp["data"];
-            ActiveUser = new DeloUser { Isn = I(r, "user.isnLclassif"), Login = user, Name = S(r, "user.classifName") };
+            ActiveUser = new DeloUser { Login = user };
             DB_SERVER = CoreHost.BaseUrl;
             DB_OWNER = S(r, "info.dbOwner");
             DB_VERSION = S(r, "info.dbVersion");
@@ -85,21 +83,21 @@ namespace EdDelo
             ["FlatRc"] = "{r:getDocRc(isnDoc:<p0>){isnDoc,freeNum,docDate,kindDoc,planDate,factDate,annotat,note,collective,anonim,cardReg{due}}}",
             ["RefLinks"] = ByIsn("refLinksPg", "isnDoc", "isnLinkedDoc,linkCl{classifName,linkCategory}"),
             ["Rubrics"] = ByIsn("refRubricsPg", "isnRefDoc", "rubricCl{isnNode,due,rubricCode,classifName}"),
-            ["Whos"] = ByIsn("refWhosPg", "isnRefDoc", "department{isnNode,due,surname,lastName,firstName,middleName,duty}"),
-            ["DepartmentByDue"] = ByIsn("departmentsPg", "due", "isnNode,due,surname,lastName,firstName,middleName,duty"),
+            ["Whos"] = ByIsn("refWhosPg", "isnRefDoc", "department{isnNode,surname,lastName,firstName,middleName,duty}"),
+            ["DepartmentByDue"] = ByIsn("departmentsPg", "due", "isnNode,surname,lastName,firstName,middleName,duty"),
             ["RefSend"] = "{r:getRefSend(isnRefSend:<p0>){isnRefSend,isnRefDoc,isnContact,sendPerson,isnDelivery,note,isnAddrCategory}}",
-            ["Corresps"] = ByIsn("refCorrespsPg", "isnDoc", "korrespSign,organizCl{isnNode,due,classifName,inn,zipcode,address,eMail,note," + Region + "}"),
+            ["Corresps"] = ByIsn("refCorrespsPg", "isnDoc", "korrespSign,organizCl{isnNode,classifName,inn,zipcode,address,eMail,note," + Region + "}"),
             ["Contacts"] = ByIsn("contactsPg", "isnOrganiz", "phone"),
             ["Authors"] = ByIsn("refLettersPg", "isnDoc", "citizen{isnCitizen,citizenSurname,zipcode,citizenAddr,inn,eMail,phone,note,addrCategoryCl{classifName}," + Region + "}"),
             ["CitizenStatuses"] = ByIsn("citizenStatusesPg", "isnCitizen", "citstatusCl{note}"),
             ["Resolutions"] = ByIsn("resolutionsPg", "isnRefDoc", "isnResolution,note,weight,factDate"),
-            ["Replies"] = ByIsn("repliesPg", "isnResolution", "isnReply,factDate,mainFlag,orderExec,stationK{classifName},executor{isnNode,surname}"),
+            ["Replies"] = ByIsn("repliesPg", "isnResolution", "isnReply,factDate,mainFlag,orderExec,stationK{classifName},executor{surname}"),
             ["ReplyFiles"] = ByIsn("replyFilesPg", "isnReply", "description,sigCount"),
-            ["Signs"] = ByIsn("docSignsPg", "isnDoc", "person{isnNode,surname}"),
+            ["Signs"] = ByIsn("docSignsPg", "isnDoc", "person{surname}"),
             ["DocGroupAr"] = "{r:docgroupArsPg(first:1,filter:{and:[{isnDocgroup:{equal:{value:<p0>}}},{apiName:{equal:{value:<p1>}}}]}){items{apiName}}}",
-            ["OrganizUnp"] = "{r:organizClsPg(first:1000,filter:{and:[{inn:{equal:{value:<p0>}}},{deleted:{lessOrEqual:{value:<p1>}}}]}){items{due,classifName,inn}}}",
-            ["OrganizNameOrAcr"] = "{r:organizClsPg(first:1000,filter:{and:[{or:[{classifName:{contains:{value:<p0>}}},{acronym:{contains:{value:<p0>}}}]},{deleted:{lessOrEqual:{value:<p1>}}}]}){items{due,classifName,inn}}}",
-            ["Organizполное_название"] = "{r:organizClsPg(first:1000,filter:{and:[{fullname:{equal:{value:<p0>}}},{deleted:{lessOrEqual:{value:<p1>}}}]}){items{due,classifName,inn}}}",
+            ["OrganizUnp"] = "{r:organizClsPg(first:1000,filter:{and:[{inn:{equal:{value:<p0>}}},{deleted:{lessOrEqual:{value:<p1>}}}]}){items{due,classifName,inn,deleted}}}",
+            ["OrganizNameOrAcr"] = "{r:organizClsPg(first:1000,filter:{and:[{or:[{classifName:{contains:{value:<p0>}}},{acronym:{contains:{value:<p0>}}}]},{deleted:{lessOrEqual:{value:<p1>}}}]}){items{due,classifName,inn,deleted}}}",
+            ["Organizполное_название"] = "{r:organizClsPg(first:1000,filter:{and:[{fullname:{equal:{value:<p0>}}},{deleted:{lessOrEqual:{value:<p1>}}}]}){items{due,classifName,inn,deleted}}}",
             ["OrganizTree"] = "{r:organizClsPg(first:5000,filter:{deleted:{equal:{value:0}}}){items{isnNode,due,classifName,inn,isNode}}}",
             ["Nomencl"] = "{r:nomenclClsPg(first:1000){items{isnLclassif,classifName}}}",
             ["VocabularyCategory"] = "{r:addrCategoryClsPg(first:1000){items{isnLclassif,classifName}}}",

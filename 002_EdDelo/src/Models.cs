@@ -78,7 +78,6 @@ namespace EdDelo
     public class Organiz_CL
     {
         public int Isn { get; set; }
-        public string DCode { get; set; }
         public string Name { get; set; }
         public string UNP { get; set; }
         public string Address { get; set; }
@@ -149,7 +148,6 @@ namespace EdDelo
         public string FirstName { get; set; }
         public string MiddleName { get; set; }
         public string Position { get; set; }
-        public string Due { get; set; }
     }
 
     /// <summary>
@@ -157,9 +155,8 @@ namespace EdDelo
     /// </summary>
     public class RcAddr
     {
-        public int Isn { get; set; }
+        public int IsnRefSend { get; set; }
         public int IsnRefDoc { get; set; }
-        public int IsnRefSend => Isn;
         public int? IsnContact { get; set; }
         public string SendPerson { get; set; }
         public int? IsnDelivery { get; set; }
@@ -169,7 +166,6 @@ namespace EdDelo
 
     public class NamedItem
     {
-        public int Isn { get; set; }
         public string Name { get; set; }
         public string Surname { get; set; }
     }
@@ -182,7 +178,6 @@ namespace EdDelo
 
     public class EdReply
     {
-        public int Isn { get; set; }
         public DateTime? FactDate { get; set; }
         public NamedItem StationK { get; set; }
         public NamedItem Executor { get; set; }
@@ -208,12 +203,12 @@ namespace EdDelo
         public string DCode { get; set; }
         public string Name { get; set; }
         public string Inn { get; set; }
+        public bool Deleted { get; set; }
     }
 
     public class NomenclModel
     {
         public int? ISN_LCLASSIF { get; set; }
-        public string Name { get; set; }
     }
 
     public class EdDocGroupModel
@@ -252,14 +247,12 @@ namespace EdDelo
         public string Fio { get; set; }
         public string Note { get; set; }
         public CitizenAddress[] Addresses { get; set; } = new CitizenAddress[0];
-        public string[] GetFioArr() => (Fio ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        public List<string> GetFioArr() => (Fio ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
     }
 
     public class DeloUser
     {
-        public int Isn { get; set; }
         public string Login { get; set; }
-        public string Name { get; set; }
     }
 
     /// <summary>
@@ -282,7 +275,7 @@ namespace EdDelo
         public string DCode { get; set; }
         public string Name { get; set; }
         public string UNP { get; set; }
-        public string BackLink { get; set; }
+        public ClassifItem BackLink { get; set; }
         public bool IsNode { get; set; }
         public override string ToString() => Name;
     }

@@ -20,7 +20,7 @@ namespace EdDelo
         static ClassifItem Item(JObject r) => new ClassifItem
         {
             Isn = r.Value<int?>("isnNode") ?? r.Value<int?>("isnLclassif") ?? 0, DCode = r.Value<string>("due"), Name = r.Value<string>("classifName"),
-            UNP = r.Value<string>("inn"), BackLink = r.Value<string>("backLink"), IsNode = r.Value<int?>("isNode") == 1
+            UNP = r.Value<string>("inn"), BackLink = r.Value<string>("backLink") is string b ? new ClassifItem { Name = b } : null, IsNode = r.Value<int?>("isNode") == 1
         };
 
         public async Task<dynamic[]> GetClassifItemsAsync(VocabularyKind kind) => (await _p.RowsAsync("Vocabulary" + kind)).Select(Item).ToArray<dynamic>();

@@ -655,7 +655,7 @@ namespace IPO_SO
                         string soLogData = $"cover doc args: {rcIsn}, {orgDue}, {letId}, {letDate}, {cisn}, {letPers}, {letText}, {null}";
                         Trace__Logger.Instance.Write(soLogData, nameof(AddTrLettersAsCoverDocsAsync));
 
-                        // The Ed46 API gets -1 for the citizen, the GraphQL API gets the citizen
+                        // Direct mode gets -1 for the citizen, the GraphQL API gets the citizen
                         // isn.
                         if (Hatiko.ApiKind == DeloApiKind.Direct)
                             await Hatiko.CurrentProvider.StoredProcedures.AddCoverDocAsync(rcIsn, orgDue, letId, letDate, -1, letPers, letText, null);

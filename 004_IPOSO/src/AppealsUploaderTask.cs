@@ -26,7 +26,7 @@ namespace IPO_SO
 
 
             Trace__Logger.Instance.Write("get sender name line 291");
-            // Cits takes the classic interface with a synchronous GetRc; any other API kind builds
+            // Direct mode takes the classic interface with a synchronous GetRc; any other API kind builds
             // a query string and awaits the provider.
             if (Hatiko.ApiKind == DeloApiKind.Direct)
             {
@@ -83,7 +83,7 @@ namespace IPO_SO
                             {
                                 string result = System.Convert.ToString(data1.data.result.refCorresps[0].organizCl.classifName);
                                 // An empty name from the query path leaves the result null rather
-                                // than an empty string, unlike the Cits path, which keeps whatever
+                                // than an empty string, unlike the Direct path, which keeps whatever
                                 // Convert.ToString returns.
                                 if (!string.IsNullOrEmpty(result))
                                 {

@@ -34,7 +34,7 @@ namespace IPO_SO
       }
       catch (Exception ex)
       {
-        // The group name is fetched only for the error text, by SQL on the current API and by a
+        // The group name is fetched only for the error text, by SQL in Direct mode and by a
         // graph query otherwise; if this lookup throws too, its exception replaces the original
         // one.
         var dgName = Hatiko.ApiKind == DeloApiKind.Direct ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select DOCGROUP_CL.CLASSIF_NAME from DOC_RC join DOCGROUP_CL on DOCGROUP_CL.DUE = DOC_RC.DUE_DOCGROUP where DOC_RC.ISN_DOC = {isn}") :

@@ -264,7 +264,7 @@ namespace IPO_SO
 
             try
             {
-                // The executable-based API logs in with the office ini flag and the database
+                // Direct mode logs in with the office ini flag and the database
                 // owner. The other API takes only server, user and password.
                 if (Hatiko.ApiKind == DeloApiKind.Direct)
                     await Hatiko.CurrentProvider.LoginAsync(uof, srv, own, usr, pwd);

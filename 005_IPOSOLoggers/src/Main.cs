@@ -84,7 +84,7 @@ namespace IPO_SO_Loggers
             else
                rule.DisableLoggingForLevel(NLog.LogLevel.Trace);
 
-            NLog.LogManager.ReconfigExistingLoggers();   // Reload() лишь перечитывал бы файл, не применяя правило
+            NLog.LogManager.ReconfigExistingLoggers();
          }
       }
    }

@@ -10,7 +10,7 @@ namespace EdWpfPack {
     readonly Predicate<object> _canExecute;
 
     public EdRelayCommand(Action<object> execute, Predicate<object> canExecute = null) {
-      _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+      _execute = execute;
       _canExecute = canExecute;
     }
 

@@ -21,8 +21,6 @@ namespace EdModels {
       Revision = parts.Length > 3 ? int.Parse(parts[3]) : 0;
     }
 
-    public AppVersionInfo(Version version) : this(version.ToString()) { }
-
     public int CompareTo(AppVersionInfo other) {
       if (other == null) return 1;
       int c = Major.CompareTo(other.Major);
@@ -40,7 +38,7 @@ namespace EdModels {
     /// Версия сборки.
     /// </summary>
     public static AppVersionInfo GetVersion(this Assembly assembly) {
-      return new AppVersionInfo(assembly.GetName().Version);
+      return new AppVersionInfo(assembly.GetName().Version.ToString());
     }
   }
 }

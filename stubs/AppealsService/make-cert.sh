@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
 # Makes (once) the self-signed certificate of the appeals service stand-in in .cert/ (CN and
-# subjectAltName IP 127.0.0.1) and has Mono trust it: Mono's HttpClient ignores the validation callback.
-# cert-sync --user makes the user store hold exactly this list; when a certificate of the same subject
-# is already there, its first run removes that one and only the second adds the new one.
+# subjectAltName IP 127.0.0.1) and has Mono trust it (on every run): Mono's HttpClient ignores the
+# validation callback. cert-sync --user makes the user stores hold exactly this list. When they trust
+# another certificate of the same subject (another checkout's), the first run leaves the btls store
+# (~/.config/.mono/new-certs) with neither, and only the second adds this one.
 set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p .cert

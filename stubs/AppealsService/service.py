@@ -108,7 +108,7 @@ def find(org, num):
 
 def in_files(*lists):  # UploadFile / SO_Out_File / OutReportFile -> SO_In_File
     return [{"FileName": get(f, "FileName"), "FileExtension": get(f, "FileExtension"),
-             "Content": get(f, "FileContent") or get(f, "Content"), "FileSignature": get(f, "FileSignature")}
+             "Content": get(f, "FileContent"), "FileSignature": get(f, "FileSignature")}
             for l in lists for f in (l if isinstance(l, list) else [l] if l else [])]
 
 
@@ -183,6 +183,12 @@ def create(org, details, appeal_details, files):
               AppealOrgDate=now(), AppealRegistrationDateTime=now(), TransmittalLetter=[], Resolution=[])
     APPEALS.append(dict(details, AppealDetails=ad, Files=files, _orgs=[org["unp"]], _unloaded=[org["unp"]]))
     return {"code": 200, "message": "Обращение создано", "regnum": num}
+
+
+def upload(org, b):
+    u = b.get("UploadAppealData") or {}
+    return create(org, {"IndividualDetails": u.get("IndividualDetails"), "LegalEntityDetails": u.get("LegalEntityDetails"),
+                        "CollectiveDetails": u.get("CollectiveAppealUsers")}, u.get("AppealDetails"), in_files(u.get("File"), u.get("Files")))
 
 
 def create_org(org, b):
@@ -313,8 +319,7 @@ def missions(org, b):
 
 ROUTES = {
     "appeal/createorg": create_org,
-    "appeal/uploadappeal": lambda o, b: create(o, {"IndividualDetails": b.get("IndividualDetails"), "LegalEntityDetails": b.get("LegalEntityDetails"),
-                                                   "CollectiveDetails": b.get("CollectiveAppealUsers")}, b.get("AppealDetails"), in_files(b.get("File"), b.get("Files"))),
+    "appeal/uploadappeal": upload,
     "v2/appeal/withdraw": lambda o, b: operation(o, b, 10, lambda a, ad: ad.update(
         AppealWithdrawalDate=now(), WithdrawFiles=in_files(b.get("withdrawFile"), b.get("withdrawFiles"), b.get("ReportFiles")))),
     "v2/appeal/withoutconsideration": lambda o, b: operation(o, b, 11, lambda a, ad: ad.update(

@@ -17,7 +17,7 @@ namespace EdCryptoW.CryptAPI.Avest
 
     public class AvCmResultModel
     {
-        public AvCmResultModel(AvCmResult code, string text) { Code = code; Text = text; }
+        internal AvCmResultModel(AvCmResult code, string text) { Code = code; Text = text; }
         public AvCmResult Code { get; }
         public string Text { get; }
         public bool IsHaveErrors => Code != AvCmResult.Success;

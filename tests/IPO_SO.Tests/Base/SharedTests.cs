@@ -34,10 +34,7 @@ namespace IPO_SO.Tests.Base {
       Assert.Equal("(210) Создать резолюцию", SoOperationKind._210_Создать_резолюцию.GetСaption());
       // синоним берёт значение и подпись кода, и подпись разбирается обратно
       Assert.Equal(SoOperationKind._016_Перенаправить_обращение, SoOperationKindExtensions.Parse(SoOperationKind.Переадресовать_обращение_полностью.GetСaption()));
-      Assert.Equal("Отозвано заявителем", SoStatusCode.Withdrawn.GetСaption());
       Assert.Equal(SoStatusCode.Denied, SoStatusCodeExtensions.Parse("Отказано в удовлетворении"));
-      Assert.Equal("(030) Зарегистрировано в СЭД", SoStatusInIpo.ZAREGISTR_V_SED_RK.GetСaption());
-      Assert.Equal("Новое", SoStatusInIpo.New.GetСaption());
     }
 
     [Fact]

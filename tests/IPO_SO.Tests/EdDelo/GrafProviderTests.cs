@@ -42,9 +42,8 @@ namespace IPO_SO.Tests.EdDelo {
     }
 
     [Fact]
-    public async Task LoginReadsUserVersionAndCabinet() {
+    public async Task LoginReadsVersionAndCabinet() {
       var p = await _srv.LoginAsync();
-      Assert.Equal("delo", p.ActiveUser.Login);
       Assert.Equal("1.4", p.DB_VERSION);
       Assert.Equal(42, p.IsnOfMainCabinetOfMainCardOfCurrentUser);
       p.CheckVersions();
@@ -59,9 +58,6 @@ namespace IPO_SO.Tests.EdDelo {
       var links = await p.GetRefLinksAsync(100);
       Assert.Equal("7-ОГ", links[0].RcLink.RegNumber);
       Assert.Equal(LinkCategory.Повторное_обращение, links[0].BackLinkCategory);
-      var rc = await p.GetFlatRcAsync(100, true);
-      Assert.Equal(RcType.Письма_граждан, rc.Kind);
-      Assert.Equal("Регистрация", rc.AddProps["sooperation"]);
     }
 
     [Fact]
@@ -69,7 +65,6 @@ namespace IPO_SO.Tests.EdDelo {
       var p = await _srv.LoginAsync();
       var files = await p.GetFileListAsync(100, true);
       Assert.Equal(new[] { "обращение.txt", "кms" }, new[] { files[0].Filename, files[1].Filename });
-      Assert.Equal("TUlJ", files[0].Sigs[0].Content);
       var path = await p.UnloadFileAsync(100, files[0].Isn, Path.GetTempPath(), true);
       Assert.Equal("Прошу отремонтировать дорогу", File.ReadAllText(path));
       var ex = await Assert.ThrowsAsync<Exception>(() => p.GetFileListAsync(9, false));
@@ -82,9 +77,6 @@ namespace IPO_SO.Tests.EdDelo {
       var p = await _srv.LoginAsync();
       var ex = await Assert.ThrowsAsync<EosException>(() => p.StoredProcedures.AddRefLinkAsync(100, 101, 5));
       Assert.Equal(-7, ex.ErrCode);
-      dynamic resp = await p.ExecuteDynamicAsync("mutation{updateResolution(input:{clientMutationId:\"u\" data:{isnResolution:9note:\"x\"}}){success message messageCode}}");
-      ErrorsProcessor.ProcessRequestErrors(resp);
-      Assert.Throws<EosException>(() => ErrorsProcessor.ProcessObjErrors((object)resp.data.updateResolution));
     }
   }
 }

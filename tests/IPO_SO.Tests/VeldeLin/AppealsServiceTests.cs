@@ -25,8 +25,8 @@ namespace IPO_SO.Tests.VeldeLin {
       var root = AppDomain.CurrentDomain.BaseDirectory;
       while (!File.Exists(Path.Combine(root, "IPO_SO.sln"))) root = Path.GetDirectoryName(root);
       var dir = Path.Combine(root, "stubs", "AppealsService");
-      if (!File.Exists(Path.Combine(dir, ".cert", "cert.pem")))
-        Process.Start("bash", Path.Combine(dir, "make-cert.sh")).WaitForExit();
+      // Every time: the user store may trust another checkout's certificate; the script makes ours only once.
+      Process.Start("bash", $"\"{Path.Combine(dir, "make-cert.sh")}\"").WaitForExit();
       var free = new TcpListener(IPAddress.Loopback, 0);
       free.Start();
       var port = ((IPEndPoint)free.LocalEndpoint).Port;
@@ -40,7 +40,7 @@ namespace IPO_SO.Tests.VeldeLin {
       SoCore.ClientID = new Guid(ClientId).ToString();
       Ss = new MyOrgStoredSettings(1, new Guid(ClientId), $"127.0.0.1:{port}", Key, null, null, "Организация 1", "100000001",
         null, null, null, false, 60, false, false, "Организация 1", false, false);
-      FrameworkLikeRequest.Register(Ss.SO_URL + "/Appeal/UnloadJSON");
+      WebRequest.RegisterPrefix(Ss.SO_URL + "/Appeal/UnloadJSON", new FrameworkLikeRequest());
     }
 
     public void Dispose() {
@@ -51,22 +51,27 @@ namespace IPO_SO.Tests.VeldeLin {
   }
 
   /// <summary>
-  /// Mono's HttpWebRequest lacks the .NET Framework internals (CurrentMethod.ContentBodyNotAllowed) that
-  /// AppealsDownloader sets by reflection; this request has them and passes the rest to a real HttpWebRequest.
+  /// Mono-only workaround, registered for the stand-in's UnloadJSON URL: Mono's HttpWebRequest lacks the
+  /// .NET Framework internals (CurrentMethod.ContentBodyNotAllowed) that AppealsDownloader sets by reflection.
+  /// This request has just those two and passes what AppealsDownloader calls to a real HttpWebRequest.
   /// </summary>
   sealed class FrameworkLikeRequest : WebRequest, IWebRequestCreate {
     readonly WebRequest _http;
     bool ContentBodyNotAllowed;
     object CurrentMethod => this;
-    FrameworkLikeRequest(Uri uri = null) { _http = uri == null ? null : WebRequest.CreateHttp(uri); }
-    public static void Register(string prefix) => RegisterPrefix(prefix, new FrameworkLikeRequest());
+    internal FrameworkLikeRequest(Uri uri = null) { if (uri != null) _http = CreateHttp(uri); }
     public WebRequest Create(Uri uri) => new FrameworkLikeRequest(uri);
-    public override string ContentType { get => _http.ContentType; set => _http.ContentType = value; }
-    public override string Method { get => _http.Method; set => _http.Method = value; }
+    public override string ContentType { set => _http.ContentType = value; }
+    public override string Method { set => _http.Method = value; }
     public override Stream GetRequestStream() => _http.GetRequestStream();
     public override Task<WebResponse> GetResponseAsync() => _http.GetResponseAsync();
   }
 
+  // AppFolders is static and Base/SharedTests sets it too: these tests run alone.
+  [CollectionDefinition(nameof(AppealsServiceTests), DisableParallelization = true)]
+  public class AppealsServiceCollection { }
+
+  [Collection(nameof(AppealsServiceTests))]
   public class AppealsServiceTests : IClassFixture<AppealsServiceFixture> {
     readonly MyOrgStoredSettings _ss;
     public AppealsServiceTests(AppealsServiceFixture f) { _ss = f.Ss; }
