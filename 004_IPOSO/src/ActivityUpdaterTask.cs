@@ -99,8 +99,8 @@ namespace IPO_SO
 
                 try
                 {
-                    // Cancelling the token wakes the delay at once. If the app is not shutting
-                    // down, the loop goes on to the next pass.
+                    // Cancelling the token wakes the delay at once. The loop ends on shutdown or
+                    // after an error stopped the task.
                     await Task.Delay(10000, CancellationTokenSource.Token);
                 }
                 catch (TaskCanceledException)
@@ -117,6 +117,7 @@ namespace IPO_SO
                         IsWorking = false;
                         break;
                     }
+                    if (!IsWorking) break;
                 }
             }
         }

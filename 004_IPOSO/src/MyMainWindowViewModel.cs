@@ -314,6 +314,20 @@ namespace IPO_SO
             Trace__Logger.Instance.Write("Инициализация главного окна...OK", nameof(InitAsync));
         }
 
+        /// <summary>
+        /// Повторная проверка настроек после их сохранения пользователем
+        /// </summary>
+        public async Task RecheckSettingsAsync()
+        {
+            await SettingsChecker.CheckSettings();
+            if (SettingsChecker.NeedShutdown)
+            {
+                MyMainWindow.Instance.Close();
+                return;
+            }
+            UpdateModesByUserRights();
+        }
+
         private async void OnModeRefreshRequired(object sender, MainMenuItemKind e)
         {
             // Indexer throws KeyNotFoundException for a kind with no control; async void means

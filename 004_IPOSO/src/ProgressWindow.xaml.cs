@@ -9,8 +9,7 @@ namespace IPO_SO {
     public partial class ProgressWindow : Window {
         readonly bool _waitThreads;
         /// <summary>
-        /// If waitThreads is false, the window only shows its text and closes as soon as it has
-        /// loaded.
+        /// If waitThreads is false, the window only shows its text until the caller closes it.
         /// </summary>
         public ProgressWindow(string text, bool waitThreads) {
             InitializeComponent();
@@ -35,8 +34,8 @@ namespace IPO_SO {
                   BaseSingleTask<AppealsUploaderTask>.Instance.IsWorking ||
                   BaseSingleTask<DictionariesUpdaterTask>.Instance.IsWorking
                 ) await Task.Delay(500);
+                Close();
             }
-            Close();
         }
     }
 }

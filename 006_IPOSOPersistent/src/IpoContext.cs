@@ -1,4 +1,5 @@
 using EdExtensions;
+using IPO_SO_Loggers;
 using IPO_SO_Shared;
 using System;
 using System.Data.Entity;
@@ -18,7 +19,10 @@ namespace IPO_SO_Persistent
 
         public IpoContext(string connectionString)
             : base(connectionString)
-        { }
+        {
+            // -logsql: запросы EF пишутся в журнал трассировки
+            if (AppVariables.LogSqlEnabled) Database.Log = s => Trace__Logger.Instance.WriteDevLine(s, "SQL");
+        }
 
         public DbSet<DB_InAppeal> Table_In_Appeals { get; set; }
         public DbSet<DB_AppealStatus> Table_AppealsStatuses { get; set; }
