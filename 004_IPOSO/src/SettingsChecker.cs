@@ -68,9 +68,11 @@ namespace IPO_SO
             CheckConnInfoToDatabases();
             await CheckIpoConnectionAsync();
 
-            // The active connection string is set only after the database has answered, and the
-            // version check needs that connection.
+            // The active connection string is set only after the database has answered; the schema
+            // update, the user's organisation and the version check need that connection.
             AppVariables.ActiveIpoConnectionString = AppSettingsHelper.Main.Connections.GetIpoConnectionString(DatabaseLogic.SrvLogin);
+            using (var du = new DbUpdater(AppVariables.ActiveIpoConnectionString)) du.UpdateIfRequired();
+            using (var db = DCC.Get()) FindAndGetClientId(db, DatabaseLogic.CurrentUserId);
             DatabaseLogic.CheckDbVersionToAppVersion();
 
             List<string> exs = new List<string>();
