@@ -66,11 +66,10 @@ namespace IPO_SO
 
             bool go = false;
 
-            // Soato, Okpo and Okvd open only after the user agrees to a slow-opening warning;
-            // every other kind opens at once.
-            if ((dictionaryVM.Kind == DictionaryKind.Soato)
-                || (dictionaryVM.Kind == DictionaryKind.Okpo)
-                || (dictionaryVM.Kind == DictionaryKind.Okvd))
+            // The large classifiers (SOATO territories and streets) open only after the user
+            // agrees to a slow-opening warning; every other kind opens at once.
+            if ((dictionaryVM.Kind == DictionaryKind.ReAdministrativeTerritories)
+                || (dictionaryVM.Kind == DictionaryKind.ReAddresses))
             {
                 if (EdMessa.IsAgree($"Открытие справочника '{dictionaryVM.Caption}' может занять много времени. Продолжить?", "Запрос", System.Windows.Forms.MessageBoxIcon.Question))
                     go = true;
@@ -91,7 +90,7 @@ namespace IPO_SO
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            if (_mdl.SelectedDictionary != null && _mdl.SelectedDictionary.Kind == DictionaryKind.ReRequestsStatus)
+            if (_mdl.SelectedDictionary != null && _mdl.SelectedDictionary.Kind == DictionaryKind.ReRequestStatuses)
             {
                 var s = ReRequestsStatus_SPR.Instance.GetAll().Select(x => $"_{x.code}_{x.name?.Replace(' ', '_')?.Replace("(", "")?.Replace(")", "")}={x.code}").ToArray();
                 string ss = string.Join("\r\n", s);

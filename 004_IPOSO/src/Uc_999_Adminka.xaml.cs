@@ -139,7 +139,7 @@ namespace IPO_SO
 
                 // Only the first page of up to 100 requests created from the picked date is
                 // fetched.
-                var res = await SoCore.GetZaprosesAsync(Trace__Logger.Instance, ss, 1, 100, getRequestsCreateDateDatePicker.SelectedDate, unp, onlyApproved: onlyApproved);
+                var res = await SoCore.GetZaprosesAsync(Trace__Logger.Instance, ss, 1, 100, getRequestsCreateDateDatePicker.SelectedDate, unp, isAnswered: onlyApproved, ifo: null);
 
                 if (res.StatusCode != System.Net.HttpStatusCode.OK)
                 {
@@ -349,7 +349,7 @@ namespace IPO_SO
                     // Each time the tab opens, the date, clean kind and both lists are reset, so
                     // earlier history and pending items do not carry over.
                     vm.CleanDbDate2 = DateTime.Today.AddMonths(-1);
-                    vm.SelectedCleanKind = CleanKind.WithoutAnswers;
+                    vm.SelectedCleanKind = (int)CleanKind.WithoutAnswers;
                     vm.CleanHistoryItems.Clear();
                     vm.ItemsToClean.Clear();
                 }
