@@ -8,6 +8,7 @@ using System.Windows.Input;
 using EdExtensions;
 using EdWpfPack;
 using IPO_SO_Loggers;
+using IPO_SO_Persistent;
 using IPO_SO_Picks;
 using Newtonsoft.Json;
 
