@@ -59,11 +59,8 @@ namespace IPO_SO
                     SaveServerLogin();
 
                     var usr = _mdl.Id == 0 ? db.CreateInContext<DB_IpoUser>() : db.DB_IpoUsers.First(x => x.Id == _mdl.Id);
-                    if (_mdl.Id == 0)
-                    {
-                        usr.OwnerOrg = db.DB_Organizations.First(x => x.Id == _orgId);
-                        usr.ServerLogin = _mdl.ServerLogin;
-                    }
+                    if (_mdl.Id == 0) usr.OwnerOrg = db.DB_Organizations.First(x => x.Id == _orgId);
+                    usr.ServerLogin = _mdl.ServerLogin;
                     usr.Login = _mdl.Login;
                     usr.FIO = _mdl.FIO;
                     usr.R10_OutboxAccess = _mdl.R10_OutboxAccess;
