@@ -14,7 +14,6 @@ using ToastNotifications;
 using ToastNotifications.Messages;
 using ToastNotifications.Lifetime;
 using ToastNotifications.Position;
-using ToastNotifications.Lifetime.Clear;
 using ToastNotifications.Core;
 using EdCloud;
 using System.Windows.Threading;

@@ -1,8 +1,6 @@
 using EdCryptoW;
 using EdDelo;
-using EdDelo.Ext;
 using EdExtensions;
-using EdUpdater.Ext;
 using IPO_SO_Loggers;
 using IPO_SO_Persistent;
 using IPO_SO_Shared;

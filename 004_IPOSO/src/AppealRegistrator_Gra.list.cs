@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using VeldeLin;
-using VeldeLin.Semd_Outcomming;
 using IPO_SO_Shared;
 using EdDelo;
 using IPO_SO_Loggers;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using VeldeLin;
-using VeldeLin.Semd_Outcomming;
 using IPO_SO_Shared;
 using EdDelo;
 using IPO_SO_Loggers;

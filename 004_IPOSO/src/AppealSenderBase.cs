@@ -1,8 +1,6 @@
 using EdCryptoW.CryptAPI.Avest;
 using EdDelo;
 using EdExtensions;
-using IPO_SO.Common;
-using IPO_SO.Persistent;
 using IPO_SO_Loggers;
 using IPO_SO_Persistent;
 using IPO_SO_Picks;

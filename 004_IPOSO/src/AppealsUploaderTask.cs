@@ -4,9 +4,6 @@ using System;
 using System.IO.Compression;
 using System.Threading.Tasks;
 using IPO_SO_Shared;
-using IPO_SO_Shared.IpoUploadServiceReference;
-using IPO_SO_Shared.NewOutUploadServiceReference;
-using GipsVac.Upload;
 using IPO_SO_Loggers;
 
 namespace IPO_SO

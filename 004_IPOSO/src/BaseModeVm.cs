@@ -9,12 +9,10 @@ namespace IPO_SO
 	using System.Windows.Forms;
 	using EdExtensions;
 	using EdWpfPack;
-	using IO;
 	using IPO_SO_Persistent;
 	using IPO_SO_Picks;
 	using IPO_SO_Shared;
 	using VeldeLin;
-	using VeldeLin.LifeLog;
 	using Newtonsoft.Json.Linq;
 	using Newtonsoft.Json;
 

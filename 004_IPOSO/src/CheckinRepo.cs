@@ -30,7 +30,7 @@ namespace IPO_SO
                 dbInsItem.TimeStamp = DateTime.Now;
                 dbInsItem.UserId = AppVariables.CurrentUserId;
                 db.SaveChanges();
-                LoggerBase.Instance.Write(string.Format("Добавлен чек на {0} (uid:{1})", kind, dbInsItem.ServiceUid));
+                Trace__Logger.Instance.Write(string.Format("Добавлен чек на {0} (uid:{1})", kind, dbInsItem.ServiceUid));
                 return dbInsItem.ServiceUid;
             }
         }
@@ -77,7 +77,7 @@ namespace IPO_SO
                 // no-op.
                 var sql = "delete from checkins where serviceUid=@p0";
                 db.Database.ExecuteSqlCommand(sql, serviceUid);
-                LoggerBase.Instance.Write(string.Format("Удалён чек по uid = {0}", serviceUid));
+                Trace__Logger.Instance.Write(string.Format("Удалён чек по uid = {0}", serviceUid));
             }
         }
         

@@ -31,7 +31,7 @@ namespace IPO_SO
             // the missing date or reason.
             if (DialogResult == true && (datePicker.SelectedDate == null || string.IsNullOrEmpty(reasonTextBox.Text)))
             {
-                ShowWarning("Заполните данные", "Внимание");
+                "Заполните данные".ShowWarning("Внимание");
                 e.Cancel = true;
             }
         }

@@ -14,7 +14,7 @@ namespace IPO_SO
         /// Builds a detached view model for one appeal: the appeal row, its cover letters and its
         /// files are read in three queries inside one context, then copied into view-model objects.
         /// </summary>
-        public static async Task<InAppealVM> GetInAppealVMAsync(int id)
+        public static async Task<InAppealVM> GetByIdAsync(int id)
         {
             using (var dcc = DCC.Get())
             { 

@@ -6,7 +6,6 @@ using LinqKit;
 
 namespace IPO_SO
 {
-    using IPO_SO.src.GUI.OWN.CheckList;
     using System.Data.Entity;
 
     using IPO_SO_Persistent;
@@ -21,7 +20,7 @@ namespace IPO_SO
         /// already registered (SED_ISN set) and in status 40, 50 or 180, newest first; excludId is
         /// left out of the results.
         /// </summary>
-        internal async Task<RevokeInAppeal[]> GetInAppealsForRevokeAsync(int excludId, string sender)
+        internal static async Task<RevokeInAppeal[]> GetForRevokeAsync(int excludId, string sender)
         {
             using (var context = DCC.Get())
             {

@@ -23,7 +23,7 @@ namespace IPO_SO
 		/// Table_AppealsStatuses. Returns one view model per row, with applicants, cover letters
 		/// and files attached.
 		/// </summary>
-		public async Task<InAppealVM[]> GetFor_00_NewAppealsAsync()
+		public static async Task<InAppealVM[]> GetFor_00_NewAppealsAsync()
 		{
 			using (var db = DCC.Get())
 			{
@@ -62,7 +62,7 @@ namespace IPO_SO
 						e.e.SED_REG_NUMBER,
 						e.e.SenderCategory,
 						SenderName = e.e.SenderName,
-						e.e.UserRequest.RequestDataId,
+						RequestDataId = e.e.UserRequest.Id,
 						e.e.SED_ISN,
 						e.e.NonReg,
 						e.e.IsRepeat,

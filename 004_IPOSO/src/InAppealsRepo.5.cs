@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Data.Entity;
-using EdCore.InputControls;
 using System.Linq.Expressions;
 using IPO_SO_Shared;
 
@@ -16,7 +15,7 @@ namespace IPO_SO
         /// not registered and not marked as not to be registered. An appeal without a status record
         /// is left out by the inner join.
         /// </summary>
-        public async Task<int[]> GetIdsAsync()
+        public static async Task<int[]> GetFor_00_NewAppealsCountAsync()
         {
             // Stays empty if the query finds nothing.
             int[] result = new int[0];
@@ -39,7 +38,7 @@ namespace IPO_SO
                             e,
                             s
                         })
-                        .Where(h => h.e.APPEAL_VISIBILITY != IPO_SO_Shared.InAppealVisibilityKind.Removed &&
+                        .Where(h => h.e.APPEAL_VISIBILITY != IPO_SO_Persistent.AppealVisibilityKind.Removed &&
                                     h.e.IsRegistered == false &&
                                     h.e.NonReg == false &&
                                     (h.e.OwnerOrg.Id == AppVariables.CurrentUserOrgId))

@@ -8,15 +8,13 @@ using System.Linq;
 using IPO_SO_Loggers;
 using VeldeLin;
 using EdExtensions;
-using EdWpfPack.Binding;
-using IPO_SO_Controls;
 
 namespace IPO_SO
 {
     sealed partial class InAppealsRepo
     {
 
-        public async Task<InAppealVM[]> GetFor_01_RegisteredAppealsAsync()
+        public static async Task<InAppealVM[]> GetFor_01_RegisteredAppealsAsync()
         {
             ((IPO_SO_Loggers.LoggerBase<IPO_SO_Loggers.Trace__Logger>)IPO_SO_Loggers.LoggerBase<IPO_SO_Loggers.Trace__Logger>.Instance).Write(">>>GetFor_01_RegisteredAppealsAsync", "GetFor_01_RegisteredAppealsAsync");
             InAppealVM[] DataOut = null;

@@ -7,9 +7,9 @@ using VeldeLin;
 
 namespace IPO_SO
 {
-    internal sealed class InAppealsRepo
+    internal sealed partial class InAppealsRepo
     { 
-        public async Task<InAppealVM[]> Select()
+        public static async Task<InAppealVM[]> GetFor_06_NonRegAppealsAsync()
         {
             // Cut-off is midnight today minus InsDaysPeriod days, so with a period of 7 only
             // appeals created on or after midnight seven days back are loaded.
@@ -106,7 +106,7 @@ namespace IPO_SO
 						User = new BaseUserModel(item.CREATE_WHO, users.FirstOrDefault(y => y.Id == item.CREATE_WHO))
 					};
 
-					AppealsStatusesRepo.GetStatuses(item.IdentificationNumber, out AppealStatuses? status, out IPO_StatusesKind statusIpo);
+					AppealsStatusesRepo.GetStatuses(item.IdentificationNumber, out SoStatusCode status, out SoStatusInIpo statusIpo);
 					obj.StatusSo = status;
 					obj.StatusIpo = statusIpo;
 

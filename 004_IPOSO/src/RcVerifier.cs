@@ -8,7 +8,6 @@ using EdExtensions;
 using IPO_SO_Persistent;
 using EdCryptoW;
 using EdCryptoW.CryptAPI.Avest;
-using EdCryptoW.CryptAPI.CAPI;
 using EdDelo;
 using VeldeLin;
 using IPO_SO_Shared;

@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using EdDelo;
-using EdExtensions.Ex_WPF;
 using EdExtensions;
 
 namespace IPO_SO

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using EdExtensions;
-using Ipo_So_Persistent;
 
 namespace IPO_SO
 {

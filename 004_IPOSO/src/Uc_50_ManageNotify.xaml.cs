@@ -1,5 +1,4 @@
 using VeldeLin;
-using VeldeLin.PublicationEntities;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using EdExtensions;
-using EdExtensions.TopListTable;
 using EdWpfPack;
 using IPO_SO_Persistent;
 using IPO_SO_Shared;

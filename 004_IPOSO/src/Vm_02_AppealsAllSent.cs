@@ -1,6 +1,5 @@
 using EdCryptoW.CryptAPI.Avest;
 using EdDelo;
-using IPO_SO.VmContracts.CenterOperator;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
@@ -11,7 +10,6 @@ using System.Windows;
 using System.Windows.Input;
 using static EdExtensions.Exts_General;
 using EdCryptoW;
-using EdUpdater;
 using EdExtensions;
 using System.Data.Entity;
 using IPO_SO_Persistent;

@@ -1,6 +1,3 @@
-using IPO_SO.MyDbClasses;
-using IPO_SO.VmContracts.CenterOperator;
-using IPO_SO.MyCloseClass;
 using EdWpfPack;
 using System.Windows;
 

@@ -18,7 +18,6 @@ using IPO_SO_Persistent;
 using IPO_SO_Shared;
 using VeldeLin;
 using IPO_SO.Logic;
-using IPO_SO.Menu;
 using IPO_SO.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using IPO_SO.Controls;
 using IPO_SO_Loggers;
 
 namespace IPO_SO

@@ -32,6 +32,13 @@ namespace EdExtensions {
     }
 
     /// <summary>
+    /// Заменяет символы, недопустимые в имени файла.
+    /// </summary>
+    public static string ReplaceInvalidFileNameChars(this string source, string replacement) {
+      return source == null ? null : string.Join(replacement, source.Split(System.IO.Path.GetInvalidFileNameChars()));
+    }
+
+    /// <summary>
     /// Первые count символов строки.
     /// </summary>
     public static string TakeFirst(this string source, int count) {

@@ -22,7 +22,7 @@ namespace IPO_SO.Logic
                 string curDir = Directory.GetCurrentDirectory();
                 string templatePath = System.IO.Path.Combine(curDir, @"Reports\Region.xlsx");
                 SpreadsheetDocument templateDocument = SpreadsheetDocument.Open(templatePath, false);
-                Document = templateDocument.Clone(path, true);
+                Document = (SpreadsheetDocument)templateDocument.Clone(path, true);
                 templateDocument.Dispose();
                 Workbook = Document.WorkbookPart.Workbook;
                 Sheet sheet = Document.WorkbookPart.Workbook.Sheets.GetFirstChild<Sheet>();

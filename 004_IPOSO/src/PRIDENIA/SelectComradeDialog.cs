@@ -1,8 +1,5 @@
 using EdDelo;
 using EdExtensions;
-using PRIDENIA_Picks;
-using PRIDENIA_Shared;
-using PRIDENIA_SoProvider;
 using System;
 using System.Data;
 using System.Linq;
