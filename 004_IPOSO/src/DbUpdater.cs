@@ -87,7 +87,7 @@ namespace IPO_SO
         void CreateColumnIfNoExists<T>(string columnName, string dataType, bool isNull, string defaultValue = "")
         {
             if (IsColumnExists<T>(columnName)) return;
-            LoggerBase.Instance.Write(">>> Добавление '" + columnName + "'...", "CreateColumnIfNoExists");
+            Trace__Logger.Instance.Write(">>> Добавление '" + columnName + "'...", "CreateColumnIfNoExists");
 
             var tableName = GetTableName(typeof(T));
             var nullOrNot = isNull ? "NULL" : "NOT NULL";
@@ -99,7 +99,7 @@ namespace IPO_SO
             var sql = "ALTER TABLE " + tableName + " ADD " + columnName + " " + dataType + " " + nullOrNot + " " + dDefaultValue;
             _db.Database.ExecuteSqlCommand(sql);
 
-            LoggerBase.Instance.Write(">>> Добавление '" + columnName + "' OK", "CreateColumnIfNoExists");
+            Trace__Logger.Instance.Write(">>> Добавление '" + columnName + "' OK", "CreateColumnIfNoExists");
         }
 
 

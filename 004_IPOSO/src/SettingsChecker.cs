@@ -30,7 +30,7 @@ namespace IPO_SO
         /// </summary>
         public static async Task<bool> CheckSettings()
         {
-            var pw = new ProgressWindow("Проверка настроек");
+            var pw = new ProgressWindow("Проверка настроек", false);
             pw.Show();
 
             try

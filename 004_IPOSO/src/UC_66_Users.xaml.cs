@@ -28,7 +28,7 @@ namespace IPO_SO
             else
             {
                 _mdl.Clear_Mode();
-                IPO_SO_Persistent.Memori.ForceClean();
+                Memori.ForceClean();
             }
         }
 

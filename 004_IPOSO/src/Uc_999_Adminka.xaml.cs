@@ -349,7 +349,7 @@ namespace IPO_SO
                     // Each time the tab opens, the date, clean kind and both lists are reset, so
                     // earlier history and pending items do not carry over.
                     vm.CleanDbDate2 = DateTime.Today.AddMonths(-1);
-                    vm.SelectedCleanKind = CleanKind.WithoutAnswers;
+                    vm.SelectedCleanKind = (int)CleanKind.WithoutAnswers;
                     vm.CleanHistoryItems.Clear();
                     vm.ItemsToClean.Clear();
                 }
