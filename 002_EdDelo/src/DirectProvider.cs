@@ -55,6 +55,11 @@ namespace EdDelo
 
         public Task<int> ExecuteNonQueryAsync(string sql) => Use(sql, c => c.ExecuteNonQueryAsync());
 
+        /// <summary>
+        /// Запрос с параметрами @p0, @p1, ...
+        /// </summary>
+        public Task<DataTable> QueryAsync(string sql, params object[] args) => Use(sql, Table, args);
+
         protected internal override async Task<JObject[]> RowsAsync(string name, params object[] args)
             => JArray.FromObject(await Use(Queries[name], Table, args)).Cast<JObject>().ToArray();
 

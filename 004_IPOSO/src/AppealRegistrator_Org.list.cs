@@ -243,10 +243,9 @@ namespace IPO_SO
 				// сохранение в БД
 				var insertedOrgData = await Hatiko.CurrentProvider.StoredProcedures.SaveOrganizWebAsync
 					(
-						"I", 0, null, vertexCode, orgFullName, postIndex, city, fullAddr,
-						orgFullName, null, unp, null,
-						email,
-						0, null, note
+						"I", 0, null, vertexCode, orgFullName, orgFullName, city, postIndex, fullAddr,
+						note, unp, null,
+						email
 					);
 
 

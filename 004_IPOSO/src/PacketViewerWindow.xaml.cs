@@ -51,6 +51,17 @@ namespace IPO_SO
             _outAppeal = apl;
         }
 
+        /// <summary>
+        /// Opens the packet of an incoming appeal, or brings its already open window forward.
+        /// </summary>
+        internal static void ShowFor(InAppealVM apl)
+        {
+            if (Locals.ViewedPackets.TryGetValue(apl.UserRequestId, out var opened)) { opened.Activate(); return; }
+            var w = new PacketViewerWindow(apl);
+            Locals.ViewedPackets.Add(apl.UserRequestId, w);
+            w.Show();
+        }
+
         private void PacketViewerWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape) Close();

@@ -375,9 +375,11 @@ namespace IPO_SO
                 try
                 {
                     var ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
-                    // Confirming to the SO that the earlier appeal was unloaded is best-effort;
-                    // any exception is swallowed so it cannot stop the card from opening.
+                    // Confirming to the SO that the earlier appeal was unloaded and taking the
+                    // current one into account are best-effort; any exception is swallowed so it
+                    // cannot stop the card from opening.
                     await SoCore.ConfirmUnloadAppealsAsync(Trace__Logger.Instance, ss, prevObr.IdentificationNumber);
+                    await SoCore.TakeIntoAccountAsync(Trace__Logger.Instance, ss, SelectedDoc.IdentificationNumber);
                 }
                 catch
                 {

@@ -1,6 +1,7 @@
 using IPO_SO_Loggers;
 using VeldeLin;
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using EdDelo;
@@ -66,6 +67,11 @@ namespace IPO_SO
       // ProcessAccept throws.
       this.DialogResult = dr;
       }
+
+    /// <summary>
+    /// The chosen citizen becomes the applicant unless its earlier letters stop the registration.
+    /// </summary>
+    private Task<bool> ProcessAccept() => UpdateCitizenSoatoAsync();
 
     }
 

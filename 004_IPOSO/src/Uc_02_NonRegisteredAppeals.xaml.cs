@@ -74,6 +74,17 @@ namespace IPO_SO
         private System.Windows.Input.ICommand _RefreshDataCommand;
         public  System.Windows.Input.ICommand  RefreshDataCommand => _RefreshDataCommand ?? ( _RefreshDataCommand = new EdRelayCommand( async x => await RefreshDataAsync() , x => !Busy ) );
 
+        private System.Windows.Input.ICommand _ViewPacketCommand;
+        public  System.Windows.Input.ICommand  ViewPacketCommand => _ViewPacketCommand ?? ( _ViewPacketCommand = new EdRelayCommand( x => PacketViewerWindow.ShowFor( SelectedDoc ) , x => SelectedDoc != null ) );
+
+        // The filter text and the selection change what is listed and counted.
+        public override void OnPropertyChanged( [System.Runtime.CompilerServices.CallerMemberName] string callerProperty = "" )
+        {
+            base.OnPropertyChanged( callerProperty );
+            if( callerProperty == nameof(DocsFilter) ) Filtrate();
+            else if( callerProperty == nameof(SelectedDoc) ) ProcessTitles();
+        }
+
         //RefreshDataAsync - получение обращений для 2-1
         public async Task RefreshDataAsync()
 		{

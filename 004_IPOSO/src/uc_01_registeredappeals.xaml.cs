@@ -207,6 +207,9 @@ namespace IPO_SO
 
         #endregion
 
+        private ICommand _ViewPacketCommand;
+        public ICommand ViewPacketCommand => _ViewPacketCommand ?? (_ViewPacketCommand = new EdWpfPack.EdRelayCommand((x) => PacketViewerWindow.ShowFor(SelectedDoc), (x) => SelectedDoc != null));
+
         #region ShowJson
 
         private ICommand _ViewAppealJsonCommand;

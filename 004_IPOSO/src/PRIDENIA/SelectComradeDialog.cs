@@ -9,8 +9,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using VeldeLin;
 
-namespace PRIDENIA
+namespace IPO_SO
 {
      ///<summary>
      /// Диалог выбора комрада 
