@@ -50,8 +50,9 @@ namespace VeldeLin
     }
 
     /// <summary>
-    /// A legal entity always wins. Otherwise AppealType 1, 2 or 3 chooses the kind, and any other
-    /// value throws. AppealDetails must not be null when there is no legal entity.
+    /// A legal entity always wins. Otherwise AppealType 1 (personal), 2 (collective) or 3 (anonymous)
+    /// chooses the kind, as the sending side writes them, and any other value throws. AppealDetails
+    /// must not be null when there is no legal entity.
     /// </summary>
     private AppealSenderCategoryKind GetSenderCategoryKind()
     {
@@ -66,13 +67,13 @@ namespace VeldeLin
         switch (this.AppealDetails.AppealType)
         {
           case 1:
-            res = AppealSenderCategoryKind.Коллективное_обращение;
+            res = AppealSenderCategoryKind.Физическое_или_должностное_лицо;
             break;
           case 2:
-            res = AppealSenderCategoryKind.Представитель_инициативной_группы;
+            res = AppealSenderCategoryKind.Коллективное_обращение;
             break;
           case 3:
-            res = AppealSenderCategoryKind.Член_общественного_совета;
+            res = AppealSenderCategoryKind.Анонимное;
             break;
           default:
             throw new Exception("Нет данных для определения вида отправителя");
