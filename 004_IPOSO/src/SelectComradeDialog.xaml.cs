@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using EdDelo;
-using EdExtensions.Ex_WPF;
 using EdExtensions;
 
 namespace IPO_SO
