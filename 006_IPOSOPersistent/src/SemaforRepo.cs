@@ -47,9 +47,8 @@ namespace IPO_SO_Persistent
             using (var db = DCC_UNSAFE.Get())
             {
                 var cur = db.Table_Semafors.FirstOrDefault(x => x.OwnerOrg.Id ==AppVariables.CurrentUserOrgId);
-                // A row created here has no OwnerOrg set in the shown code, so the lookup above
-                // may not find it later.
-                if (cur == null) cur = db.CreateInContext<DB_Semafor>();
+                // A new row belongs to the organisation, so the lookup finds it next time.
+                if (cur == null) { cur = db.CreateInContext<DB_Semafor>(); cur.OwnerOrg = db.DB_Organizations.Find(AppVariables.CurrentUserOrgId); }
                 cur.Stopped = false;
                 db.SaveChanges();
             }
@@ -63,7 +62,7 @@ namespace IPO_SO_Persistent
             using (var db = DCC_UNSAFE.Get())
             {
                 var cur = db.Table_Semafors.FirstOrDefault(x => x.OwnerOrg.Id ==AppVariables.CurrentUserOrgId);
-                if (cur == null) cur = db.CreateInContext<DB_Semafor>();
+                if (cur == null) { cur = db.CreateInContext<DB_Semafor>(); cur.OwnerOrg = db.DB_Organizations.Find(AppVariables.CurrentUserOrgId); }
                 cur.Stopped = true;
                 db.SaveChanges();
             }
