@@ -20,7 +20,7 @@ namespace IPO_SO.Logic
             try
             {
                 string curDir = Directory.GetCurrentDirectory();
-                string templatePath = System.IO.Path.Combine(curDir, @"Reports\Region.xlsx");
+                string templatePath = System.IO.Path.Combine(curDir, "Reports", "Region.xlsx");
                 SpreadsheetDocument templateDocument = SpreadsheetDocument.Open(templatePath, false);
                 Document = (SpreadsheetDocument)templateDocument.Clone(path, true);
                 templateDocument.Dispose();
