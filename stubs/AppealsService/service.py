@@ -165,7 +165,7 @@ def redirect(org, b, status):
                 "OrgFrom": org["unp"], "OrgTo": t["unp"], "OrgFromFullName": org["fullNameRus"], "OrgToFullName": t["fullNameRus"],
                 "Signature": None, "TransmittalFiles": in_files(tl.get("TransmittalFile"), tl.get("TransmittalFiles"))})
             if b.get("IsControl"):
-                c["ControlReOrgs"] = (c.get("ControlReOrgs") or []) + [{"Id": org["id"], "FullName": org["fullNameRus"], "ShortName": org["shortName"], "ReOrgControlCompleteStatus": None}]
+                c["ControlReOrgs"] = (c.get("ControlReOrgs") or []) + [{"Id": org["id"], "FullName": org["fullNameRus"], "ShortName": org["shortName"], "ReOrgControlCompleteStatus": False}]
         if b.get("IsControl"):
             MISSIONS.append({"_org": org["unp"], "CreateDate": now(), "RegNumber": ad["IdentificationNumber"],
                              "ReOrgAppealMissionForReOrgs": [{"Unp": t["unp"], "StatusCode": "1"} for t in targets]})
