@@ -8,7 +8,7 @@ using System.Text;
 
 namespace IPO_SO
 {
-    internal sealed class AddressHelper
+    internal static class AddressHelper
     {
         /// <summary>
         /// генерирует адрес для получения корреспонденции
@@ -168,7 +168,7 @@ namespace IPO_SO
         //откусывание СОАТО от примечания(только после одиночной регистрации)
 
         [Obsolete("use regex")]
-        public static string GetSoatoFromNote(string note, string pref = "СОАТО")
+        public static string GetSoatoFromNote(this string note, string pref = "СОАТО")
         {
             // Returns null when the note is empty or has no "[pref:" tag, and an empty string when
             // the tag holds no digits.

@@ -831,9 +831,9 @@ namespace IPO_SO
         }
 
         /// <summary>
-        /// Handles the service reply. A 200 reply only prepends to the status history, also sets
-        /// the local status for operations other than unload, and returns false. Any other code
-        /// goes on to record the exchange and returns true.
+        /// Handles the service reply. A reply other than 200 only prepends to the status history,
+        /// also sets the local status for operations other than unload, records the exchange as an
+        /// error and returns false. A 200 reply goes on to record the exchange and returns true.
         /// </summary>
         protected async Task<bool> ProcessAnswer(RequestResult rq, MyOrgStoredSettings ss, OutRcViewModel rcToSend,
             List<int> customsAdrsIsns = null)
@@ -851,9 +851,8 @@ namespace IPO_SO
             //после ответа СО, вычисляем статус обращения в ИПО
             var ssii = ConvertStatus(aplStatus);
             Sender_Logger.Instance.Write($"Код ответа от СО: {rq.StatusCode}", Consts.MethodName());
-            switch (rq.StatusCode)
+            if (rq.StatusCode != HttpStatusCode.OK)
             {
-                case HttpStatusCode.OK:
                     if (rcToSend.SoOperation == SoOperationKind.UNLOAD)
                     {
                         //не ошибка считаем выгрузку, не выставляем статус обращения (для 'выгрузка' не настроено)
@@ -867,6 +866,7 @@ namespace IPO_SO
                                 $"<{rq.ResponseDate} {rq.SoText}>{arHistoryValue}");
                     }
 
+                    await SaveInfoInDb(rcToSend.Isn, rq, rcToSend.AppealIdNumber, rcToSend, ssii, customsAdrsIsns);
                     rcToSend.SentProgress = SendProgressKind.ONLY_ERRORS_IN_FOOTER;
                     return false;
             }

@@ -161,12 +161,14 @@ namespace IPO_SO
         private ICommand _ViewNoticesInPacketCommand;
         public ICommand ViewNoticesInPacketCommand
         {
-            // The allowed operations match the cases handled in ViewNoticesInPacket. For any other
-            // operation, only the heading would be shown.
+            // The allowed operations match the cases handled in ViewNoticesInPacket (the redirects and
+            // the change of the execution period). For any other operation, only the heading would be shown.
             get => _ViewNoticesInPacketCommand ?? (_ViewNoticesInPacketCommand = new EdRelayCommand((object x) => ViewNoticesInPacket(),
-                (object x) => SelectedDoc != null &&
-                    (SelectedDoc.SoOperation == SoOperationKind._16_TermTransferSent || SelectedDoc.SoOperation == SoOperationKind._17_TermTransferUnSent || SelectedDoc.SoOperation == SoOperationKind._200_WithdrawalMsgSent)));
+                (object x) => SelectedDoc != null && NoticeOperations.Contains(SelectedDoc.SoOperation)));
         }
+        static readonly SoOperationKind[] NoticeOperations = { SoOperationKind.Переадресовать_обращение_полностью, SoOperationKind.Переадресовать_часть_вопросов_по_обращению,
+            SoOperationKind.Перенаправить_повторное_обращение, SoOperationKind.Запрос_дополнительных_сведений_у_заявителя_и_продление_срока_рассмотрения_обращения,
+            SoOperationKind._200_Изменить_срок_исполнения_обращения };
         private void ViewNoticesInPacket()
         {
             using (var c = DCC.Get())
@@ -183,7 +185,9 @@ namespace IPO_SO
 
                     switch (SelectedDoc.SoOperation)
                     {
-                        case SoOperationKind._200_WithdrawalMsgSent:
+                        case SoOperationKind.Переадресовать_обращение_полностью:
+                        case SoOperationKind.Переадресовать_часть_вопросов_по_обращению:
+                        case SoOperationKind.Перенаправить_повторное_обращение:
                             // The cover letter, the applicant notice and the report are each added
                             // only when present and not empty.
                             if (data.TransmittalLetter != null)
@@ -234,8 +238,8 @@ namespace IPO_SO
 
                             break;
 
-                        case SoOperationKind._16_TermTransferSent:
-                        case SoOperationKind._17_TermTransferUnSent:
+                        case SoOperationKind.Запрос_дополнительных_сведений_у_заявителя_и_продление_срока_рассмотрения_обращения:
+                        case SoOperationKind._200_Изменить_срок_исполнения_обращения:
 
                             sb.AppendLine();
                             sb.AppendLine("Причина переноса срока исполнения:");

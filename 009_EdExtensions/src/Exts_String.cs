@@ -9,6 +9,10 @@ namespace EdExtensions {
       return string.Equals(source, value, StringComparison.OrdinalIgnoreCase);
     }
 
+    public static string EmptyToNull(this string source) {
+      return string.IsNullOrEmpty(source) ? null : source;
+    }
+
     public static bool ContainsIgnoreCase(this string source, string value) {
       if (source == null || value == null) return false;
       return source.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
