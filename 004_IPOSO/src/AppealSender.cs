@@ -57,7 +57,7 @@ namespace IPO_SO
                     {
                         var rubrics = await Hatiko.CurrentProvider.GetRubricsAsync(rc.Isn);
                         var cons = await GetAplConsTextAndSig(rc);
-                        var files = await GetMarkedFilesToSendAsync<UploadFile>(rc, new[] { "Результат рассмотрения обращения.txt" });
+                        var files = await GetMarkedFilesToSendAsync<UploadFile>(rc, new[] { Statiko.APL_CONS_FILENAME });
                         rr = await SoCore._013_CompleteAsync(Log, _ss, idn, rc.Number, cons.Item1, DataExtractorToSend.GetFormOfAnswerToCheck(rubrics),
                             await DataExtractorToSend.GetCaseNumAsync(rc.Isn), files, cons.Item2, DataExtractorToSend.GetCompleteStatusToCheck(rubrics) ?? 0,
                             null, report.Item1, report.Item2);

@@ -66,7 +66,8 @@ namespace IPO_SO
             }
         }
 
-        public static WaitWindow _ww;
+        // object, not WaitWindow: the other members stay usable where WPF is absent (the tests under Mono)
+        static object _ww;
 
         /// <summary>
         /// One window instance is reused; hiding keeps it alive for the next show.
@@ -74,12 +75,12 @@ namespace IPO_SO
         public static void ShowWaitWindow()
         {
             if (_ww == null) _ww = new WaitWindow();
-            _ww.Show();
+            ((WaitWindow)_ww).Show();
         }
         public static void HideWaitWindow()
         {
             // Hides rather than closes, because a closed WPF window cannot be shown again.
-            if (_ww != null) _ww.Visibility = System.Windows.Visibility.Hidden;
+            if (_ww != null) ((WaitWindow)_ww).Visibility = System.Windows.Visibility.Hidden;
         }
 
         public static string ReadBuildDate()

@@ -35,8 +35,8 @@ namespace IPO_SO
         public RkFileSign[] Sigs { get; set; } = new RkFileSign[0];
         public bool GotEds { get; set; }
 
-        public bool IsReportTextFile => Filename.EqualsIgnoreCase("Отчёт для организаций на контроле.txt") || Filename.EqualsIgnoreCase("Отчет для организаций на контроле.txt");
-        public bool IsAplConsTextFile => Filename.EqualsIgnoreCase("Результат рассмотрения обращения.txt");
+        public bool IsReportTextFile => Filename.EqualsIgnoreCase(Statiko.RTFV1) || Filename.EqualsIgnoreCase(Statiko.RTFV2);
+        public bool IsAplConsTextFile => Filename.EqualsIgnoreCase(Statiko.APL_CONS_FILENAME);
 
         private bool _MarkToSend;
         public bool MarkToSend
