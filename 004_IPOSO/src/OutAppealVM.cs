@@ -44,6 +44,10 @@ namespace IPO_SO
         public BaseUserModel User { get; }
         public List<IpoRcFile_BVM> Files { get; }
         public List<OutRcAddresseSentVM> Addresses { get; }
+        /// <summary>
+        /// Сопроводительные документы РК в БД программы не хранятся: окно сопроводительных писем отправленной РК пусто.
+        /// </summary>
+        public OutRcCoverDoc[] CoverDocs { get; } = new OutRcCoverDoc[0];
 
         private IpoRcFile_BVM _SelectedFile;
         public IpoRcFile_BVM SelectedFile
