@@ -29,6 +29,8 @@ namespace IPO_SO
             mainListView.SelectionMode = System.Windows.Controls.SelectionMode.Extended;
             _mdl = (Vm_01_AppealsToSent)DataContext;
             _mdl.owner = this;
+            // -showAllDocs: "Показать все" отмечено с запуска
+            devShowAllCB.IsChecked = AppVariables.ShowAllDocs;
         }
 
         public async Task RefreshDataInViewModelAsync()
