@@ -95,9 +95,14 @@ namespace IPO_SO
 
             using (var ctx = new DbContext(DatabaseLogic.GetCurrentConnectionAsAdmin()))
             {
-                if (!exists || !string.IsNullOrEmpty(_mdl.Password))
-                    Exec(ctx, (exists ? "N'ALTER LOGIN '" : "N'CREATE LOGIN '") + " + QUOTENAME(@l) + N' WITH PASSWORD = ' + QUOTENAME(@p, '''')"
-                        + (exists ? string.Empty : " + N', DEFAULT_DATABASE = ' + QUOTENAME(DB_NAME()) + N', CHECK_POLICY = OFF, CHECK_EXPIRATION = OFF'"), login, _mdl.Password);
+                if (!exists)
+                    Exec(ctx, "N'CREATE LOGIN ' + QUOTENAME(@l) + N' WITH PASSWORD = ' + QUOTENAME(@p, '''')"
+                        + " + N', DEFAULT_DATABASE = ' + QUOTENAME(DB_NAME()) + N', CHECK_POLICY = OFF, CHECK_EXPIRATION = OFF'", login, _mdl.Password);
+                else if (!string.IsNullOrEmpty(_mdl.Password))
+                {
+                    var a = new SqlConnectionStringBuilder(DatabaseLogic.GetCurrentConnectionAsAdmin());
+                    OleQueriesCustom.ChangeLoginPwd(a.DataSource, a.InitialCatalog, a.UserID, a.Password, _mdl.Password, login);
+                }
                 if (!SqlUtils.IsDBUserExists(login))
                 {
                     Exec(ctx, "N'CREATE USER ' + QUOTENAME(@l) + N' FOR LOGIN ' + QUOTENAME(@l)", login, string.Empty);
