@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using EdExtensions;
 using Newtonsoft.Json.Linq;
 
 namespace IPO_SO
@@ -20,7 +21,7 @@ namespace IPO_SO
                 string V(string name) => (string)o.Properties().FirstOrDefault(p => p.Name.Equals(name, StringComparison.OrdinalIgnoreCase))?.Value;
                 var content = V("FileContent");
                 if (string.IsNullOrEmpty(content)) continue;
-                var name = new string($"{serial++}_{V("FileName")}{V("FileExtension")}".Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
+                var name = $"{serial++}_{V("FileName")}{V("FileExtension")}".ReplaceInvalidFileNameChars("_");
                 var path = Path.Combine(folder, name);
                 File.WriteAllBytes(path, Convert.FromBase64String(content));
                 var sig = V("FileSignature");
