@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using EdDelo;
@@ -54,19 +53,19 @@ namespace IPO_SO
         public static async Task<string> GetCaseNumAsync(int rcIsn)
         {
             var rows = await RowsAsync("select r.ISN_DOC isnDoc, n.NOM_INDEX [nomenclCl.nomIndex] from DOC_RC r join NOMENKL_CL n on n.ISN_LCLASSIF = r.ISN_NOMENC "
-                    + "join AR_RC_VALUE a on a.ISN_DOC = r.ISN_DOC and a.API_NAME = 'sooperation'",
-                "{r:getDocRc(isnDoc:" + rcIsn + "){isnDoc,nomenclCl{nomIndex}}}");
+                    + "join AR_RC_VALUE a on a.ISN_DOC = r.ISN_DOC and a.API_NAME = 'sooperation' where r.ISN_DOC = @p0",
+                "{r:getDocRc(isnDoc:" + rcIsn + "){isnDoc,nomenclCl{nomIndex}}}", rcIsn);
             return Str(rows.FirstOrDefault(x => Int(x, "isnDoc") == rcIsn), "nomenclCl.nomIndex");
         }
 
         /// <summary>
-        /// Строки запроса к СЭД: в режиме Direct - SQL (имена столбцов - пути полей, как в GraphQL), иначе - GraphQL
-        /// с корнем "r" (объект или список items).
+        /// Строки запроса к СЭД: в режиме Direct - SQL с параметрами @p0, @p1, ... (имена столбцов - пути полей, как в GraphQL),
+        /// иначе - GraphQL с корнем "r" (объект или список items).
         /// </summary>
-        internal static async Task<JObject[]> RowsAsync(string sql, string graf)
+        internal static async Task<JObject[]> RowsAsync(string sql, string graf, params object[] args)
         {
             if (Hatiko.ApiKind == DeloApiKind.Direct)
-                return JArray.FromObject((DataTable)await Hatiko.CurrentProvider.ExecuteDynamicAsync(sql)).Cast<JObject>().ToArray();
+                return JArray.FromObject(await ((DirectProvider)Hatiko.CurrentProvider).QueryAsync(sql, args)).Cast<JObject>().ToArray();
             JObject resp = await Hatiko.CurrentProvider.ExecuteDynamicAsync(graf);
             ErrorsProcessor.ProcessRequestErrors(resp);
             var r = resp["data"]?["r"];
