@@ -1,7 +1,6 @@
 using IPO_SO_Loggers;
 using VeldeLin;
 using System;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using EdDelo;
@@ -51,7 +50,7 @@ namespace IPO_SO
       _vm.pbii = true;
       try
         {
-        dr = await ProcessAccept();
+        dr = await UpdateCitizenSoatoAsync();
         }
       catch (Exception ex)
         {
@@ -63,14 +62,9 @@ namespace IPO_SO
       _vm.pbii = false;
 
       // Setting DialogResult closes the dialog even after a failure; dr stays false when
-      // ProcessAccept throws.
+      // UpdateCitizenSoatoAsync throws.
       this.DialogResult = dr;
       }
-
-    /// <summary>
-    /// The chosen citizen becomes the applicant unless its earlier letters stop the registration.
-    /// </summary>
-    private Task<bool> ProcessAccept() => UpdateCitizenSoatoAsync();
 
     }
 
