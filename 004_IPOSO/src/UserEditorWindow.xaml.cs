@@ -25,7 +25,6 @@ namespace IPO_SO
             _orgId = orgId;
             using (var db = DCC.Get())
                 _mdl = new IpoUserModel(userId == null ? null : db.DB_IpoUsers.Include(nameof(DB_IpoUser.OwnerOrg)).First(x => x.Id == userId));
-            _mdl.Oldlogin = _mdl.Login;
             // Имя входа существующего пользователя не меняется.
             serverLoginTextBox.IsReadOnly = userId != null;
             DataContext = _mdl;
