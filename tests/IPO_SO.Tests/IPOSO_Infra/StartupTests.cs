@@ -1,4 +1,3 @@
-using System.IO;
 using IPO_SO;
 using Xunit;
 
@@ -13,11 +12,10 @@ namespace IPO_SO.Tests.IPOSO_Infra {
       Assert.Equal(expected, VersionComparer.TargetVersionIs(new VersionModel(app), new VersionModel(db)));
     }
 
-    // Statiko.ReadBuildDate reads the text before the first comma of this resource.
+    // Statiko.ReadBuildDate: the text before the first comma of the resource the build writes.
     [Fact]
     public void TheBuildDateShipsWithTheProgram() {
-      using (var s = typeof(VersionComparer).Assembly.GetManifestResourceStream("IPO_SO.Resources.BuildDate.txt"))
-        Assert.Matches(@"^\d\d\.\d\d\.\d{4} \d\d:\d\d,", new StreamReader(s).ReadToEnd());
+      Assert.Matches(@"^\d\d\.\d\d\.\d{4} \d\d:\d\d$", Statiko.ReadBuildDate());
     }
   }
 }
