@@ -84,9 +84,7 @@ namespace IPO_SO
         protected override Task UndoSettingsAsync()
         {
             Fire_OnSettingsRolledBack();
-            Loaded = false;
             OnShow();
-            Loaded = true;
             GotChanges = false;
             return Task.FromResult(0);
         }
