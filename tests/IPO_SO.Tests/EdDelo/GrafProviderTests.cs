@@ -17,8 +17,11 @@ namespace IPO_SO.Tests.EdDelo {
     static string Script([CallerFilePath] string here = "") =>
       Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", "stubs", "DeloServer", "delo_server.py");
 
-    public DeloServer() {
-      _p = Process.Start(new ProcessStartInfo("python3", $"\"{Script()}\" 0") { UseShellExecute = false, RedirectStandardOutput = true });
+    public DeloServer() : this(null) { }
+
+    /// <param name="data">файл данных сервера; null - его собственный data.json</param>
+    internal DeloServer(string data) {
+      _p = Process.Start(new ProcessStartInfo("python3", $"\"{Script()}\" 0" + (data == null ? "" : $" \"{data}\"")) { UseShellExecute = false, RedirectStandardOutput = true });
       Url = "http://127.0.0.1:" + _p.StandardOutput.ReadLine().Split(' ')[1];
     }
 

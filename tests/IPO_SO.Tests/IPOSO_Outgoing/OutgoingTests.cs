@@ -1,9 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using EdDelo;
+using IPO_SO.Tests.EdDelo;
 using IPO_SO.Tests.VeldeLin;
 using IPO_SO_Shared;
 using Newtonsoft.Json;
@@ -16,7 +16,7 @@ namespace IPO_SO.Tests.IPOSO_Outgoing {
   /// Сервер СЭД (stubs/DeloServer) с РК для отправки по обращению IPO2024010100002 стенда СО; провайдер программы входит в него.
   /// </summary>
   public sealed class SedWithCardsFixture : IDisposable {
-    readonly Process _delo;
+    readonly DeloServer _delo;
     readonly string _data = Path.GetTempFileName();
 
     static object Card(int isn, string op, int daysAgo) => new {
@@ -35,17 +35,13 @@ namespace IPO_SO.Tests.IPOSO_Outgoing {
         replies = new[] { new { isnReply = 7, isnResolution = 5, factDate = DateTime.Today, mainFlag = 1, orderExec = 1,
           stationK = new { classifName = "окончательный" }, executor = new { surname = "Петров" } } }
       }));
-      var root = AppDomain.CurrentDomain.BaseDirectory;
-      while (!File.Exists(Path.Combine(root, "IPO_SO.sln"))) root = Path.GetDirectoryName(root);
-      var script = Path.Combine(root, "stubs", "DeloServer", "delo_server.py");
-      _delo = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" 0 \"{_data}\"") { UseShellExecute = false, RedirectStandardOutput = true });
-      var url = "http://127.0.0.1:" + _delo.StandardOutput.ReadLine().Split(' ')[1];
+      _delo = new DeloServer(_data);
       if (Hatiko.CurrentProvider == null) Hatiko.Init(DeloApiKind.Graf);
-      Hatiko.CurrentProvider.LoginAsync(url, "delo", "delo-pass").Wait();
+      Hatiko.CurrentProvider.LoginAsync(_delo.Url, "delo", "delo-pass").Wait();
     }
 
     public void Dispose() {
-      _delo.Kill();
+      _delo.Dispose();
       File.Delete(_data);
     }
   }
