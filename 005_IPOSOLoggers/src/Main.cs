@@ -87,6 +87,12 @@ namespace IPO_SO_Loggers
             NLog.LogManager.ReconfigExistingLoggers();
          }
       }
+
+      /// <summary>Папка логов: переменная logDir, из которой NLog.config строит имя файла</summary>
+      public static void SetLogsFolder(string folder)
+      {
+         NLog.LogManager.Configuration.Variables["logDir"] = folder;
+      }
    }
 
    public sealed class CleanerLogger : LoggerBase<CleanerLogger>

@@ -35,6 +35,7 @@ namespace IPO_SO_Shared {
       PathToExport = Path.Combine(ExecutableFolder, "EXPORT");
       PathToTemp = Path.Combine(ExecutableFolder, "TEMP");
       PathToLogs = Path.Combine(ExecutableFolder, "LOGS");
+      IPO_SO_Loggers.LogManager.SetLogsFolder(PathToLogs);
       RestoreFolders();
     }
     /// <summary>

@@ -2,8 +2,12 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using IPO_SO_Loggers;
+using IPO_SO_Shared;
 using NLog.Config;
 using Xunit;
+
+// Папки (AppFolders) и настройка NLog - общие для всех тестов: тесты идут по одному
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace IPO_SO.Tests.Base {
   public class LoggersTests {
@@ -11,12 +15,11 @@ namespace IPO_SO.Tests.Base {
       Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", "004_IPOSO", "NLog.config");
 
     [Fact]
-    public void LoggersWriteThroughShippedConfigAndTraceCanBeSwitchedOff() {
-      // NLog.config, который поставляется с программой (004_IPOSO); ${basedir} - папка тестов
-      var root = AppDomain.CurrentDomain.BaseDirectory;
-      var cfg = ShippedConfig();
-      NLog.LogManager.Configuration = new XmlLoggingConfiguration(cfg);
-      var log = Path.Combine(root, "LOGS", DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+    public void LoggersWriteThroughShippedConfigToDataDirAndTraceCanBeSwitchedOff() {
+      // NLog.config, который поставляется с программой (004_IPOSO); логи - в LOGS папки -dataDir=
+      NLog.LogManager.Configuration = new XmlLoggingConfiguration(ShippedConfig());
+      AppFolders.SetExecutableFolder(Path.Combine(Path.GetTempPath(), "ipo_so_logs_" + Guid.NewGuid().ToString("N")));
+      var log = Path.Combine(AppFolders.PathToLogs, DateTime.Now.ToString("yyyy-MM-dd") + ".log");
 
       var id = Guid.NewGuid().ToString("N");
       Sender_Logger.Instance.Write(id + " 1", "Send");
