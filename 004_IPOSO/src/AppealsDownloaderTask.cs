@@ -53,7 +53,10 @@ namespace IPO_SO
                 var pauseSec = 180;
                 try
                 {
+                    // без действующей лицензии (проверки при запуске, блокировки, срок) обращения не получаются
                     if (DCC.IsReady() && !AppVariables.Offline && !DatabaseLogic.CurrentUserIsDbOwner
+                        && SettingsChecker.IsLicenceValid && SettingsChecker.IsUsersCountValid && !DatabaseLogic.glockD && !DatabaseLogic.glockL
+                        && LicManager.AL.Pelf.Expired >= DateTime.Now
                         && UsersRepo.IsMyUserHasReceiveRight() && StreamOwnersRepo.TryMarkMeAsActual())
                     {
                         SemaforRepo.SwitchTo_OK();
@@ -142,6 +145,8 @@ namespace IPO_SO
                 if (e.EntityKind != InEntityKind.Обращение)
                     e.RequestLinkedAppealDownloaded = await db.Table_In_Appeals.AnyAsync(x => x.IdentificationNumber == idn && x.EntityKind == InEntityKind.Обращение);
                 e.OwnerOrg = await db.DB_Organizations.FirstAsync(x => x.Id == ss.Id);
+                if (ss.GetAppealAsPdf && e.EntityKind == InEntityKind.Обращение)
+                    await AddAppealAsPdfAsync(ss, e);
 
                 var login = DatabaseLogic.CurrentUser?.Login;
                 var request = new DB_UserRequest
@@ -177,6 +182,22 @@ namespace IPO_SO
                 await db.SaveChangesCustomAsync(ReceiveLogger.Instance, nameof(StoreAsync));
                 return true;
             }
+        }
+
+        /// <summary>
+        /// Настройка организации "Получать обращение в формате PDF": экспорт обращения из СО
+        /// сохраняется ещё одним файлом обращения ("Обращение в PDF").
+        /// </summary>
+        static async Task AddAppealAsPdfAsync(MyOrgStoredSettings ss, DB_InAppeal e)
+        {
+            var rr = await SoCore.ExportAppealAsync(ReceiveLogger.Instance, ss, e.IdentificationNumber);
+            if (rr.StatusCode != HttpStatusCode.OK)
+            {
+                ReceiveLogger.Instance.Write("Обращение " + e.IdentificationNumber + " не получено в PDF: " + rr.SoText, nameof(AddAppealAsPdfAsync));
+                return;
+            }
+            var f = JsonConvert.DeserializeObject<SO_In_File>(rr.ResponseContent);
+            e.Files.Add(ToFile(f.FileName, f.FileExtension, f.Content, f.FileSignature, FileKind._5_Обращение_в_PDF));
         }
 
         /// <summary>

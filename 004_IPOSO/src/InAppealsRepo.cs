@@ -40,8 +40,10 @@ namespace IPO_SO
                 DB_InAppeal appFromDb = await db.Table_In_Appeals.FirstOrDefaultAsync(c => c.Id == id);
                 // The status is written through another repository before the record is saved
                 // here, so a failed save can leave the status updated while the registration
-                // fields are not.
-                AppealsStatusesRepo.SetStatutes(appFromDb.IdentificationNumber, null, SoStatusInIpo.ZAREGISTR_V_SED_RK);
+                // fields are not. A request or an answer carries the number of its appeal, whose
+                // status stays as it is.
+                if (appFromDb.EntityKind == InEntityKind.Обращение)
+                    AppealsStatusesRepo.SetStatutes(appFromDb.IdentificationNumber, null, SoStatusInIpo.ZAREGISTR_V_SED_RK);
                 appFromDb.SED_ISN = rcIsn;
                 appFromDb.SED_REG_NUMBER = rcRegNum;
                 appFromDb.SED_REG_DATE = rcRegDat;

@@ -54,11 +54,18 @@ namespace IPO_SO
         /// <summary>
         /// Opens the packet of an incoming appeal, or brings its already open window forward.
         /// </summary>
-        internal static void ShowFor(InAppealVM apl)
+        internal static void ShowFor(InAppealVM apl) => ShowFor(apl.UserRequestId, () => new PacketViewerWindow(apl));
+
+        /// <summary>
+        /// Opens the packet of an outgoing exchange, or brings its already open window forward.
+        /// </summary>
+        internal static void ShowFor(OutAppealVM apl) => ShowFor(apl.UserRequestId, () => new PacketViewerWindow(apl));
+
+        static void ShowFor(int urId, Func<PacketViewerWindow> create)
         {
-            if (Locals.ViewedPackets.TryGetValue(apl.UserRequestId, out var opened)) { opened.Activate(); return; }
-            var w = new PacketViewerWindow(apl);
-            Locals.ViewedPackets.Add(apl.UserRequestId, w);
+            if (Locals.ViewedPackets.TryGetValue(urId, out var opened)) { opened.Activate(); return; }
+            var w = create();
+            Locals.ViewedPackets.Add(urId, w);
             w.Show();
         }
 

@@ -155,6 +155,11 @@ namespace IPO_SO
         }
         #endregion
 
+        #region ViewPacketCommand
+        private ICommand _ViewPacketCommand;
+        public ICommand ViewPacketCommand => _ViewPacketCommand ?? (_ViewPacketCommand = new EdRelayCommand((object x) => PacketViewerWindow.ShowFor(SelectedDoc), (object x) => SelectedDoc != null));
+        #endregion
+
         #region ViewNoticesInPacketCommand
         private ICommand _ViewNoticesInPacketCommand;
         public ICommand ViewNoticesInPacketCommand

@@ -3,6 +3,7 @@ using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Infrastructure.Annotations;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -54,6 +55,10 @@ namespace IPO_SO.Tests.Persistent {
           Assert.True(sets.ContainsKey(table), table);
           foreach (var c in columns) Assert.Contains(c, sets[table], StringComparer.OrdinalIgnoreCase);
         }
+        // блокировка (Checkiner, OutRcLocker) отказывает второму держателю через уникальный индекс
+        var checkins = ((IObjectContextAdapter)db).ObjectContext.MetadataWorkspace.GetItems<EntityType>(DataSpace.SSpace).Single(t => t.Name == nameof(DB_Checkins));
+        var lockIndex = checkins.Properties.Where(p => p.MetadataProperties.Select(m => m.Value).OfType<IndexAnnotation>().Any(a => a.Indexes.Any(i => i.IsUnique && i.Name == "IX_Checkin")));
+        Assert.Equal(new[] { "Kind", "AppealKind", "ObjectId" }, lockIndex.Select(p => p.Name));
         var sql = db.Table_In_Appeals.Include(nameof(DB_InAppeal.Files)).Where(x => x.OwnerOrg != null && new[] { 1 }.Contains(x.OwnerOrg.Id)).ToString();
         Assert.Contains("[dbo].[APPEALS_FILES]", sql);
       }
