@@ -42,6 +42,7 @@ namespace IPO_SO
             switch (rc.SoOperation)
             {
                 case SoOperationKind.Отозвать_обращение:
+                case SoOperationKind.PriznatqUtrativIimRazyasneno:
                     rr = await SoCore._010_WithdrawAsync(Log, _ss, idn, await GetMarkedFilesToSendAsync<UploadFile>(rc), null, report.Item1, report.Item2);
                     break;
                 case SoOperationKind.Оставить_обращение_без_рассмотрения_по_существу:
@@ -58,9 +59,10 @@ namespace IPO_SO
                         var rubrics = await Hatiko.CurrentProvider.GetRubricsAsync(rc.Isn);
                         var cons = await GetAplConsTextAndSig(rc);
                         var files = await GetMarkedFilesToSendAsync<UploadFile>(rc, new[] { Statiko.APL_CONS_FILENAME });
-                        rr = await SoCore._013_CompleteAsync(Log, _ss, idn, rc.Number, cons.Item1, DataExtractorToSend.GetFormOfAnswerToCheck(rubrics),
-                            await DataExtractorToSend.GetCaseNumAsync(rc.Isn), files, cons.Item2, DataExtractorToSend.GetCompleteStatusToCheck(rubrics) ?? 0,
-                            null, report.Item1, report.Item2);
+                        var forms = DataExtractorToSend.GetFormOfAnswerToCheck(rubrics);
+                        var caseNum = await DataExtractorToSend.GetCaseNumAsync(rc.Isn);
+                        var status = DataExtractorToSend.GetCompleteStatusToCheck(rubrics) ?? 0;
+                        rr = await SoCore._013_CompleteAsync(Log, _ss, idn, rc.Number, cons.Item1, forms, caseNum, files, cons.Item2, status, null, report.Item1, report.Item2);
                         break;
                     }
                 case SoOperationKind.Переадресовать_обращение_полностью:
@@ -88,7 +90,12 @@ namespace IPO_SO
                         DataExtractorToSend.GetTopicAndSubTopic(await Hatiko.CurrentProvider.GetRubricsAsync(rc.Isn), out var tema, out var podtema);
                         rr = await SoCore.EditElectronicOrgAsync(Log, _ss, new EditElectronicOrgParams(_ss)
                         {
-                            regNumber = idn, briefSummary = rc.Annotat, registrationNumberSED = rc.Number, topicCode = tema, SubTopicCode = podtema, appealType = GetAppealType(flat)
+                            regNumber = idn,
+                            briefSummary = rc.Annotat,
+                            registrationNumberSED = rc.Number,
+                            topicCode = tema,
+                            SubTopicCode = podtema,
+                            appealType = GetAppealType(flat)
                         });
                         break;
                     }
@@ -106,15 +113,25 @@ namespace IPO_SO
                     break;
                 case SoOperationKind.Контроль_исполнения_обращения_ввод_контрольной_даты:
                 case SoOperationKind._107_Создать_обращение_со_статусом_Зарегистрировано:
+                case SoOperationKind._111_Создать_обращение_со_статусом_Оставлено_без_рассмотрения_по_существу:
+                case SoOperationKind._119_Зарегистрировать_обращение_и_принять_его_к_сведению:
                     {
                         var flat = await Hatiko.CurrentProvider.GetFlatRcSqlAsync(rc.Isn);
                         var data = await Create_AppealData_ForCreateOrgAsync(_ss, rc.Isn, flat);
                         var files = await GetMarkedFilesToSendAsync<SO_Out_File>(rc);
                         var apl = await GetApplicantAsync(rc, flat);
-                        rr = apl.col != null ? await SoCore.CreateObrByColAsync(Log, _ss, data, apl.col, files)
-                            : apl.ind != null ? await SoCore.CreateObrByFizAsync(Log, _ss, data, apl.ind, files)
-                            : await SoCore.CreateObrByOrgAsync(Log, _ss, data, apl.org, files);
+                        if (apl.col != null)
+                            rr = await SoCore.CreateObrByColAsync(Log, _ss, data, apl.col, files);
+                        else if (apl.ind != null)
+                            rr = await SoCore.CreateObrByFizAsync(Log, _ss, data, apl.ind, files);
+                        else
+                            rr = await SoCore.CreateObrByOrgAsync(Log, _ss, data, apl.org, files);
                         rc.AppealIdNumber = rr.NewRegnum ?? idn;
+                        // 111 и 119: созданное (зарегистрированное) обращение затем оставляется без рассмотрения (011) или принимается к сведению (019)
+                        if (rr.NewRegnum != null && rc.SoOperation == SoOperationKind._111_Создать_обращение_со_статусом_Оставлено_без_рассмотрения_по_существу)
+                            rr = await SoCore._011_WithoutConsiderationAsync(Log, _ss, rr.NewRegnum, rc.Annotat, new List<OutReportFile>(), null, report.Item1, report.Item2);
+                        if (rr.NewRegnum != null && rc.SoOperation == SoOperationKind._119_Зарегистрировать_обращение_и_принять_его_к_сведению)
+                            rr = await SoCore.TakeIntoAccountAsync(Log, _ss, rr.NewRegnum);
                         break;
                     }
                 case SoOperationKind.UNLOAD:
@@ -163,14 +180,20 @@ namespace IPO_SO
                 AuthorFullNameAndPosition = author?.Item2,
                 ExecutionResults = finals.Select(x =>
                 {
-                    var e = new ExecutionResultResolution_210 { FullNameAndPosition = x.Executor?.Surname, ExecutionResult = null };
+                    var e = new ExecutionResultResolution_210
+                    {
+                        FullNameAndPosition = x.Executor?.Surname,
+                        ExecutionResult = null
+                    };
                     e.SetExecutorEndDate_DAT(x.FactDate);
                     e.SetExecutorEndDueDate_DAT(rc.PlanDate);
                     return e;
                 }).ToList(),
                 SummaryResult = new SummaryResult_210
                 {
-                    SignerFullNameAndPosition = finals.FirstOrDefault()?.Executor?.Surname, Result = summaryText, SignatureResult = summary?.Sigs.FirstOrDefault()?.Content
+                    SignerFullNameAndPosition = finals.FirstOrDefault()?.Executor?.Surname,
+                    Result = summaryText,
+                    SignatureResult = summary?.Sigs.FirstOrDefault()?.Content
                 }
             };
             r.SetResolDirDat(rc.DocDat);
@@ -186,8 +209,11 @@ namespace IPO_SO
             var apl = await GetApplicantAsync(rc, flatRc);
             return new EditOrgParams(_ss)
             {
-                regNumber = rc.AppealIdNumber, appealDetails = await Create_AppealData_For_EditOrgAsync(_ss, rc.Isn, flatRc),
-                legalEntityDetails = apl.org, individualDetails = apl.ind, collectiveAppealUsers = apl.col
+                regNumber = rc.AppealIdNumber,
+                appealDetails = await Create_AppealData_For_EditOrgAsync(_ss, rc.Isn, flatRc),
+                legalEntityDetails = apl.org,
+                individualDetails = apl.ind,
+                collectiveAppealUsers = apl.col
             };
         }
 
@@ -241,7 +267,11 @@ namespace IPO_SO
                     var fio = Fio(x);
                     return new SO_Out_CollectiveAppealUser
                     {
-                        applicantLastName = fio[0], applicantFirstName = fio[1], applicantMiddleName = fio[2], ApplicantEmail = x.Email, address = AddressHelper.GenerateAddressFoSoByCitizen(x)
+                        applicantLastName = fio[0],
+                        applicantFirstName = fio[1],
+                        applicantMiddleName = fio[2],
+                        ApplicantEmail = x.Email,
+                        address = AddressHelper.GenerateAddressFoSoByCitizen(x)
                     };
                 }).ToList());
             var author = authors.FirstOrDefault() ?? throw new OutVerifyErrorException("Отсутствует корреспондент");
@@ -250,8 +280,12 @@ namespace IPO_SO
             var name = Fio(author);
             return (null, new SO_Out_IndividualDetailsData
             {
-                IndividualLastName = name[0], IndividualFirstName = name[1], IndividualMiddleName = name[2],
-                Address = AddressHelper.GenerateAddressFoSoByCitizen(author), Phone = author.Phone, Email = author.Email
+                IndividualLastName = name[0],
+                IndividualFirstName = name[1],
+                IndividualMiddleName = name[2],
+                Address = AddressHelper.GenerateAddressFoSoByCitizen(author),
+                Phone = author.Phone,
+                Email = author.Email
             }, null);
         }
 

@@ -19,17 +19,18 @@ namespace IPO_SO.Tests.IPOSO_Outgoing {
     readonly DeloServer _delo;
     readonly string _data = Path.GetTempFileName();
 
-    static object Card(int isn, string op, int daysAgo) => new {
-      isnDoc = isn, freeNum = isn + "-ОГ", docDate = DateTime.Today.AddDays(-daysAgo), kindDoc = 2, annotat = "Ответ заявителю", note = "[СО:IPO2024010100002]",
+    static object Card(int isn, string op, int daysAgo, string idn = "IPO2024010100002", int files = 1) => new {
+      isnDoc = isn, freeNum = isn + "-ОГ", docDate = DateTime.Today.AddDays(-daysAgo), kindDoc = 2, annotat = "Ответ заявителю", note = "[СО:" + idn + "]",
       anonim = 0, arRcValue = new { sooperation = op }, refLetters = new[] { new { citizen = new { citizenSurname = "Иванов" } } },
-      files = new[] { new { isn = isn * 10, filename = "ответ.pdf", type = "pdf", fcomm = "", content = "JVBERg==" } }
+      files = new[] { new { isn = isn * 10, filename = "ответ.pdf", type = "pdf", fcomm = "", content = "JVBERg==" } }.Take(files)
     };
 
     public SedWithCardsFixture() {
       File.WriteAllText(_data, JsonConvert.SerializeObject(new {
         users = new { delo = "delo-pass" }, systemInfo = new { dbOwner = "delo", dbVersion = "1.4" },
         currentUserCl = new { userCards = new[] { new { homeCard = 1, userCabinets = new[] { new { homeCabinet = 1, isnCabinet = 1 } } } } },
-        docRcs = new[] { Card(300, "(019) Принять обращение к сведению", 1), Card(301, "(700) Раскладка", 1), Card(302, "(019) Принять обращение к сведению", 90) },
+        docRcs = new[] { Card(300, "(019) Принять обращение к сведению", 1), Card(301, "(700) Раскладка", 1), Card(302, "(019) Принять обращение к сведению", 90),
+          Card(303, "(780) Признать утратившим и разъяснено", 90, "IPO2024010100001", 0), Card(304, "(790) Записать об отзыве обращения заявителем", 1) },
         refSends = new[] { new { isnRefDoc = 300, isnRefSend = 3001, organizCl = new { classifName = "Система обращений", inn = "100000001" } } },
         resolutions = new[] { new { isnResolution = 5, isnRefDoc = 300, note = "СО: исполнить", weight = 1, authorDepartment = new { surname = "Сидоров" } } },
         replies = new[] { new { isnReply = 7, isnResolution = 5, factDate = DateTime.Today, mainFlag = 1, orderExec = 1,
@@ -64,7 +65,7 @@ namespace IPO_SO.Tests.IPOSO_Outgoing {
       Assert.True(rc.ReadyToSent);
 
       Statiko.ShowAllToSend = true;
-      try { Assert.Equal(new[] { 300, 302 }, (await AppealsUploaderTask.Instance.GetAppealsToSentAsync(_ss)).Select(x => x.Isn)); }
+      try { Assert.Equal(new[] { 300, 302, 303 }, (await AppealsUploaderTask.Instance.GetAppealsToSentAsync(_ss)).Select(x => x.Isn)); }
       finally { Statiko.ShowAllToSend = false; }
     }
 
@@ -92,6 +93,18 @@ namespace IPO_SO.Tests.IPOSO_Outgoing {
         Assert.Equal("Петров", Assert.Single(p.Resolution.ExecutionResults).FullNameAndPosition);
         Assert.Equal(200, (await SoCore.CreateResolutionAsync(IPO_SO_Loggers.Sender_Logger.Instance, _ss, p)).SoCode);
       }
+    }
+
+    [Fact]
+    public async Task TheEarlierCardOfAWithdrawalIsSentAsAWithdrawal() {
+      Statiko.ShowAllToSend = true;
+      try {
+        var rc = (await AppealsUploaderTask.Instance.GetAppealsToSentAsync(_ss)).Single(x => x.Isn == 303);
+        using (var sender = new AppealSender(_ss))
+          await Assert.ThrowsAsync<InvalidOperationException>(() => sender.SendAsync(rc)); // без БД программы - на записи обмена
+        Assert.Equal(10, (int)await AppealsDownloader.GetAppealStatusCodeAsync(_ss, "IPO2024010100001"));
+      }
+      finally { Statiko.ShowAllToSend = false; }
     }
 
     static async Task<Tuple<string, string>[]> ArWritesAsync() {
