@@ -48,17 +48,35 @@ namespace IPO_SO
         protected virtual void VerifyFileEds() { }
 
         /// <summary>
-        /// Files go with the operations whose check before sending (RcVerifier) looks at the files.
+        /// Files go with the operations whose check before sending (RcVerifier) looks at the files
+        /// or whose sending (AppealSender) sends the marked files.
         /// </summary>
         protected bool CalcFileVisibility(SoOperationKind operation)
         {
             switch (operation)
             {
                 case SoOperationKind.Оставить_обращение_без_рассмотрения_по_существу:
+                case SoOperationKind.Обращение_от_выраженных_чувств_или_некорректное:
+                case SoOperationKind.Повторное_обращение_без_рассмотрения:
+                case SoOperationKind.DENY:
                 case SoOperationKind.Предоставить_Ответ_по_существу_Статус_IV:
+                case SoOperationKind.Предоставить_Разъяснение_Заявителю_по_обращению_ранее_оставленному_без_рассмотрения_по_существу:
+                case SoOperationKind._013_Завершить_процесс_рассмотрения_обращения:
+                case SoOperationKind.CLOSE_WITH_RESPONSE:
                 case SoOperationKind.Отозвать_обращение:
+                case SoOperationKind.PriznatqUtrativIimRazyasneno:
                 case SoOperationKind.Переадресовать_часть_вопросов_по_обращению:
                 case SoOperationKind.Переадресовать_обращение_полностью:
+                case SoOperationKind.Перенаправить_повторное_обращение:
+                case SoOperationKind._400_Отправить_запрос_по_обращению:
+                case SoOperationKind._500_Отправить_ответ_на_запрос:
+                case SoOperationKind.Обращение_организации_для_разъяснения_гражданином:
+                case SoOperationKind.Контроль_исполнения_обращения_ввод_контрольной_даты:
+                case SoOperationKind._107_Создать_обращение_со_статусом_Зарегистрировано:
+                case SoOperationKind._111_Создать_обращение_со_статусом_Оставлено_без_рассмотрения_по_существу:
+                case SoOperationKind._119_Зарегистрировать_обращение_и_принять_его_к_сведению:
+                case SoOperationKind.UNLOAD:
+                case SoOperationKind._600_Загрузить_обращение:
                     return true;
                 default:
                     return false;
