@@ -53,12 +53,15 @@ namespace IPO_SO_Persistent
         public DbSet<DB_UserRequestData> Table_Users_Requests_Datas { get; set; }
 
         /// <summary>
-        /// Создаёт запись и сразу добавляет её в контекст (сохраняется при SaveChanges).
+        /// Создаёт запись и сразу добавляет её в контекст (сохраняется при SaveChanges);
+        /// запись организации (IOrgOwner) получает организацию текущего пользователя.
         /// </summary>
         public T CreateInContext<T>() where T : class
         {
             var item = Set<T>().Create();
             Set<T>().Add(item);
+            if (item is IOrgOwner owned)
+                owned.OwnerOrg = DB_Organizations.Find(AppVariables.CurrentUserOrgId);
             return item;
         }
 

@@ -47,8 +47,8 @@ namespace IPO_SO_Persistent
             using (var db = DCC_UNSAFE.Get())
             {
                 var cur = db.Table_Semafors.FirstOrDefault(x => x.OwnerOrg.Id ==AppVariables.CurrentUserOrgId);
-                // A new row belongs to the organisation, so the lookup finds it next time.
-                if (cur == null) { cur = db.CreateInContext<DB_Semafor>(); cur.OwnerOrg = db.DB_Organizations.Find(AppVariables.CurrentUserOrgId); }
+                // CreateInContext gives a new row the organisation, so the lookup finds it next time.
+                if (cur == null) cur = db.CreateInContext<DB_Semafor>();
                 cur.Stopped = false;
                 db.SaveChanges();
             }
@@ -62,7 +62,7 @@ namespace IPO_SO_Persistent
             using (var db = DCC_UNSAFE.Get())
             {
                 var cur = db.Table_Semafors.FirstOrDefault(x => x.OwnerOrg.Id ==AppVariables.CurrentUserOrgId);
-                if (cur == null) { cur = db.CreateInContext<DB_Semafor>(); cur.OwnerOrg = db.DB_Organizations.Find(AppVariables.CurrentUserOrgId); }
+                if (cur == null) cur = db.CreateInContext<DB_Semafor>();
                 cur.Stopped = true;
                 db.SaveChanges();
             }
