@@ -111,7 +111,15 @@ namespace EdDelo
 
         public Task<string> UnloadFileV2Async(int rcIsn, int fileIsn, string targetFolder) => UnloadFileAsync(rcIsn, fileIsn, targetFolder, false);
 
-        public Task ViewRcAsync(int isn) => throw new NotSupportedException("Просмотр РК открывается в веб-интерфейсе СЭД (режим Graf)");
+        /// <summary>
+        /// Заглушка настольного клиента СЭД: в режиме Direct РК открывает сам клиент СЭД, которого здесь нет,
+        /// поэтому пользователю сообщается, что РК открывается в СЭД.
+        /// </summary>
+        public Task ViewRcAsync(int isn)
+        {
+            Msgs.ShowInfo("РК открывается в СЭД (в его настольном клиенте)");
+            return Task.CompletedTask;
+        }
 
         const string Region = "g.ISN_NODE [{0}region.isnNode], g.DUE [{0}region.due], g.CLASSIF_NAME [{0}region.classifName], g.COD_OKATO [{0}region.codOkato]";
         const string Dep = "d.ISN_NODE [{0}isnNode], d.SURNAME [{0}surname], d.LAST_NAME [{0}lastName], d.FIRST_NAME [{0}firstName], d.MIDDLE_NAME [{0}middleName], d.DUTY [{0}duty]";
