@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls;
 using EdDelo;
 using EdExtensions;
 using IPO_SO_Loggers;
@@ -113,16 +112,9 @@ namespace IPO_SO
         /// <summary>Выбор одного элемента в списке; отказ - null</summary>
         static T Pick<T>(string title, T[] items, Func<T, string> text) where T : class
         {
-            var list = new ListBox { ItemsSource = items.Select(text).ToArray(), SelectedIndex = items.Length > 0 ? 0 : -1 };
-            var ok = new Button { Content = "Выбрать", IsDefault = true, Margin = new Thickness(4) };
-            var panel = new DockPanel();
-            DockPanel.SetDock(ok, Dock.Bottom);
-            panel.Children.Add(ok);
-            panel.Children.Add(list);
-            var w = new Window { Title = title, Content = panel, Width = 500, Height = 500, Owner = Application.Current?.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner };
-            ok.Click += (s, e) => w.DialogResult = list.SelectedIndex >= 0;
-            list.MouseDoubleClick += (s, e) => w.DialogResult = list.SelectedIndex >= 0;
-            return w.ShowDialog() == true ? items[list.SelectedIndex] : null;
+            var w = new PickerDialog(title, items.Select(text).ToArray());
+            w.Owner = Application.Current?.MainWindow;
+            return w.ShowDialog() == true ? items[w.SelectedIndex] : null;
         }
     }
 }
