@@ -5,7 +5,6 @@ using System.Net;
 using System.Security;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Input;
 using EdExtensions;
 
 namespace IPO_SO
@@ -27,12 +26,11 @@ namespace IPO_SO
             var pwd = password.Copy();
             pwd.MakeReadOnly();
             _credential = new SqlCredential(new NetworkCredential(string.Empty, user).Password, pwd);
-            KeyDown += (s, e) => { if (e.Key == Key.F5) executeButton_Click(s, e); };
         }
 
         private async void executeButton_Click(object sender, RoutedEventArgs e)
         {
-            var sql = queryTextBox.SelectionLength > 0 ? queryTextBox.SelectedText : queryTextBox.Text;
+            var sql = queryTextBox.Text;
             if (string.IsNullOrWhiteSpace(sql)) return;
             IsEnabled = false;
             try
