@@ -51,7 +51,7 @@ namespace EdDelo
                         fileIsn = sber;
                         // The file download starts here but is awaited only after the target
                         // folder is resolved, so the transfer overlaps the folder prompt.
-                        var byteArray = API_GraphDocLoadFile(sber);
+                        var byteArray = API_GraphDocLoadFile(fileIsn);
 
                         var sRes = await GetTargetFolder(targetFolder, addGuidFolder, new ParamsTargetFolder
                         {
