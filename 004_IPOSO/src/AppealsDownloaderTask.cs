@@ -55,8 +55,7 @@ namespace IPO_SO
                 {
                     // без действующей лицензии (проверки при запуске, блокировки, срок) обращения не получаются
                     if (DCC.IsReady() && !AppVariables.Offline && !DatabaseLogic.CurrentUserIsDbOwner
-                        && SettingsChecker.IsLicenceValid && SettingsChecker.IsUsersCountValid && !DatabaseLogic.glockD && !DatabaseLogic.glockL
-                        && LicManager.AL.Pelf.Expired >= DateTime.Now
+                        && SettingsChecker.IsLicenceValid && SettingsChecker.IsUsersCountValid && !DatabaseLogic.ExchangeLocked
                         && UsersRepo.IsMyUserHasReceiveRight() && StreamOwnersRepo.TryMarkMeAsActual())
                     {
                         SemaforRepo.SwitchTo_OK();

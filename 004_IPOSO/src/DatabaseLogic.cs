@@ -16,6 +16,8 @@ namespace IPO_SO
         /// <summary>Блокировка работы с документами: glockD - данные, glockL - лицензия/настройки</summary>
         public static bool glockD;
         public static bool glockL;
+        /// <summary>Работа с обращениями закрыта: блокировка, нет лицензии или её срок истёк</summary>
+        public static bool ExchangeLocked => glockD || glockL || LicManager.AL == null || LicManager.AL.Pelf.Expired < DateTime.Now;
 
         public static bool IpoConnected { get; private set; }
         /// <summary>Имя входа SQL Server, под которым выполнено подключение</summary>

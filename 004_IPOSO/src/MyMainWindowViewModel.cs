@@ -457,8 +457,7 @@ namespace IPO_SO
 
             // Blocked flags, no licence or an expired licence: exchange sections are closed and
             // only owners or technologists can reach licence, organisations and users.
-            if ((DatabaseLogic.glockD || DatabaseLogic.glockL || LicManager.AL == null)
-                || (LicManager.AL != null && LicManager.AL.Pelf.Expired < DateTime.Now))
+            if (DatabaseLogic.ExchangeLocked)
             {
                 SetModeAvailability(MainMenuItemKind.ИСХОДЯЩИЕ, false);
                 SetModeAvailability(MainMenuItemKind.ВХОДЯЩИЕ, false);
