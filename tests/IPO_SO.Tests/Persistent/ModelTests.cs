@@ -18,13 +18,19 @@ namespace IPO_SO.Tests.Persistent {
       SetManifestTokenResolver(new Token2008());
       SetDatabaseInitializer<IpoContext>(null);
     }
+    static bool used;
+    // конфигурацию EF задают один раз на процесс: все тесты запросов зовут Use()
+    public static void Use() {
+      if (!used) DbConfiguration.SetConfiguration(new NoServerDbConfiguration());
+      used = true;
+    }
     class Token2008 : IManifestTokenResolver {
       public string ResolveManifestToken(DbConnection connection) => "2008";
     }
   }
 
   public class ModelTests {
-    static ModelTests() { DbConfiguration.SetConfiguration(new NoServerDbConfiguration()); }
+    static ModelTests() { NoServerDbConfiguration.Use(); }
 
     // Таблицы и колонки, которые называет SQL в исходниках (Cleaner, репозитории 004, DbUpdater)
     static readonly (string table, string[] columns)[] RawSql = {
