@@ -154,11 +154,12 @@ namespace IPO_SO
         /// <summary>
         /// Rebuilds the grid list from AdmSource. The filter is split on single spaces and every
         /// word must match at least one field (AND of words, OR of fields). Mode 0 is substring
-        /// match and mode 1 is whole-field equality, both ignoring case. AdmSource must be loaded
-        /// before this runs.
+        /// match and mode 1 is whole-field equality, both ignoring case. Does nothing while
+        /// AdmSource is not loaded.
         /// </summary>
         public void RefreshAdmSoatosF()
         {
+            if (AdmSource == null) return;
             AdmItems = new List<ReAdministrativeTerritories_ITEM>();
             foreach (var item in AdmSource)
             {
