@@ -61,11 +61,11 @@ namespace IPO_SO
             // Sets the default folder first; a -dataDir= argument handled in ProcessArgs replaces
             // it, so anything that depends on the working folders must come after ProcessArgs.
             AppFolders.SetExecutableFolder(AppDomain.CurrentDomain.BaseDirectory);
-            AppFolders.ClearTemp();
 
             // Must run before the update check and the database-master test, because both read
             // flags that only the arguments set.
             ProcessArgs(e.Args);
+            AppFolders.ClearTemp();
             AppVariables.OnActiveIpoConnectionStringChanged += AppVariables_OnActiveIpoConnectionStringChanged;
 			// обновление
 			if (!AppVariables.IsInDbMasterMode)

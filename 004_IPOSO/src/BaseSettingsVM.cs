@@ -58,8 +58,7 @@ namespace IPO_SO
 		public bool DenySave
 		{
 			get => _DenySave;
-			// DenySave is not in the excluded names below, so changing it after Loaded also sets
-			// GotChanges.
+			// DenySave is in the excluded names below, so changing it never sets GotChanges.
 			set => SetPropertyCustom(ref _DenySave, value);
 		}
 
@@ -93,8 +92,8 @@ namespace IPO_SO
 		/// <inheritdoc />
 		public override void OnPropertyChanged([CallerMemberName] string callerProperty = "")
 		{
-			// After the base notification, any property except Busy, AvailByBusy, SoCheckLog and
-			// Field_OrgsFilter marks changes, but only once Loaded is true. Notifications raised
+			// After the base notification, any property except Busy, AvailByBusy, SoCheckLog,
+			// Field_OrgsFilter and DenySave marks changes once Loaded is true. Notifications raised
 			// while loading do not count. GotChanges is a plain property, so setting it raises no
 			// notification and does not call back in here.
 			base.OnPropertyChanged(callerProperty);
@@ -104,7 +103,8 @@ namespace IPO_SO
 			if (!callerProperty.EqualsIgnoreCase("Busy")
 				&& !callerProperty.EqualsIgnoreCase("AvailByBusy")
 				&& !callerProperty.EqualsIgnoreCase("SoCheckLog")
-				&& !callerProperty.EqualsIgnoreCase("Field_OrgsFilter"))
+				&& !callerProperty.EqualsIgnoreCase("Field_OrgsFilter")
+				&& !callerProperty.EqualsIgnoreCase("DenySave"))
 				if (this.Loaded)
 					this.GotChanges = true;
 		}

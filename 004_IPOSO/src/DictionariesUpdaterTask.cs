@@ -110,9 +110,8 @@ namespace IPO_SO
                     // Throws if the database holds no archive for this kind; the caller reports it
                     // as an ordinary error.
                     var ddb = db.Table_Dictionaries_SO.First(x => (int)x.Kind == (int)dictionaryKind);
-                    // GetTempFileName creates an empty file that is not deleted; only the ".zip"
-                    // copy is removed.
-                    string tempZipFile = Path.GetTempFileName() + ".zip";
+                    // A fresh name in the temp folder; only the ".zip" copy is created and removed.
+                    string tempZipFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".zip");
                     File.WriteAllBytes(tempZipFile, ddb.ZipContent);
                     string folderToExtract = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
                     Directory.CreateDirectory(folderToExtract);

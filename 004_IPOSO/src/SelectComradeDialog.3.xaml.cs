@@ -48,7 +48,8 @@ namespace IPO_SO
 
             // Setting DialogResult closes the window, so it comes after re-enabling the form;
             // otherwise Window_Closing would see IsFormEnabled false and cancel the close.
-            DialogResult = dr;
+            // Only a successful add sets it; after a failure the dialog stays open for a retry.
+            if (dr) DialogResult = true;
         }
 
         private void clearFilterButton_Click(object sender, RoutedEventArgs e)

@@ -174,10 +174,10 @@ namespace IPO_SO
                     List<string> fs = AdmFilter.Split(' ').ToList();
                     var reRegion = item.GetReRegion();
                     string itemRegionName = reRegion?.name ?? string.Empty;
-                    string itemRegionNameBel = reRegion?.name ?? string.Empty;
+                    string itemRegionNameBel = reRegion?.nameBel ?? string.Empty;
                     var reDistict = item.GetReDistrict();
                     string itemDistrictName = reDistict?.name ?? string.Empty;
-                    string itemDistrictNameBel = reDistict?.name ?? string.Empty;
+                    string itemDistrictNameBel = reDistict?.nameBel ?? string.Empty;
 
                     if (AdmFilterMatchKind == 0)
                     {
@@ -413,6 +413,7 @@ namespace IPO_SO
                 Notificator.ShowNotify(NotificationType.Success, "Справочники успешно обновлены");
             }
 
+            StopDownloadAvail = false;
             UnlockInterface();
 
             // Dictionary state is rechecked after any outcome, and mode access is recomputed only
@@ -474,9 +475,8 @@ namespace IPO_SO
                         // архировать справочник
                         string sourceFile = Path.Combine(AppFolders.PathToDictionaries, $"{d.Name}.json");
 
-                        // GetTempFileName creates an empty file, and the .zip name is a different
-                        // path; only the .zip is deleted below.
-                        var tempZipFile = Path.GetTempFileName() + ".zip";
+                        // A fresh name in the temp folder; only the .zip is created and deleted below.
+                        var tempZipFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".zip");
                         using (var archive = ZipFile.Open(tempZipFile, ZipArchiveMode.Create))
                         {
                             archive.CreateEntryFromFile(sourceFile, Path.GetFileName(sourceFile));
@@ -584,9 +584,11 @@ namespace IPO_SO
                 string defFileName = (selectedRegions.Count == 1)
                                     ? nameWithNumbers ? selectedRegions.First().name + "_objNumber" :  selectedRegions.First().name
                                     : nameWithNumbers ? "Регионы_objNumber" : "Регионы";
-                // This dialog is shown from the worker thread, not the UI thread.
+                // Like the parameter window, this dialog is shown on the UI thread.
                 var vistaSFD = new VistaSaveFileDialog() { AddExtension = true, Filter = "Файлы Excel | *.xlsx", FileName = defFileName, DefaultExt = ".xlsx" };
-                if (!vistaSFD.ShowDialog().GetValueOrDefault()) return;
+                bool? sfdResult = null;
+                Application.Current.Dispatcher.Invoke(new Action(() => { sfdResult = vistaSFD.ShowDialog(); }));
+                if (!sfdResult.GetValueOrDefault()) return;
 
                 string path = vistaSFD.FileName;
                 int weightCounter;

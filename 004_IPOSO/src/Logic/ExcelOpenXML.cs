@@ -21,9 +21,8 @@ namespace IPO_SO.Logic
             {
                 string curDir = Directory.GetCurrentDirectory();
                 string templatePath = System.IO.Path.Combine(curDir, "Reports", "Region.xlsx");
-                SpreadsheetDocument templateDocument = SpreadsheetDocument.Open(templatePath, false);
-                Document = (SpreadsheetDocument)templateDocument.Clone(path, true);
-                templateDocument.Dispose();
+                using (SpreadsheetDocument templateDocument = SpreadsheetDocument.Open(templatePath, false))
+                    Document = (SpreadsheetDocument)templateDocument.Clone(path, true);
                 Workbook = Document.WorkbookPart.Workbook;
                 Sheet sheet = Document.WorkbookPart.Workbook.Sheets.GetFirstChild<Sheet>();
                 Worksheet worksheet = (Document.WorkbookPart.GetPartById(sheet.Id.Value) as WorksheetPart).Worksheet;
@@ -223,7 +222,7 @@ namespace IPO_SO.Logic
         /// <remarks>http://stackoverflow.com/questions/5137479/c-sharp-openxml-spreadsheetml-invalidcastexception</remarks>
         private static string ReplaceHexadecimalSymbols(string txt)
         {
-            string r = "[\x00-\x08\x0B\x0C\x0E-\x1F\x26]";
+            string r = "[\x00-\x08\x0B\x0C\x0E-\x1F]";
             return Regex.Replace(txt, r, "NONPC", RegexOptions.Compiled);
         }
         public void AddDocumentNames(UInt32Value counter)
