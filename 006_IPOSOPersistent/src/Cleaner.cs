@@ -56,7 +56,7 @@ namespace IPO_SO_Persistent
 				foreach (DB_InAppeal item in insArr)
 				{
 					subSize = 0;
-					ItemToClean rcv = new ItemToClean(item.Id, ObjToDeleteKind.InAppeal, item.CREATE_DATE, item.OwnerOrg?.OrgName, (string.IsNullOrEmpty(item.SED_REG_NUMBER) && item.SED_REG_DATE == null) ? "-" : $"№ {item.SED_REG_NUMBER} от {(item.SED_REG_DATE.Value.ToString("dd.MM.yyyy"))}");
+					ItemToClean rcv = new ItemToClean(item.Id, ObjToDeleteKind.InAppeal, item.CREATE_DATE, item.OwnerOrg?.OrgName, (string.IsNullOrEmpty(item.SED_REG_NUMBER) && item.SED_REG_DATE == null) ? "-" : $"№ {item.SED_REG_NUMBER} от {(item.SED_REG_DATE?.ToString("dd.MM.yyyy"))}");
 					rcv.IdNumber = item.IdentificationNumber;
 					// Only the first cover letter linked to the appeal is counted here, while the
 					// purge walks all of them, so the estimate can be below what gets wiped.
@@ -319,9 +319,9 @@ namespace IPO_SO_Persistent
 			var coverLetters = db.Table_CoverLetters.Where(x => x.OUT_APPEAL != null && x.OUT_APPEAL.Id == outAppeal.Id).ToArray();
 			foreach (var cl in coverLetters)
 			{
-				// Cover letters with nothing left to wipe are skipped. With All the letters are
-				// still deleted, but their file rows are left untouched.
-				if (cl.FILES.Any(x=> x.FILE_DATA?.FILE_CONTENT!=null))
+				// Cover letters with nothing left to wipe are skipped, except with All, where the
+				// letters are deleted and so their file rows must go too.
+				if (cleanKind == CleanKind.All || cl.FILES.Any(x=> x.FILE_DATA?.FILE_CONTENT!=null))
 					RemoveFiles(db, cl.FILES, cleanKind);
 			}
 			if (cleanKind == CleanKind.All) db.Table_CoverLetters.RemoveRange(coverLetters);
@@ -329,7 +329,7 @@ namespace IPO_SO_Persistent
 			#region Вычистить Reason file
 			if (outAppeal.REASON_FILE != null)
 			{
-				if (outAppeal.REASON_FILE?.FILE_DATA?.FILE_CONTENT != null)
+				if (cleanKind == CleanKind.All || outAppeal.REASON_FILE?.FILE_DATA?.FILE_CONTENT != null)
 					RemoveFiles(db, new List<DB_AppealFile>(1) { outAppeal.REASON_FILE }, cleanKind);
 			}
 			#endregion Вычистить Reason file
@@ -340,15 +340,6 @@ namespace IPO_SO_Persistent
 					db.Table_Out_Files.RemoveRange(outAppeal.Files);
 			}
 			#endregion Вычистить DB_AppealExtFile
-			#region Вычистить Applicants
-			if (cleanKind == CleanKind.All)
-			{
-				// Applicants are looked up through their InAppeal link using the outgoing
-				// document's id, so an incoming appeal with the same id loses its applicants.
-				var apls = db.Table_Applicants.Where(x => x.InAppeal != null && x.InAppeal.Id == outAppeal.Id).ToArray();
-				db.Table_Applicants.RemoveRange(apls);
-			}
-			#endregion Вычистить Applicants
 			#region Вычистить UserRequest
 			if (cleanKind == CleanKind.All)
 			{

@@ -20,7 +20,6 @@ namespace IPO_SO_Persistent
 		/// <summary>
 		/// если null, то относится ко всем
 		/// </summary>
-		[Required]
 		public int? OrgId { get; set; }
 
 	}

@@ -25,8 +25,8 @@ namespace IPO_SO_Persistent
 
         }
         /// <summary>
-        /// May return null when there is no link and no default template. On failure it returns the
-        /// error message as the text, so callers can't tell it from a real template.
+        /// May return null when there is no link and no default template. On failure the error is
+        /// logged and null is returned, as for a missing text.
         /// </summary>
         public static string GetText(int rcIsn, TextKind tk)
         {
@@ -38,9 +38,9 @@ namespace IPO_SO_Persistent
                     var item = db.Table_OutAppealsTextsLinks.FirstOrDefault(x => x.RcIsn == rcIsn && x.TextKind == tk);
                     if (item == null)
                     {
-                        // The default template is looked up only for the current user's
-                        // organisation.
-                        var tmpl = db.Table_OutAppealsTexts.FirstOrDefault(x => x.TextKind == tk && x.IsDefault && !x.IsDeleted && x.OrgId == AppVariables.CurrentUserOrgId);
+                        // The default template is looked up for the current user's organisation or,
+                        // failing that, the one stored with no organisation, shared by all.
+                        var tmpl = db.Table_OutAppealsTexts.OrderByDescending(x => x.OrgId).FirstOrDefault(x => x.TextKind == tk && x.IsDefault && !x.IsDeleted && (x.OrgId == AppVariables.CurrentUserOrgId || x.OrgId == null));
                         if (tmpl != null)
                         {
                             // Saves the default as this record's link, so later calls keep the
@@ -66,7 +66,7 @@ namespace IPO_SO_Persistent
             {
                 var errmsg = "Выборка текстов: " + e.Message;
                 Trace__Logger.Instance.Write(errmsg, nameof(GetText));
-                answ = errmsg;
+                answ = null;
                 
             }
             return answ;
