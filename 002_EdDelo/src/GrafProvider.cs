@@ -75,9 +75,9 @@ namespace EdDelo
         {
             using (var client = new HttpClient())
             {
-                // Trailing backslashes and spaces are trimmed, but leading ones are too, so
-                // "\share" becomes "share" and resolves relative to the working directory.
-                var baseName = targetFolder.Trim(@"\ ".ToCharArray());
+                // Only trailing backslashes and spaces are trimmed, so a share or rooted path such
+                // as "\\server\share" keeps its leading separators.
+                var baseName = targetFolder.TrimEnd(@"\ ".ToCharArray());
 
                 if (addGuidFolder)
                 {

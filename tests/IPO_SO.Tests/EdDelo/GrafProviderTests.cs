@@ -73,6 +73,11 @@ namespace IPO_SO.Tests.EdDelo {
       var ex = await Assert.ThrowsAsync<Exception>(() => p.GetFileListAsync(9, false));
       Assert.Equal("Грешка: РК 9 не найдена", ex.Message);
       await Assert.ThrowsAsync<Exception>(() => p.UnloadFileAsync(100, 77, Path.GetTempPath()));
+      // папка на сетевом ресурсе сохраняет ведущие "\\"
+      var share = @"\\srv\out";
+      var onShare = await p.UnloadFileAsync(100, files[0].Isn, share + @"\", false);
+      Assert.StartsWith(share, onShare);
+      Directory.Delete(share, true);
     }
 
     [Fact]
