@@ -340,6 +340,15 @@ namespace IPO_SO_Persistent
 					db.Table_Out_Files.RemoveRange(outAppeal.Files);
 			}
 			#endregion Вычистить DB_AppealExtFile
+			#region Вычистить Applicants
+			if (cleanKind == CleanKind.All)
+			{
+				// Applicants are looked up through their InAppeal link using the outgoing
+				// document's id, so an incoming appeal with the same id loses its applicants.
+				var apls = db.Table_Applicants.Where(x => x.InAppeal != null && x.InAppeal.Id == outAppeal.Id).ToArray();
+				db.Table_Applicants.RemoveRange(apls);
+			}
+			#endregion Вычистить Applicants
 			#region Вычистить UserRequest
 			if (cleanKind == CleanKind.All)
 			{
