@@ -75,7 +75,7 @@ namespace IPO_SO_Shared {
     }
 
     private class Shell32 {
-      private const int MaxPath = 256;
+      private const int MaxPath = 260;
       public const uint ShgfiIcon = 0x000000100;     // get icon
       public const uint ShgfiLinkoverlay = 0x000008000;     // put a link overlay on icon
       public const uint ShgfiLargeicon = 0x000000000;     // get large icon

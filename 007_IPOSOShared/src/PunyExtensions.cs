@@ -38,13 +38,13 @@ namespace IPO_SO_Shared
             if (string.IsNullOrEmpty(sourceUrl))
                 return null;
 
-            // Only addresses containing the Cyrillic fragment are punycoded; the check uses a
-            // trimmed lowercase copy, but the untrimmed original is what gets converted.
+            // Only addresses containing the Cyrillic fragment are punycoded; the check, the
+            // conversion and the result all use the trimmed address.
             var cleanedUrl = sourceUrl.Trim().ToLower().Contains("обращ")
                 ?
-                ToPunycode(sourceUrl)
+                ToPunycode(sourceUrl.Trim())
                 :
-                sourceUrl
+                sourceUrl.Trim()
                 ;
             return "https://" + cleanedUrl + "/openapi";
         }

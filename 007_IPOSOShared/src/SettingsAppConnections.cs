@@ -156,7 +156,7 @@ namespace IPO_SO_Shared {
       var path = Path.Combine(AppFolders.ExecutableFolder, filePath);
       if (File.Exists(path)) {
         try {
-          return JsonConvert.DeserializeObject<AppSettingsInJson>(File.ReadAllText(path));
+          return JsonConvert.DeserializeObject<AppSettingsInJson>(File.ReadAllText(path)) ?? new AppSettingsInJson();
         }
         catch (Exception ex) {
           LoggerBase<Trace__Logger>.Instance.WriteDevLine(ex.GetRootMessage(), nameof(GetFromFile));
@@ -277,9 +277,13 @@ namespace IPO_SO_Shared {
     /// <param name="srvLogin"></param>
     /// <returns></returns>
     public string GetIpoConnectionString(string srvLogin) {
-      // Values are inserted as they are. A password or name containing ';' or '=' changes the
-      // meaning of the connection string.
-      var cn = $"Data Source={IpoServer};Initial Catalog={IpoDatabase};User ID={srvLogin};Password={IpoPassword};";
+      // The builder quotes the values, so a password or name containing ';' or '=' stays one value.
+      var cn = new System.Data.SqlClient.SqlConnectionStringBuilder {
+        DataSource = IpoServer,
+        InitialCatalog = IpoDatabase,
+        UserID = srvLogin,
+        Password = IpoPassword
+      }.ConnectionString;
 
       return cn;
     }

@@ -122,15 +122,17 @@ namespace IPO_SO_Shared {
         result = SoOperationKind.none;
       }
       else {
-        // Only the first four characters are compared, with spaces removed. For example, "Отправка
-        // файла" gives "Отпр", which finds operation_file_request by prefix. The first caption in
-        // dictionary order wins, so captions that share a prefix cannot be told apart.
+        // An exact caption wins. Otherwise only the first four characters are compared, with
+        // spaces removed. For example, "Отправка" gives "Отпр", which finds operation_file_request
+        // by prefix; the first caption in dictionary order with that prefix is taken.
         var alteredSource = str.Substring(0, Math.Min(4, str.Length))?.Replace(" ", string.Empty);
         foreach (var item in _descriptions) {
-          if (item.Value.StartsWith(alteredSource)) {
+          if (item.Value == str) {
             result = item.Key;
             break;
           }
+          if (result == null && item.Value.StartsWith(alteredSource))
+            result = item.Key;
         }
       }
 

@@ -102,10 +102,9 @@ namespace IPO_SO_Shared {
       }
       else {
         foreach (var item in _cache) {
-          // Matches the full caption ignoring case. The untrimmed source is compared here, so text
-          // with surrounding spaces does not match even though the emptiness check used the
-          // trimmed text.
-          if (item.Value.EqualsIgnoreCase(source)) {
+          // Matches the full caption ignoring case; the trimmed text is compared, so surrounding
+          // spaces do not matter.
+          if (item.Value.EqualsIgnoreCase(str)) {
             result = item.Key;
             break;
           }

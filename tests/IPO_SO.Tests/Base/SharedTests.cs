@@ -11,6 +11,9 @@ namespace IPO_SO.Tests.Base {
       Assert.Equal("https://so.example/openapi", "so.example".Urlfy());
       // кириллический адрес сервиса идёт в пуникоде
       Assert.Equal("https://xn--80abnmycp7evc.xn--90ais/openapi", "обращения.бел".Urlfy());
+      // адрес из настроек с пробелом или переводом строки по краям
+      Assert.Equal("https://xn--80abnmycp7evc.xn--90ais/openapi", " обращения.бел\n".Urlfy());
+      Assert.Equal("https://so.example/openapi", "so.example ".Urlfy());
       Assert.Null("".Urlfy());
     }
 
@@ -30,11 +33,25 @@ namespace IPO_SO.Tests.Base {
     }
 
     [Fact]
+    public void EmptySettingsFileGivesDefaultSettings() {
+      var dataDir = Path.Combine(Path.GetTempPath(), "ipo_so_" + Guid.NewGuid().ToString("N"));
+      try {
+        AppFolders.SetExecutableFolder(dataDir);
+        File.WriteAllText(Path.Combine(dataDir, "Settings.json"), "");
+        Assert.NotNull(AppSettingsHelper.GetFromFile());
+      }
+      finally { Directory.Delete(dataDir, true); }
+    }
+
+    [Fact]
     public void EnumCaptionsAndSynonyms() {
       Assert.Equal("(210) Создать резолюцию", SoOperationKind._210_Создать_резолюцию.GetСaption());
       // синоним берёт значение и подпись кода, и подпись разбирается обратно
       Assert.Equal(SoOperationKind._016_Перенаправить_обращение, SoOperationKindExtensions.Parse(SoOperationKind.Переадресовать_обращение_полностью.GetСaption()));
       Assert.Equal(SoStatusCode.Denied, SoStatusCodeExtensions.Parse("Отказано в удовлетворении"));
+      Assert.Equal(SoStatusCode.Denied, SoStatusCodeExtensions.Parse(" Отказано в удовлетворении "));
+      // подписи с общим началом "К-во" различаются
+      Assert.Equal(SoOperationKind.operation_kod2_example, SoOperationKindExtensions.Parse("К-во новых обращений от ЮЛ"));
     }
 
     [Fact]
