@@ -225,9 +225,10 @@ namespace VeldeLin
                             {
                                 JToken token = JToken.ReadFrom(reader);
                                 // The enum member name must equal the JSON key exactly. An object
-                                // missing that key makes the indexer return null, and Value then
-                                // throws. The first match is returned.
-                                if (token[fieldName].Value<F>().Equals(valueToFind))
+                                // missing that key or holding null in it is skipped. The first
+                                // match is returned.
+                                JToken fieldToken = token[fieldName];
+                                if (fieldToken != null && fieldToken.Type != JTokenType.Null && fieldToken.Value<F>().Equals(valueToFind))
                                 {
                                     return JsonConvert.DeserializeObject<T>(token.ToString());
                                 }

@@ -117,6 +117,7 @@ namespace VeldeLin
             System.Security.Cryptography.HMACSHA1 hmm = new System.Security.Cryptography.HMACSHA1(enc.GetBytes(key));
             hmm.Initialize();
             byte[] mi = hmm.ComputeHash(enc.GetBytes(toSign));
+            hmm.Dispose();
             // The result is the Base64 of the 20-byte HMAC-SHA1, which is 28 characters.
             string i2 = Convert.ToBase64String(mi);
             return i2;

@@ -205,9 +205,9 @@ namespace VeldeLin
         {
             RequestResult result = await ExecuteOperationAsync(logger, subUrl, paramObj);
 
-            // The registration number is read only for delivered answers, so a rejected create
-            // never tries to parse an error body for regnum.
-            if (result.Delivered)
+            // The registration number is read only for delivered answers other than a 400, so a
+            // rejected create never tries to parse an error body for regnum.
+            if (result.Delivered && result.StatusCode != HttpStatusCode.BadRequest)
                 result.NewRegnum = JObject.Parse(result.ResponseContent).SelectToken("regnum")?.Value<string>();
 
             return result;
@@ -661,12 +661,20 @@ namespace VeldeLin
             else
             {
                 // On other statuses the errors text decides delivery: with no errors text,
-                // including an empty body, Delivered becomes true.
+                // including an empty body, Delivered becomes true. A body that is not the
+                // service's JSON (an error page) becomes the errors text; a missing code gives 0.
                 if (!String.IsNullOrEmpty(rr.ResponseContent))
                 {
-                    var jt = JToken.Parse(rr.ResponseContent);
-                    rr.SoCode = (int)jt["code"];
-                    rr.SetSoText((jt["errors"])?.ToString());
+                    try
+                    {
+                        var jt = JToken.Parse(rr.ResponseContent);
+                        rr.SoCode = jt["code"]?.Value<int>() ?? 0;
+                        rr.SetSoText((jt["errors"])?.ToString());
+                    }
+                    catch //ответ не от СО
+                    {
+                        rr.SetSoText(rr.ResponseContent);
+                    }
                 }
                 rr.Delivered = String.IsNullOrEmpty(rr.SoText);
             }

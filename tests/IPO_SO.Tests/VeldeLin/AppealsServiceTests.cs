@@ -113,6 +113,16 @@ namespace IPO_SO.Tests.VeldeLin {
     }
 
     [Fact]
+    public async Task UploadAnsweredWithAnErrorPageFails() {
+      // неверный адрес сервиса в настройках: сервер отвечает страницей 404
+      var ss = new MyOrgStoredSettings(1, _ss.ClientId, new Uri(_ss.SO_URL).Authority + "/nowhere", AppealsServiceFixture.Key, null, null, "Организация 1", "100000001",
+        null, null, null, false, 60, false, false, "Организация 1", false, false);
+      var rr = await SoCore.UploadAppealAsync(Sender_Logger.Instance, ss, new UploadAppealParams(ss));
+      Assert.Equal(HttpStatusCode.NotFound, rr.StatusCode);
+      Assert.False(rr.Delivered);
+    }
+
+    [Fact]
     public async Task RequestToAnotherOrganisationIsAnsweredWithABareGuid() {
       var receivers = new List<OrgInfo> { new OrgInfo { unp = "100000002" } };
       var rr = await SoCore.CreateAppealRequestFormAsync(Sender_Logger.Instance, _ss, "IPO2024010100002", receivers, "Просим сведения", new UploadFile[0]);
