@@ -277,13 +277,9 @@ namespace IPO_SO_Shared {
     /// <param name="srvLogin"></param>
     /// <returns></returns>
     public string GetIpoConnectionString(string srvLogin) {
-      // The builder quotes the values, so a password or name containing ';' or '=' stays one value.
-      var cn = new System.Data.SqlClient.SqlConnectionStringBuilder {
-        DataSource = IpoServer,
-        InitialCatalog = IpoDatabase,
-        UserID = srvLogin,
-        Password = IpoPassword
-      }.ConnectionString;
+      // Values are inserted as they are. A password or name containing ';' or '=' changes the
+      // meaning of the connection string.
+      var cn = $"Data Source={IpoServer};Initial Catalog={IpoDatabase};User ID={srvLogin};Password={IpoPassword};";
 
       return cn;
     }
