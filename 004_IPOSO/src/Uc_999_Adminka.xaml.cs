@@ -75,30 +75,38 @@ namespace IPO_SO
 
         private async void getExactObrButton_Click(object sender, RoutedEventArgs e)
         {
-            // Unlike most handlers here, this one has no try/catch, so a failure in settings,
-            // download or file read escapes the async void handler.
-            var ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
-
-            if (String.IsNullOrEmpty(ss.SO_URL))
+            try
             {
-                EdMessa.ShowError("Не задан URL для подключения к системе обращений.", "Ошибка");
-                return;
+                // A failure in settings, download, file read or parsing is caught below and shown,
+                // so it does not escape the async void handler.
+                var ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
+
+                if (String.IsNullOrEmpty(ss.SO_URL))
+                {
+                    EdMessa.ShowError("Не задан URL для подключения к системе обращений.", "Ошибка");
+                    return;
+                }
+
+                // The request is built from the organization key and the appeal number typed in the
+                // shared text box.
+                string requestJson = ParamGenerator.Dev_GetReceiveSingleAgainParams(ss.SO_KEY, exactObrTextBox.Text);
+                var responseInfo = await AppealsDownloader.GetAppealsToFileAsync(ss, requestJson,true);
+
+                string txt = System.IO.File.ReadAllText(responseInfo.FilePath);
+
+                // The file is parsed as an appeal array before it is opened, so an unparsable response
+                // throws here and the file is not opened.
+                var result = Newtonsoft.Json.JsonConvert.DeserializeObject<SO_Appeal[]>(txt);
+
+                // The saved response is opened with the program the shell associates with its
+                // extension.
+                System.Diagnostics.Process.Start(responseInfo.FilePath);
             }
-
-            // The request is built from the organization key and the appeal number typed in the
-            // shared text box.
-            string requestJson = ParamGenerator.Dev_GetReceiveSingleAgainParams(ss.SO_KEY, exactObrTextBox.Text);
-            var responseInfo = await AppealsDownloader.GetAppealsToFileAsync(ss, requestJson,true);
-
-            string txt = System.IO.File.ReadAllText(responseInfo.FilePath);
-
-            // The file is parsed as an appeal array before it is opened, so an unparsable response
-            // throws here and the file is not opened.
-            var result = Newtonsoft.Json.JsonConvert.DeserializeObject<SO_Appeal[]>(txt);
-
-            // The saved response is opened with the program the shell associates with its
-            // extension.
-            System.Diagnostics.Process.Start(responseInfo.FilePath);
+            catch (Exception ex)
+            {
+                Trace__Logger.Instance.Write(ex, nameof(getExactObrButton_Click));
+                EdMessa.ShowError(ex, "Ошибка");
+            }
         }
 
         private void Button_Click1(object sender, RoutedEventArgs e)

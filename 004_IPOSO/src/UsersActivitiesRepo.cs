@@ -25,9 +25,9 @@ namespace IPO_SO
                 // A null connection string falls back to the active application connection.
                 using (var cx = new IpoContext(conStr ?? AppVariables.ActiveIpoConnectionString))
                 {
-                    // With several rows for one user only the first returned is checked, so a
-                    // fresher row on another host may be missed.
-                    var cachedActivity = cx.Table_IPO_Users_Activities.Where(e => e.UserId == userId)
+                    // With several rows for one user (hosts, Windows logins) the freshest one is
+                    // checked, and its host is reported.
+                    var cachedActivity = cx.Table_IPO_Users_Activities.Where(e => e.UserId == userId).OrderByDescending(e => e.LastActivity)
                         .Select(e => new { e.Host, e.LastActivity }).FirstOrDefault();
                     if (cachedActivity != null)
                     {

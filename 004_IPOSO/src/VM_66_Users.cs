@@ -119,10 +119,11 @@ namespace IPO_SO
                 Notificator.ShowNotify(NotificationType.Success, "Пользователь успешно удалён.");
             }
             
-            // This check runs whether or not the deletion was confirmed. The flag is cleared only
+            // This check runs whether or not the deletion was confirmed, and only with an
+            // organisation selected (a database owner may have none). The flag is cleared only
             // when CanExtendUserList returns false, that is, when the count is no longer above the
             // licence. Mode rights are then recalculated.
-            if (NeedToCheckUsersCount)
+            if (NeedToCheckUsersCount && OC_SelectedOrg != null)
             {
                 if (!CanExtendUserList(OC_SelectedOrg.ClientId))
                 {

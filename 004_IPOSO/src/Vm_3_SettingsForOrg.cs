@@ -727,7 +727,16 @@ namespace IPO_SO
                     LinkForZo_Name = siDb.LINK_FOR_ZO_NAME;
                     LinkForForward_Isn = siDb.LINK_FOR_FORWARD_ISN;
                     LinkForForward_Name = siDb.LINK_FOR_FORWARD_NAME;
+                    CurrentOrgName = siDb.CurrentOrgName;
+                    CurrentOrgUnp = siDb.CurrentOrgUnp;
                     UnloadAppealWithQuery = siDb.UnloadAppealWithQuery;
+                    DeleteFilesAfterReg = siDb.DeleteFilesAfterReg;
+                    AddNameBeforeOrgName = siDb.AddNameBeforeOrgName;
+                    AddAnonimComradeToSed = siDb.AddAnonimComradeToSed;
+                    AnonimComradeFio = siDb.AnonimComradeFio;
+                    KeepAnonimFlagToRc = siDb.KeepAnonimFlagToRc;
+                    SelectMainCardFlag = siDb.SelectMainCard;
+                    GetAppealAsPdf = siDb.GetAppealAsPdf;
                 }
             }
 
