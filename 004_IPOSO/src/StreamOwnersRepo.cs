@@ -79,8 +79,8 @@ namespace IPO_SO
                     }
                     else
                     {
-                        //запись уже с нашим userId
-                        if (stream.UserId == AppVariables.CurrentUserId) 
+                        //запись уже с нашим userId и нашим хостом
+                        if (stream.UserId == AppVariables.CurrentUserId && EdExtensions.Exts_String.EqualsIgnoreCase(stream.Host, Environment.MachineName)) 
                             return true;
                         //проверить активен ли пользователь
                         if (IsUserActive(stream.Host))

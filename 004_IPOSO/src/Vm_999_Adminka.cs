@@ -86,11 +86,11 @@ namespace IPO_SO
 		{
 			using (IpoContext ipoContext = DCC.Get())
 			{
-				DateTime[] dates = new DateTime[3];
-				dates[0] = ipoContext.Table_In_Appeals.Where((DB_InAppeal x) => x.IsRegistered).Min((DB_InAppeal x) => x.CREATE_DATE);
-				dates[1] = ipoContext.Table_Out_Appeals.Min((DB_OutAppeal x) => x.CREATE_DATE);
-				dates[2] = ipoContext.Table_Out_Files.Min((DB_OutFile x) => x.CREATE_DATE);
-				this.CleanDbDate1 = dates.Min();
+				DateTime?[] dates = new DateTime?[3];
+				dates[0] = ipoContext.Table_In_Appeals.Where((DB_InAppeal x) => x.IsRegistered).Min((DB_InAppeal x) => (DateTime?)x.CREATE_DATE);
+				dates[1] = ipoContext.Table_Out_Appeals.Min((DB_OutAppeal x) => (DateTime?)x.CREATE_DATE);
+				dates[2] = ipoContext.Table_Out_Files.Min((DB_OutFile x) => (DateTime?)x.CREATE_DATE);
+				this.CleanDbDate1 = dates.Min() ?? this.CleanDbDate1;
 			}
 		}
 		public async Task FillOrgsToDeleteAsync()
