@@ -235,49 +235,73 @@ namespace IPO_SO
 
         private async void getNewObrButton_Click(object sender, RoutedEventArgs e)
         {
-            var ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
-
-            if (String.IsNullOrEmpty(ss.SO_URL))
+            try
             {
-                EdMessa.ShowError("Не задан URL для подключения к системе обращений.", "Ошибка");
-                return;
+                var ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
+
+                if (String.IsNullOrEmpty(ss.SO_URL))
+                {
+                    EdMessa.ShowError("Не задан URL для подключения к системе обращений.", "Ошибка");
+                    return;
+                }
+
+                // Builds a main-task request for a single category code, then saves the response to a
+                // file and opens it.
+                string requestJson = ParamGenerator.GenerateForMainTask(ss.SO_KEY, new[] { "9" });
+                var responseInfo = await AppealsDownloader.GetAppealsToFileAsync(ss, requestJson, true);
+
+                System.Diagnostics.Process.Start(responseInfo.FilePath);
             }
-
-            // Builds a main-task request for a single category code, then saves the response to a
-            // file and opens it.
-            string requestJson = ParamGenerator.GenerateForMainTask(ss.SO_KEY, new[] { "9" });
-            var responseInfo = await AppealsDownloader.GetAppealsToFileAsync(ss, requestJson, true);
-
-            System.Diagnostics.Process.Start(responseInfo.FilePath);
+            catch (Exception ex)
+            {
+                Trace__Logger.Instance.Write(ex, nameof(getNewObrButton_Click));
+                EdMessa.ShowError(ex, "Ошибка");
+            }
         }
 
         private void collectLogsButton_Click(object sender, RoutedEventArgs e)
         {
-            EdLogFilesManager.CollectCurrentAndPreviousMonthLogs(AppFolders.PathToLogs, AppFolders.PathToTemp);
+            try
+            {
+                EdLogFilesManager.CollectCurrentAndPreviousMonthLogs(AppFolders.PathToLogs, AppFolders.PathToTemp);
+            }
+            catch (Exception ex)
+            {
+                Trace__Logger.Instance.Write(ex, nameof(collectLogsButton_Click));
+                EdMessa.ShowError(ex, "Ошибка");
+            }
         }
 
         private void clearLogsButton_Click(object sender, RoutedEventArgs e)
         {
-            EdLogFilesManager.ClearOldLogs(AppFolders.PathToLogs);
-            // Logs from the current and previous months are skipped, as the message tells the
-            // user.
-            EdMessa.ShowInfo("Удаление логов выполнено успешно. Логи за текущий и предыдущий месяцы не обрабатывались.","Информация");
+            try
+            {
+                EdLogFilesManager.ClearOldLogs(AppFolders.PathToLogs);
+                // Logs from the current and previous months are skipped, as the message tells the
+                // user.
+                EdMessa.ShowInfo("Удаление логов выполнено успешно. Логи за текущий и предыдущий месяцы не обрабатывались.","Информация");
 
-            // The deletion is recorded both in the database user log and in the trace log.
-            DB_UserLog_Repo_Wrapper.Add("Удаление логов выполнено успешно",UserLogKind.UserLog);
-            Trace__Logger.Instance.Write("Удаление логов выполнено успешно", nameof(clearLogsButton_Click));
+                // The deletion is recorded both in the database user log and in the trace log.
+                DB_UserLog_Repo_Wrapper.Add("Удаление логов выполнено успешно",UserLogKind.UserLog);
+                Trace__Logger.Instance.Write("Удаление логов выполнено успешно", nameof(clearLogsButton_Click));
+            }
+            catch (Exception ex)
+            {
+                Trace__Logger.Instance.Write(ex, nameof(clearLogsButton_Click));
+                EdMessa.ShowError(ex, "Ошибка");
+            }
         }
 
         private async void uploadLogsButton_Click(object sender, RoutedEventArgs e)
         {
             string zipPath;
-            // Collection runs before the control is disabled and outside the try, so a failure
-            // here is not caught by the upload error handler.
-            EdLogFilesManager.CollectCurrentAndPreviousMonthLogsV2(AppFolders.PathToLogs, AppFolders.PathToTemp, removeMestoraboti: true, out zipPath);
-
             this.IsEnabled = false;
             try
             {
+                // Collection runs inside the try, so a failure here (a locked log file, a missing
+                // folder) is shown by the error handler below like an upload error.
+                EdLogFilesManager.CollectCurrentAndPreviousMonthLogsV2(AppFolders.PathToLogs, AppFolders.PathToTemp, removeMestoraboti: true, out zipPath);
+
                 // The organization client id is used as the upload name, so without it nothing is
                 // sent.
                 if (AppVariables.CurrentUserOrgClientId != null)
@@ -300,18 +324,34 @@ namespace IPO_SO
 
         private async void unloadOrgIds_Click(object sender, RoutedEventArgs e)
         {
-            var ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
-            var response = await SoCore.GetReOrgReceptionPersonsListAsync(ReceiveLogger.Instance, ss);
-            EdMessa.ShowInfo(response.ResponseContent, "Информация");
+            try
+            {
+                var ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
+                var response = await SoCore.GetReOrgReceptionPersonsListAsync(ReceiveLogger.Instance, ss);
+                EdMessa.ShowInfo(response.ResponseContent, "Информация");
+            }
+            catch (Exception ex)
+            {
+                Trace__Logger.Instance.Write(ex, nameof(unloadOrgIds_Click));
+                EdMessa.ShowError(ex, "Ошибка");
+            }
         }
 
         private async void createComradeBtn_Click(object sender, RoutedEventArgs e)
         {
-            var ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
-            // Creates a reception person with placeholder values and shows the raw service
-            // response.
-            var response = await SoCore.CreateReOrgReceptionPersonAsync(ReceiveLogger.Instance, ss, "test", "test", "test", "test");
-            EdMessa.ShowInfo(response.ResponseContent, "Информация");
+            try
+            {
+                var ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
+                // Creates a reception person with placeholder values and shows the raw service
+                // response.
+                var response = await SoCore.CreateReOrgReceptionPersonAsync(ReceiveLogger.Instance, ss, "test", "test", "test", "test");
+                EdMessa.ShowInfo(response.ResponseContent, "Информация");
+            }
+            catch (Exception ex)
+            {
+                Trace__Logger.Instance.Write(ex, nameof(createComradeBtn_Click));
+                EdMessa.ShowError(ex, "Ошибка");
+            }
         }
 
         private async void getAplMissBtn_Click(object sender, RoutedEventArgs e)

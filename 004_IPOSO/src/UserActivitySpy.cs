@@ -23,7 +23,7 @@ namespace IPO_SO
             if (db == null) throw new ArgumentNullException("db", "Параметр не должен быть null");
             bool result = false;
 
-            var activity = db.Table_IPO_Users_Activities.FirstOrDefault(x => x.UserId == userId);
+            var activity = db.Table_IPO_Users_Activities.Where(x => x.UserId == userId).OrderByDescending(x => x.LastActivity).FirstOrDefault();
             if (activity != null)
                 result = IsOnlineInternal(activity.LastActivity);
 
@@ -40,8 +40,8 @@ namespace IPO_SO
             if (db == null) throw new ArgumentNullException("db", "Параметр не должен быть null");
             bool result = false;
 
-            // Only the first matching row is checked.
-            var activity = db.Table_IPO_Users_Activities.FirstOrDefault(x => x.UserId == userId && x.Host != Environment.MachineName);
+            // The freshest matching row is checked.
+            var activity = db.Table_IPO_Users_Activities.Where(x => x.UserId == userId && x.Host != Environment.MachineName).OrderByDescending(x => x.LastActivity).FirstOrDefault();
             if (activity != null)
                 result = IsOnlineInternal(activity.LastActivity);
 
@@ -56,7 +56,7 @@ namespace IPO_SO
 
             using (var db = DCC.Get())
             {
-                var activity = db.Table_IPO_Users_Activities.FirstOrDefault(x => x.UserId == userId);
+                var activity = db.Table_IPO_Users_Activities.Where(x => x.UserId == userId).OrderByDescending(x => x.LastActivity).FirstOrDefault();
                 if (activity != null) result = IsOnlineInternal(activity.LastActivity);
             }
 

@@ -433,7 +433,8 @@ namespace IPO_SO
             else
             {
                 // если ОО, то у неё нет лимита на создание пользователей -> считаем данные для её головной организации
-                var orgToCount = org.ClientId == org.ParentClientId ? org : OC_Orgs.First(x => x.ClientId == org.ParentClientId);
+                // если головной нет в таблице организаций -> считаем по её clientId из лицензии
+                var orgToCount = org.ClientId == org.ParentClientId ? org : OC_Orgs.FirstOrDefault(x => x.ClientId == org.ParentClientId) ?? new IpoOrgVm(0) { ClientId = org.ParentClientId };
                 CountBy(orgToCount);
             }            
         }

@@ -81,6 +81,11 @@ namespace IPO_SO
                     if (!gotChgsFlag) GotChanges = false;
                     EdMessa.ShowInfo("Подключение выполнено.", "Информация");
                 }
+                else
+                {
+                    SoChecking = false;
+                    if (!gotChgsFlag) GotChanges = false;
+                }
             }
             catch (Exception ex)
             {
@@ -555,7 +560,7 @@ namespace IPO_SO
                             usersPerOrgCount = tmp1;
 
                         /* Костыль учета объединенных в группу организаций */
-                        var orgAccess = LicManager.AL.Pelf.Items.First(x => x.clientId == orgInDb.SoClientId);
+                        var orgAccess = LicManager.AL.Pelf.Items.FirstOrDefault(x => x.clientId == orgInDb.SoClientId);
                         // An organisation counts as a group head only when more than one licence
                         // entry names it as parent. A single child does not make it a group.
                         var orgGroupFlag = LicManager.AL.Pelf.Items.Count(x => x.parentClientId == orgInDb.SoClientId) > 1;

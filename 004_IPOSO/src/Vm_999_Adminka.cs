@@ -379,38 +379,52 @@ namespace IPO_SO
 		private async Task GetAndShowAsync()
 		{
 			this.Busy = true;
-			bool cf2 = this.CanFus2();
-			if (cf2 || AppVariables.DevMode)
+			try
 			{
-				MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
-				ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
-				if (ri != null)
+				bool cf2 = this.CanFus2();
+				if (cf2 || AppVariables.DevMode)
 				{
-					Process.Start(ri.FilePath);
+					MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
+					ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
+					if (ri != null)
+					{
+						Process.Start(ri.FilePath);
+					}
+				}
+				else
+				{
+					EdMessa.ShowStop("Нет права получения пакетов.", "Стоп");
 				}
 			}
-			else
+			catch (Exception ex)
 			{
-				EdMessa.ShowStop("Нет права получения пакетов.", "Стоп");
+				EdMessa.ShowError(ex.GetRootMessage(), "Ошибка");
 			}
 			this.Busy = false;
 		}
 		private async Task SendToRegistration()
 		{
 			this.Busy = true;
-			bool cf2 = this.CanFus2();
-			if (cf2)
+			try
 			{
-				MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
-				ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
-				if (ri != null)
+				bool cf2 = this.CanFus2();
+				if (cf2)
 				{
-					await BaseSingleTask<AppealsDownloaderTask>.Instance.ParseResponseV3Async(ss, ri.RequestJson, ri);
+					MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
+					ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
+					if (ri != null)
+					{
+						await BaseSingleTask<AppealsDownloaderTask>.Instance.ParseResponseV3Async(ss, ri.RequestJson, ri);
+					}
+				}
+				else
+				{
+					EdMessa.ShowStop("Нет права получения пакетов.", "Стоп");
 				}
 			}
-			else
+			catch (Exception ex)
 			{
-				EdMessa.ShowStop("Нет права получения пакетов.", "Стоп");
+				EdMessa.ShowError(ex.GetRootMessage(), "Ошибка");
 			}
 			this.Busy = false;
 		}
