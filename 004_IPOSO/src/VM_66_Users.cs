@@ -119,10 +119,11 @@ namespace IPO_SO
                 Notificator.ShowNotify(NotificationType.Success, "Пользователь успешно удалён.");
             }
             
-            // This check runs whether or not the deletion was confirmed. The flag is cleared only
+            // This check runs whether or not the deletion was confirmed, and only with an
+            // organisation selected (a database owner may have none). The flag is cleared only
             // when CanExtendUserList returns false, that is, when the count is no longer above the
             // licence. Mode rights are then recalculated.
-            if (NeedToCheckUsersCount)
+            if (NeedToCheckUsersCount && OC_SelectedOrg != null)
             {
                 if (!CanExtendUserList(OC_SelectedOrg.ClientId))
                 {
@@ -432,7 +433,8 @@ namespace IPO_SO
             else
             {
                 // если ОО, то у неё нет лимита на создание пользователей -> считаем данные для её головной организации
-                var orgToCount = org.ClientId == org.ParentClientId ? org : OC_Orgs.First(x => x.ClientId == org.ParentClientId);
+                // если головной нет в таблице организаций -> считаем по её clientId из лицензии
+                var orgToCount = org.ClientId == org.ParentClientId ? org : OC_Orgs.FirstOrDefault(x => x.ClientId == org.ParentClientId) ?? new IpoOrgVm(0) { ClientId = org.ParentClientId };
                 CountBy(orgToCount);
             }            
         }

@@ -86,11 +86,11 @@ namespace IPO_SO
 		{
 			using (IpoContext ipoContext = DCC.Get())
 			{
-				DateTime[] dates = new DateTime[3];
-				dates[0] = ipoContext.Table_In_Appeals.Where((DB_InAppeal x) => x.IsRegistered).Min((DB_InAppeal x) => x.CREATE_DATE);
-				dates[1] = ipoContext.Table_Out_Appeals.Min((DB_OutAppeal x) => x.CREATE_DATE);
-				dates[2] = ipoContext.Table_Out_Files.Min((DB_OutFile x) => x.CREATE_DATE);
-				this.CleanDbDate1 = dates.Min();
+				DateTime?[] dates = new DateTime?[3];
+				dates[0] = ipoContext.Table_In_Appeals.Where((DB_InAppeal x) => x.IsRegistered).Min((DB_InAppeal x) => (DateTime?)x.CREATE_DATE);
+				dates[1] = ipoContext.Table_Out_Appeals.Min((DB_OutAppeal x) => (DateTime?)x.CREATE_DATE);
+				dates[2] = ipoContext.Table_Out_Files.Min((DB_OutFile x) => (DateTime?)x.CREATE_DATE);
+				this.CleanDbDate1 = dates.Min() ?? this.CleanDbDate1;
 			}
 		}
 		public async Task FillOrgsToDeleteAsync()
@@ -379,38 +379,52 @@ namespace IPO_SO
 		private async Task GetAndShowAsync()
 		{
 			this.Busy = true;
-			bool cf2 = this.CanFus2();
-			if (cf2 || AppVariables.DevMode)
+			try
 			{
-				MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
-				ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
-				if (ri != null)
+				bool cf2 = this.CanFus2();
+				if (cf2 || AppVariables.DevMode)
 				{
-					Process.Start(ri.FilePath);
+					MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
+					ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
+					if (ri != null)
+					{
+						Process.Start(ri.FilePath);
+					}
+				}
+				else
+				{
+					EdMessa.ShowStop("Нет права получения пакетов.", "Стоп");
 				}
 			}
-			else
+			catch (Exception ex)
 			{
-				EdMessa.ShowStop("Нет права получения пакетов.", "Стоп");
+				EdMessa.ShowError(ex.GetRootMessage(), "Ошибка");
 			}
 			this.Busy = false;
 		}
 		private async Task SendToRegistration()
 		{
 			this.Busy = true;
-			bool cf2 = this.CanFus2();
-			if (cf2)
+			try
 			{
-				MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
-				ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
-				if (ri != null)
+				bool cf2 = this.CanFus2();
+				if (cf2)
 				{
-					await BaseSingleTask<AppealsDownloaderTask>.Instance.ParseResponseV3Async(ss, ri.RequestJson, ri);
+					MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
+					ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
+					if (ri != null)
+					{
+						await BaseSingleTask<AppealsDownloaderTask>.Instance.ParseResponseV3Async(ss, ri.RequestJson, ri);
+					}
+				}
+				else
+				{
+					EdMessa.ShowStop("Нет права получения пакетов.", "Стоп");
 				}
 			}
-			else
+			catch (Exception ex)
 			{
-				EdMessa.ShowStop("Нет права получения пакетов.", "Стоп");
+				EdMessa.ShowError(ex.GetRootMessage(), "Ошибка");
 			}
 			this.Busy = false;
 		}
