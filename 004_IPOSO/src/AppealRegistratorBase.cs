@@ -405,7 +405,7 @@ namespace IPO_SO
                         aContent: content,
                         aNote: note,
                         aWhos: figa.WhosArr,
-                        aIsnCitizen: 0,
+                        aIsnCitizen: aIsnCitizen.GetValueOrDefault(),
                         aIsnCoresp: aDueOrganiz,
                         aPries: null,
                         aTakenDate: null,
@@ -441,6 +441,7 @@ namespace IPO_SO
                         DataTable dt = await Hatiko.CurrentProvider.ExecuteDynamicAsync(msql);
                         foreach (DataRow dr in dt.Rows)
                         {
+                            if (Convert.ToInt32(dr[0]) == addedRc.Isn) continue;
                             await Hatiko.CurrentProvider.StoredProcedures.AddRefLinkAsync(addedRc.Isn, Convert.ToInt32(dr[0]), OrgSettingsInDB.LinkForZo_Isn.Value);
                         }
                         Trace__Logger.Instance.Write("line 336", nameof(AddRc_2_Async));

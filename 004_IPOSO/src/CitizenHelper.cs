@@ -119,7 +119,7 @@ namespace IPO_SO
       comrades.AddRange(comrades_100);
       comrades.AddRange(comrades_n.OrderBy(x => x.Fio));
 
-      idd.Address.Decode();
+      idd.Address?.Decode();
       var w = new SelectComradeDialog(idd, led, sedRegionBySOATO, comrades.ToArray());
       if (w.ShowDialog() == true) { res = w.SelectedIsn; }
       return res;
@@ -156,7 +156,7 @@ namespace IPO_SO
       Trace__Logger.Instance.Write($"Сохранение гражданина {idd.GetFio()} в СЭД...");
       var ADRHOUSE = idd.Address?.GetFullDecodedAddress();
       var ADDRINDEX = string.Empty;
-      if (idd.Address.CountryCode == null || idd.Address.CountryCode == 112)
+      if (idd.Address?.CountryCode == null || idd.Address.CountryCode == 112)
       {
         if (sedRegionBySOATO == null && !string.IsNullOrEmpty(idd.Address?.AdministrativeTerritoryCode))
           ADDRINDEX += GetSoatoStrWithPrefixQube(idd.Address?.AdministrativeTerritoryCode);
@@ -185,13 +185,13 @@ namespace IPO_SO
       var DUE_ADDR_GROUP = sedRegionBySOATO?.DUE ?? "";
       if (string.IsNullOrEmpty(ADDR_GROUP))
       {
-        var lt = BaseSoDictionary<ReAdministrativeTerritories_SPR, ReAdministrativeTerritories_ITEM>.Instance.FindBy_SOATO(idd.Address.AdministrativeTerritoryCode);
+        var lt = BaseSoDictionary<ReAdministrativeTerritories_SPR, ReAdministrativeTerritories_ITEM>.Instance.FindBy_SOATO(idd.Address?.AdministrativeTerritoryCode);
         if (lt != null)
         {
           ADDR_GROUP = lt.GetReLocalityType()?.nameShort + " " + lt.name;
         }
       }
-      if (idd.Address.CountryCode != null && idd.Address.CountryCode != 112)
+      if (idd.Address?.CountryCode != null && idd.Address.CountryCode != 112)
         ADDR_GROUP = string.Empty;
       if (!string.IsNullOrEmpty(idd.OrgFullName))
         ADDRINDEX = $"[{idd.OrgFullName}]" + ADDRINDEX;

@@ -317,6 +317,7 @@ namespace IPO_SO
                     LoggerBase<Trace__Logger>.Instance.Write(x2, nameof(CreateDatabaseInternal));
                     EdMessa.ShowError(x2, "При создании базы данных произошла ошибка");
                     lastMessage = x2.GetRootMessage();
+                    IsDBCreated = false;
                 }
             }
         }

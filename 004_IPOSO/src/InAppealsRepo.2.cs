@@ -85,9 +85,9 @@ namespace IPO_SO
                 result.SenderName = appeal.SenderName;
                 result.UserRequestId = appeal.RequestDataId;
 
-                // Throws if APPEAL_CONTENT is null; Trim drops leading and trailing whitespace
+                // A null APPEAL_CONTENT stays null; Trim drops leading and trailing whitespace
                 // before display.
-                result.Content = appeal.APPEAL_CONTENT.Trim();
+                result.Content = appeal.APPEAL_CONTENT?.Trim();
                 result.AppealType = ReAppealTypes_SPR.Instance.FindByCodeUsingCache(appeal.APPEAL_TYPE);
                 result.AppealKind = ReAppealViewTypes_SPR.Instance.FindByCodeUsingCache(appeal.APPEAL_KIND);
 

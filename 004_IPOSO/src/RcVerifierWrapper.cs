@@ -57,7 +57,9 @@ namespace IPO_SO
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and shown to the user, not rethrown, so callers continue.
+                // Exceptions are logged and shown to the user, not rethrown, so callers continue;
+                // a card whose check failed is not ready to send.
+                rcToSend.ReadyToSent = false;
                 Sender_Logger.Instance.Write(ex);
 
                 EdMessa.ShowError(

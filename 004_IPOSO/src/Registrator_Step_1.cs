@@ -339,11 +339,11 @@ namespace IPO_SO
 
                     // These two calls are outside the inner handlers, so a failure here goes to
                     // the outer catch and shows an error, but it is not added to sedRightsErrsCnt
-                    // and skips the status update on the new card if the first call throws.
+                    // and skips the status update on the earlier card if the first call throws.
                     await ArHelper.SetValueAsync(selectedRegistredObr.Isn.Value, selectedRegistredObr.SedRegNum, selectedRegistredObr.SedRegDat, "sooperation", SoOperationKind.ZapisatqOOtzyveObrashheniya_Zayaviteley);
-                    // The new card is addressed by addedRc rather than selectedRegistredObr, using
-                    // the number and date returned by registration.
-                    await ArHelper.SetValueAsync(addedRc.Isn, addedRc.NUM, (DateTime?)addedRc.DAT, "soappealstatusipo", SoStatusInIpo.OtozvanoZayavitelem);
+                    // The earlier card is the one withdrawn by the applicant, as the confirmation
+                    // told the user.
+                    await ArHelper.SetValueAsync(prevObr.Isn.Value, prevObr.SedRegNum, prevObr.SedRegDat, "soappealstatusipo", SoStatusInIpo.OtozvanoZayavitelem);
                 }
                 catch (Exception ex)
                 {

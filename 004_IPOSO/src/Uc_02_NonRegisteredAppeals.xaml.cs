@@ -101,9 +101,9 @@ namespace IPO_SO
 					using( DCC.Get() )
                         SourceDataList = await InAppealsRepo.GetFor_06_NonRegAppealsAsync();
 
-				// On an empty result Filtrate is skipped, so MainDocsList, the count notice and
-				// the titles keep their earlier values.
-				if( SourceDataList.Length > 0 ) Filtrate();
+				// Also on an empty result, so MainDocsList, the count notice and the titles are
+				// cleared.
+				Filtrate();
 			}
 			catch( System.Exception ex )
 			{

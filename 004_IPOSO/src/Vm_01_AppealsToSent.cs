@@ -66,33 +66,38 @@ namespace IPO_SO
 
       Busy = true;
 
-      Trace__Logger.Instance.Write("get stored settings 35");
-      
-      // When DCC is not ready, the old SourceDataList is filtered again rather than cleared.
-      if (DCC.IsReady())
+      try
       {
-        MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
-        try
-        {
-          SourceDataList = await BaseSingleTask<AppealsUploaderTask>.Instance.GetAppealsToSentAsync(ss);
-        }
-        catch (Exception ex)
-        {
-          // A failed load keeps the previous SourceDataList, so the list shows stale cards rather
-          // than an empty one.
-          string errStr = "Ошибка при получении РК для отправки: " + ex.GetRootMessage();
+        Trace__Logger.Instance.Write("get stored settings 35");
 
-          Sender_Logger.Instance.Write(errStr);
-          errStr.ShowError();
+        // When DCC is not ready, the old SourceDataList is filtered again rather than cleared.
+        if (DCC.IsReady())
+        {
+          MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
+          try
+          {
+            SourceDataList = await BaseSingleTask<AppealsUploaderTask>.Instance.GetAppealsToSentAsync(ss);
+          }
+          catch (Exception ex)
+          {
+            // A failed load keeps the previous SourceDataList, so the list shows stale cards rather
+            // than an empty one.
+            string errStr = "Ошибка при получении РК для отправки: " + ex.GetRootMessage();
+
+            Sender_Logger.Instance.Write(errStr);
+            errStr.ShowError();
+          }
         }
+
+        Trace__Logger.Instance.Write("filtrate 45");
+        Filtrate();
+        Trace__Logger.Instance.Write("process titles 48");
+        ProcessTitles();
       }
-
-      Trace__Logger.Instance.Write("filtrate 45");
-      Filtrate();
-      Trace__Logger.Instance.Write("process titles 48");
-      ProcessTitles();
-
-      Busy = false;
+      finally
+      {
+        Busy = false;
+      }
     }
 
     #endregion
