@@ -64,10 +64,13 @@ namespace IPO_SO
                 {
                     var id = sa.IndividualDetails;
                     result.AppendLine($"ЗАЯВИТЕЛЬ: {id.LastName} {id.FirstName} {id.MiddleName}");                    
-                    result.AppendLine($"\tАдрес:");
-                    // Unlike the collective list, the single applicant's address is passed on
-                    // without a null check, so a null address throws inside AppendAddress.
-                    AppendAddress(ref result, id.Address);
+                    // As in the collective list, an applicant without an address gets no
+                    // address block.
+                    if (id.Address != null)
+                    {
+                        result.AppendLine($"\tАдрес:");
+                        AppendAddress(ref result, id.Address);
+                    }
                     AppendLine(ref result, "\t\tТелефон", id.Phone);
                     AppendLine(ref result, "\t\tEmail", id.Email);
                     AppendLine(ref result, "\t\tСтатус физического лица", id.IndividualStatus.GetCaption());
@@ -127,9 +130,8 @@ namespace IPO_SO
                 }
                 Trace__Logger.Instance.Write($"GenerateServiceFileContent line {new System.Diagnostics.StackFrame(0, true).GetFileLineNumber()}", $"GenerateServiceFileContent");
                 var appstatus = ReRequestsStatus_SPR.Instance.FindByCodeUsingCache(sa.AppealDetails.AppealStatusCode);
-                // The status lookup result is dereferenced without a null check, so an unknown
-                // status code throws and the summary stops here.
-                result.AppendLine($"\tСтатус обращения: {appstatus.name}");
+                // An unknown status code leaves the status name empty, as for the lookups below.
+                result.AppendLine($"\tСтатус обращения: {appstatus?.name}");
                 AppendLine(ref result, "\tДата и время подачи обращения", sa.AppealDetails.AppealDate);
                 AppendLine(ref result, "\tДата и время поступления обращения в организацию в СО", sa.AppealDetails.AppealOrgDate);
                 AppendLine(ref result, "\tДата и время поступления обращения в ИПО_СО", inDate.ToString());

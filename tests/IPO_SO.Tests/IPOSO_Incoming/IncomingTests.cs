@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using IPO_SO.Tests.IPOSO_Outgoing;
 using IPO_SO.Tests.VeldeLin;
 using IPO_SO_Shared;
 using Newtonsoft.Json;
@@ -11,9 +13,9 @@ using Xunit;
 
 namespace IPO_SO.Tests.IPOSO_Incoming {
   [Collection(nameof(AppealsServiceTests))]
-  public class IncomingTests : IClassFixture<AppealsServiceFixture> {
+  public class IncomingTests : IClassFixture<AppealsServiceFixture>, IClassFixture<SedWithCardsFixture> {
     readonly MyOrgStoredSettings _ss;
-    public IncomingTests(AppealsServiceFixture f) { _ss = f.Ss; }
+    public IncomingTests(AppealsServiceFixture f, SedWithCardsFixture _) { _ss = f.Ss; }
 
     [Fact]
     public async Task DownloadedAppealsBecomeRecordsOfTheirSenderKind() {
@@ -33,6 +35,27 @@ namespace IPO_SO.Tests.IPOSO_Incoming {
       var org = AppealsDownloaderTask.ToInAppeal(appeals["IPO2024010100002"], out _);
       Assert.Equal(AppealSenderCategoryKind.Организация, org.SenderCategory);
       Assert.Equal(("ООО «Заявитель»", "190000003", "Петров Пётр Петрович"), (org.Applicants[0].NAME, org.Applicants[0].UNP, org.Applicants[0].SignAppealPerson));
+    }
+
+    [Fact]
+    public async Task AnApplicantWithoutAnAddressIsSummarisedAndSavedLikeAnyOther() {
+      // Справочники СО пусты: статус обращения 0 в них не найден.
+      foreach (var d in new[] { DictionaryKind.ReThemesOgul, DictionaryKind.ReRequestStatuses, DictionaryKind.ReFormTypes, DictionaryKind.ReAppealViewTypes, DictionaryKind.ReAppealTypes })
+        File.WriteAllText(Path.Combine(AppFolders.PathToDictionaries, d + ".json"), "[]");
+      var idd = new SO_IndividualDetailsData { LastName = "Иванов", IndividualStatus = IndividualStatusKind._1_Гражданин, Address = null }; // "Address": null
+      DropDictionaries();
+      try { Assert.Contains("Содержание: Прошу.", ServiceFileCreator.GenerateServiceFileContent(new SO_Appeal { IndividualDetails = idd, AppealDetails = new SO_AppealData { AppealContent = "Прошу." } }, DateTime.Now)); }
+      finally { DropDictionaries(); }
+
+      // Сохранение гражданина в СЭД доходит до настроек организации - в БД программы, которой здесь нет.
+      var e = await Assert.ThrowsAsync<InvalidOperationException>(() => CitizenHelper.AddCitizenAsync(idd, null, null));
+      Assert.Contains("БД ИПО_СО", e.Message);
+    }
+
+    // Справочник СО - одиночка с папкой на момент создания: создаётся в папке этого теста и не остаётся другим.
+    static void DropDictionaries() {
+      foreach (var t in typeof(ReAppealTypes_SPR).Assembly.GetTypes().Where(t => t.BaseType?.IsGenericType == true && t.BaseType.GetGenericTypeDefinition() == typeof(BaseSoDictionary<,>)))
+        t.BaseType.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     [Fact]
