@@ -42,16 +42,36 @@ namespace IPO_SO
                     /* запрос в исходном виде */
                     if (!string.IsNullOrEmpty(sourceRequestFull)) File.WriteAllText(pathForRequest, JToken.Parse(sourceRequestFull).ToString(Formatting.Indented));
                     // Original mode re-indents the full stored text, including file contents and
-                    // signatures.
-                    if (!string.IsNullOrEmpty(sourceResponseFull)) File.WriteAllText(pathForResponse, JToken.Parse(sourceResponseFull).ToString(Formatting.Indented));
+                    // signatures. A response that is not JSON, shown as raw text, is written as
+                    // it was stored.
+                    if (!string.IsNullOrEmpty(sourceResponseFull))
+                    {
+                        string responseText = sourceResponseFull;
+                        try
+                        {
+                            responseText = JToken.Parse(sourceResponseFull).ToString(Formatting.Indented);
+                        }
+                        catch (JsonReaderException)
+                        {
+                        }
+                        File.WriteAllText(pathForResponse, responseText);
+                    }
                 }
                 else
                 {
                     /* запрос без содержимого файлов, которые не прошли дополнительную ЭП */
-                    JObject joRequest = JObject.Parse(RequestContent);
+                    JObject joRequest = null;
+                    if (!string.IsNullOrEmpty(RequestContent)) joRequest = JObject.Parse(RequestContent);
                     /* ------------------------------ */
                     JObject joResponse = null;
-                    if (!string.IsNullOrEmpty(ResponseContent)) joResponse = JObject.Parse(ResponseContent);
+                    try
+                    {
+                        if (!string.IsNullOrEmpty(ResponseContent)) joResponse = JObject.Parse(ResponseContent);
+                    }
+                    catch (JsonReaderException)
+                    {
+                        // The response is not JSON and is written as the viewer shows it.
+                    }
                     /* ------------------------------ */
                     EraseDataFields(ref joRequest);
                     // The null-guard in EraseDataFields covers the case where there is no response
@@ -59,9 +79,8 @@ namespace IPO_SO
                     EraseDataFields(ref joResponse);
                     /* ------------------------------ */
                     if (!string.IsNullOrEmpty(RequestContent)) File.WriteAllText(pathForRequest, joRequest.ToString(Formatting.Indented));
-                    // Writes ResponseContent re-parsed, not joResponse, so the erased fields are
-                    // not applied to the response file.
-                    if (!string.IsNullOrEmpty(ResponseContent)) File.WriteAllText(pathForResponse, JToken.Parse(ResponseContent).ToString(Formatting.Indented));
+                    // Writes joResponse, so the erased fields are applied to the response file.
+                    if (!string.IsNullOrEmpty(ResponseContent)) File.WriteAllText(pathForResponse, joResponse?.ToString(Formatting.Indented) ?? ResponseContent);
                 }
                 /* ------------------------------ */
                 Process.Start(saveFolder);
