@@ -580,6 +580,9 @@ namespace IPO_SO {
                     Errors.Add("Файл \"" + rtf.Filename + "\" - " + avResult.Text);
                 }
                 try {
+                    File.Delete(u);
+                } catch { ; }
+                try {
                     File.Delete(rtfPath);
                 } catch { ; }
                 try {
@@ -610,6 +613,9 @@ namespace IPO_SO {
             if (avResult.Code != AvCmResult.Success) {
                 Errors.Add("Файл \"" + rtf.Filename + "\" - " + avResult.Text);
             }
+            try {
+                File.Delete(u);
+            } catch { ; }
             try {
                 File.Delete(rtfPath);
             } catch { ; }

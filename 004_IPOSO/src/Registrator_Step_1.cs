@@ -427,12 +427,17 @@ namespace IPO_SO
                 mainPart.Document.Save();
             }
 
-            // The temp file and folder are removed only after a successful upload; if
-            // UploadFileAsync throws, the exception reaches the caller and both stay in the temp
-            // directory.
-            await Hatiko.CurrentProvider.StoredProcedures.UploadFileAsync(rcIsn, tempFile, WithdrawParam.wfileNameFull);
-            File.Delete(tempFile);
-            Directory.Delete(tempDir);
+            // The temp file and folder are removed whether or not the upload succeeds; if
+            // UploadFileAsync throws, the exception still reaches the caller.
+            try
+            {
+                await Hatiko.CurrentProvider.StoredProcedures.UploadFileAsync(rcIsn, tempFile, WithdrawParam.wfileNameFull);
+            }
+            finally
+            {
+                File.Delete(tempFile);
+                Directory.Delete(tempDir);
+            }
         }
         #endregion
 
