@@ -339,11 +339,11 @@ namespace IPO_SO
 
                     // These two calls are outside the inner handlers, so a failure here goes to
                     // the outer catch and shows an error, but it is not added to sedRightsErrsCnt
-                    // and skips the status update on the new card if the first call throws.
+                    // and skips the status update on the earlier card if the first call throws.
                     await ArHelper.SetValueAsync(selectedRegistredObr.Isn.Value, selectedRegistredObr.SedRegNum, selectedRegistredObr.SedRegDat, "sooperation", SoOperationKind.ZapisatqOOtzyveObrashheniya_Zayaviteley);
-                    // The new card is addressed by addedRc rather than selectedRegistredObr, using
-                    // the number and date returned by registration.
-                    await ArHelper.SetValueAsync(addedRc.Isn, addedRc.NUM, (DateTime?)addedRc.DAT, "soappealstatusipo", SoStatusInIpo.OtozvanoZayavitelem);
+                    // The earlier card is the one withdrawn by the applicant, as the confirmation
+                    // told the user.
+                    await ArHelper.SetValueAsync(prevObr.Isn.Value, prevObr.SedRegNum, prevObr.SedRegDat, "soappealstatusipo", SoStatusInIpo.OtozvanoZayavitelem);
                 }
                 catch (Exception ex)
                 {
@@ -427,12 +427,17 @@ namespace IPO_SO
                 mainPart.Document.Save();
             }
 
-            // The temp file and folder are removed only after a successful upload; if
-            // UploadFileAsync throws, the exception reaches the caller and both stay in the temp
-            // directory.
-            await Hatiko.CurrentProvider.StoredProcedures.UploadFileAsync(rcIsn, tempFile, WithdrawParam.wfileNameFull);
-            File.Delete(tempFile);
-            Directory.Delete(tempDir);
+            // The temp file and folder are removed whether or not the upload succeeds; if
+            // UploadFileAsync throws, the exception still reaches the caller.
+            try
+            {
+                await Hatiko.CurrentProvider.StoredProcedures.UploadFileAsync(rcIsn, tempFile, WithdrawParam.wfileNameFull);
+            }
+            finally
+            {
+                File.Delete(tempFile);
+                Directory.Delete(tempDir);
+            }
         }
         #endregion
 
