@@ -675,7 +675,7 @@ namespace IPO_SO
             using (IpoContext db = DCC.Get())
             {
                 // Called before any query on this context.
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
 
                 var t_appeal_files = db.Table_Appeals_Files;
 

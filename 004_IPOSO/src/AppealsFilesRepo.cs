@@ -19,7 +19,7 @@ namespace IPO_SO
         {
             using (var db = DCC.Get())
             {
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
                 return await db.Table_Appeals_Files.Where(x => ids.Contains(x.IN_APPEAL.Id)).Include("IN_APPEAL").ToArrayAsync();
             }
         }
@@ -32,7 +32,7 @@ namespace IPO_SO
             string path = null;
             using (var db = DCC.Get())
             {
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
                 var appealFile = db.Table_Appeals_Files.Include("FILE_DATA").FirstOrDefault(x => x.Id == id);
                 if (appealFile != null && appealFile.FILE_DATA != null)
                 {

@@ -48,7 +48,7 @@ namespace IPO_SO
 
             using (var db = DCC.Get())
             {
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
                 // Only the two status fields are projected, so the full entity is not loaded.
                 var searchedVal = db.Table_AppealsStatuses.Where(e => e.IdentificationNumber.Equals(idn, StringComparison.OrdinalIgnoreCase))
                     .Select(e => new

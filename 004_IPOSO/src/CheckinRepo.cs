@@ -43,7 +43,7 @@ namespace IPO_SO
         {
             using (var db = DCC.Get())
             {
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
                 var userBlocked = db.Table_Checkins.FirstOrDefault(x => x.Kind == kind && x.AppealKind == objKind && x.ObjectId == objectId);
                 if (userBlocked != null)
                 {

@@ -26,7 +26,7 @@ namespace IPO_SO {
             bool hell = false;
 
             using (var context = DCC.Get(DatabaseLogic.GetCurrentConnectionAsAdmin())) {
-                context.Fux();
+                context.DisableProxiesAndLazyLoading();
 
                 var flagForceSwitchToChangeMode = false;
 
@@ -109,7 +109,7 @@ namespace IPO_SO {
 
             bool ret = false;
             using (IpoContext context = DCC.Get(cstr)) {
-                context.Fux();
+                context.DisableProxiesAndLazyLoading();
 
                 ret = context.DB_IpoUsers
                     .Where(e => e.Id == DatabaseLogic.CurrentUserId && e.IsDeleted)

@@ -18,7 +18,7 @@ namespace IPO_SO
         {
             using (var dcc = DCC.Get())
             { 
-                dcc.Fux();
+                dcc.DisableProxiesAndLazyLoading();
 
                 // Id filter makes at most one row; the descending date order does not change which
                 // row is chosen. If no appeal has this id, appeal is null and the next query

@@ -24,8 +24,8 @@ namespace IPO_SO
         {
             using (var context = DCC.Get())
             {
-                // Fux is a call on the context that runs before any query is built.
-                context.Fux();
+                // DisableProxiesAndLazyLoading is a call on the context that runs before any query is built.
+                context.DisableProxiesAndLazyLoading();
 
                 // The inner join drops appeals with no status row, and an appeal with several
                 // matching status rows appears once per row.

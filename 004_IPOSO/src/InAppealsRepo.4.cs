@@ -27,7 +27,7 @@ namespace IPO_SO
 		{
 			using (var db = DCC.Get())
 			{
-				db.Fux();
+				db.DisableProxiesAndLazyLoading();
 				// Starts empty so that if reading the viewed list fails, loading still goes on and
 				// every appeal simply shows as not viewed.
 				var inAppealIds = new int[0];

@@ -23,7 +23,7 @@ namespace IPO_SO
             {
                 using (var DB = DCC.Get())
                 {
-                    DB.Fux();
+                    DB.DisableProxiesAndLazyLoading();
 
                     var InAppealQuery = DB.Table_In_Appeals;
                     var AppealsStatusesQuery = DB.Table_AppealsStatuses;

@@ -25,7 +25,7 @@ namespace IPO_SO
 
             using (var dcc = DCC.Get())
             {
-                dcc.Fux();
+                dcc.DisableProxiesAndLazyLoading();
 
                 DbSet<DB_InAppeal> TABLE_InAppeals = dcc.Table_In_Appeals; DbSet<DB_AppealStatus> TABLE_AppealStatus = dcc.Table_AppealsStatuses;
                 // The join is an inner join on IdentificationNumber, so an appeal with no status

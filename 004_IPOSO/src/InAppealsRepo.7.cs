@@ -16,7 +16,7 @@ namespace IPO_SO
             var docDateFilter = DateTime.Today.AddDays(-1 * AppSettingsHelper.Main.InsDaysPeriod);
 			using (var db = DCC.Get())
 			{
-				db.Fux();
+				db.DisableProxiesAndLazyLoading();
 
 				// All users are loaded once, so resolving each creator costs no extra database
 				// round trip. A creator not in the list gets a null user.

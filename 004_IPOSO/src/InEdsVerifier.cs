@@ -16,7 +16,7 @@ namespace IPO_SO {
         public static void VerifyByUserClick(InAppealFileVM fileViewModel) {
             try {
                 using (var context = DCC.Get()) {
-                    context.Fux();
+                    context.DisableProxiesAndLazyLoading();
                     var in_file = context.Table_Appeals_Files
                         .Where(x => x.Id == fileViewModel.Id)
                         .Select(x => new { x.NAME, x.EXTENSION, fid = x.FILE_DATA.Id, sid = x.SIGNATURE.Id })

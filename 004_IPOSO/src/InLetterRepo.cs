@@ -12,7 +12,7 @@ namespace IPO_SO {
 
         public static async Task<DB_CoverLetter[]> GetLettersByInAppealsAsync(int[] ids) {
             using (var db = DCC.Get()) {
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
                 // The await stays inside the using block so the context is disposed only after the
                 // query finishes; Include loads IN_APPEAL with each letter, and an empty ids array
                 // yields an empty result.
@@ -22,7 +22,7 @@ namespace IPO_SO {
 
         public static async Task<DB_CoverLetter[]> GetLettersByOutAppealsAsync(int[] ids) {
             using (var db = DCC.Get()) {
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
                 // Same pattern for outgoing appeals: only letters whose OUT_APPEAL id is in ids
                 // are returned, with OUT_APPEAL loaded.
                 return await db.Table_CoverLetters.Where(x => ids.Contains(x.OUT_APPEAL.Id)).Include(nameof(DB_CoverLetter.OUT_APPEAL)).ToArrayAsync();

@@ -61,7 +61,7 @@ namespace IPO_SO
             int curCount = 0;
             using (var db = DCC.Get())
             {
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
                 curCount = db.DB_IpoUsers.Count(y=>y.OwnerOrg.Id == OC_SelectedOrg.Id && y.IsDeleted == false);
             }
             // An equal count already blocks adding, because the new user would go one over the
@@ -256,7 +256,7 @@ namespace IPO_SO
             OC_Orgs = new List<IpoOrgVm>();
             using (var db = DCC.Get())
             {
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
                 var alldbOrgs = db.DB_Organizations.ToArray();
                 var alldbUsrs = db.DB_IpoUsers.ToArray();
                 foreach (var orgInDb in alldbOrgs)
@@ -349,7 +349,7 @@ namespace IPO_SO
                 {
                     using (var db = DCC.Get())
                     {
-                        db.Fux();
+                        db.DisableProxiesAndLazyLoading();
                         // Users of locked organisations are not counted against either the total
                         // limit or the per-organisation limits.
                         var allUsers = db.DB_IpoUsers.Where(x => !x.IsDeleted && x.OwnerOrg.LockFlag == false).ToArray();

@@ -176,7 +176,7 @@ namespace IPO_SO
         {
             using (var c = DCC.Get())
             {
-                c.Fux();
+                c.DisableProxiesAndLazyLoading();
                 // The request holds the packet as UTF-8 JSON. If there is no request, no message
                 // is shown at all.
                 var rq = c.Table_User_Requests.Include("REQUEST_DATA").FirstOrDefault(x => x.Id == SelectedDoc.UserRequestId);

@@ -524,7 +524,7 @@ namespace IPO_SO
             {
                 using (var DB = DCC.Get())
                 {
-                    DB.Fux();
+                    DB.DisableProxiesAndLazyLoading();
                     var usersCount_InOrg = DB_Organization_Repo.GetActiveUsersCountPerOrg();
                     // Only organisations whose LockFlag is false are listed. Users are loaded with
                     // them so that per-organisation counts need no extra queries.
@@ -709,7 +709,7 @@ namespace IPO_SO
             {
                 using (var db = DCC.Get())
                 {
-                    db.Fux();
+                    db.DisableProxiesAndLazyLoading();
                     // The fields are reloaded from the stored organisation row, while the URL is
                     // reloaded from the shared settings.
                     var siDb = db.DB_Organizations.First(x => x.Id == OC_SelectedOrg.Id);

@@ -148,7 +148,7 @@ namespace IPO_SO_Persistent
             int cnt = 0;
             using (var db = DCC_UNSAFE.Get())
             {
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
                 // Matches on ParentClientId only, so the organisation whose SoClientId equals
                 // clientId is counted only if its own parent is itself.
                 var arr = db.DB_Organizations.Include("Users").Where(x => x.ParentClientId == clientId).ToArray();

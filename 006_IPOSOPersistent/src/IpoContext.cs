@@ -68,7 +68,7 @@ namespace IPO_SO_Persistent
         /// <summary>
         /// Режим чтения: без прокси и ленивой загрузки; связи загружаются Include или подбираются из уже загруженного.
         /// </summary>
-        public void Fux()
+        public void DisableProxiesAndLazyLoading()
         {
             Configuration.LazyLoadingEnabled = false;
             Configuration.ProxyCreationEnabled = false;

@@ -29,7 +29,7 @@ namespace IPO_SO_Persistent
             }
             using (var db = DCC_UNSAFE.Get())
             {
-                db.Fux();
+                db.DisableProxiesAndLazyLoading();
                 var cur = db.Table_Semafors.FirstOrDefault(x => x.OwnerOrg.Id == AppVariables.CurrentUserOrgId);
                 if (cur == null)
                 {
