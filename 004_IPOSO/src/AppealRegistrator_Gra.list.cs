@@ -55,7 +55,7 @@ namespace IPO_SO
 
 			// A citizen chosen by hand in CustomCitizenIsn takes priority over the lookup.
 			int? citizenIsn = ap.CustomCitizenIsn;
-			if(citizenIsn == null) citizenIsn = await CitizenHelper.GetCitizen(detailsData, ap.AppealDetails.AppealType == (int)AppealTypeKind.ApZam);
+			if(citizenIsn == null) citizenIsn = await CitizenHelper.GetCitizen(detailsData, ap.AppealDetails.AppealType == (int)AppealTypeKind.Anonymous);
 
 			// Anonymous appeals may be registered without a citizen. All other categories return
 			// null when no citizen is resolved.

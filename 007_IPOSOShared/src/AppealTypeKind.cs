@@ -3,6 +3,6 @@ namespace IPO_SO_Shared {
   /// Тип обращения в СО (как в AppealSenderBase.GetAppealType: 3 - анонимное)
   /// </summary>
   public enum AppealTypeKind {
-    ApZam = 3
+    Anonymous = 3
   }
 }
