@@ -201,8 +201,8 @@ namespace IPO_SO_Shared {
     string _CacheD;
     string _CacheI;
 
-    const string CRYPTO_KEZ_KEY = "RSA_PRIVATE_KEY_XML_PLACEHOLDER";
-    const string CRYPTO_PKE_KEY = "RSA_PUBLIC_KEY_XML_PLACEHOLDER";
+    const string CRYPTO_PRIVATE_KEY = "RSA_PRIVATE_KEY_XML_PLACEHOLDER";
+    const string CRYPTO_PUBLIC_KEY = "RSA_PUBLIC_KEY_XML_PLACEHOLDER";
 
     /// <summary>
     /// Must agree with the key pair. Block sizes in EncryptString and DecryptString are derived
@@ -413,7 +413,7 @@ namespace IPO_SO_Shared {
         return string.Empty;
 
       var rsaCryptoServiceProvider = new System.Security.Cryptography.RSACryptoServiceProvider(CRYPTO_KEY_SIZE);
-      rsaCryptoServiceProvider.FromXmlString(CRYPTO_PKE_KEY);
+      rsaCryptoServiceProvider.FromXmlString(CRYPTO_PUBLIC_KEY);
 
       // With OAEP padding, at most 128 - 42 = 86 plain bytes fit into one 1024-bit block.
       var decryptedBytesCount = 128;
@@ -447,7 +447,7 @@ namespace IPO_SO_Shared {
         return string.Empty;
 
       var rsaCryptoServiceProvider = new System.Security.Cryptography.RSACryptoServiceProvider(CRYPTO_KEY_SIZE);
-      rsaCryptoServiceProvider.FromXmlString(CRYPTO_KEZ_KEY);
+      rsaCryptoServiceProvider.FromXmlString(CRYPTO_PRIVATE_KEY);
 
       // For a 1024-bit key, 128 % 3 = 2, so the block length is (128 / 3) * 4 + 4 = 42 * 4 + 4 =
       // 172 characters, matching one encrypted block.
