@@ -72,7 +72,7 @@ namespace IPO_SO
                     return;
                 case SoOperationKind._019_Принять_обращение_к_сведению:
                 case SoOperationKind.Отзыв_обращения_зарегистрированного_в_СО_Инициатива_ИПО:
-                case SoOperationKind.Промежуточный_ответ_по_обращению_без_продления_данв00:
+                case SoOperationKind.Промежуточный_ответ_по_обращению_без_продления:
                     rr = await SoCore.TakeIntoAccountAsync(Log, _ss, idn);
                     break;
                 case SoOperationKind.Запрос_дополнительных_сведений_у_заявителя_и_продление_срока_рассмотрения_обращения:

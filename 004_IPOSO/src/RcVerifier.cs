@@ -366,7 +366,7 @@ namespace IPO_SO {
                     if (string.IsNullOrEmpty(corr?.SignerFaml) && rcToSend.RcKind == RcType.Входящие) Errors.Add("Отсутствует ФИО подписавшего обращение");
                     break;
                 }
-                case SoOperationKind.Промежуточный_ответ_по_обращению_без_продления_данв00: {
+                case SoOperationKind.Промежуточный_ответ_по_обращению_без_продления: {
                     Check_019();
                     break;
                 }
