@@ -93,10 +93,7 @@ namespace IPO_SO_Shared {
     /// Derived classes report a field error by returning a non-null message.
     /// </summary>
     public virtual string this[string columnName] {
-      get {
-        string result = null;
-        return result;
-      }
+      get { return null; }
     }
     #endregion
   }

@@ -15,9 +15,7 @@ namespace IPO_SO_Shared
         {
             // IdnMapping.GetAscii throws ArgumentException for null, empty or invalid labels, so
             // callers must pass a non-empty host name.
-            var iproject = new IdnMapping();
-            var result_1 = iproject.GetAscii(source);
-            return result_1;
+            return new IdnMapping().GetAscii(source);
         }
         /// <summary>
         /// Метод расширения: ИзПуникода
@@ -26,9 +24,7 @@ namespace IPO_SO_Shared
         {
             // Inverse of ToPunycode; an "xn--" label comes back as its Unicode form, and plain
             // ASCII passes through unchanged.
-            var iproject = new IdnMapping();
-            var result_1 = iproject.GetUnicode(source);
-            return result_1;
+            return new IdnMapping().GetUnicode(source);
         }
 
         //MISC
