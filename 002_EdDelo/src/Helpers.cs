@@ -108,7 +108,7 @@ namespace EdDelo
 
         public static IDeloProvider GetProvider(DeloApiKind kind, AppTag tag)
         {
-            Current = kind == DeloApiKind.Graf ? (BaseProvider)new GrafProvider() : new DirectProvider();
+            Current = kind == DeloApiKind.Graf ? new GrafProvider() : new DirectProvider();
             return (IDeloProvider)Current;
         }
     }
