@@ -291,7 +291,7 @@ namespace EdDelo
         {
             var body = new StringContent(JsonConvert.SerializeObject(new { query }), Encoding.UTF8, "application/json");
             var resp = await Http.PostAsync("graphql", body);
-            if (resp.StatusCode == HttpStatusCode.Unauthorized) throw new EosException(401, "Неверный логин или пароль СЭД");
+            if (resp.StatusCode == HttpStatusCode.Unauthorized) throw new EosException((int)HttpStatusCode.Unauthorized, "Неверный логин или пароль СЭД");
             var text = await resp.Content.ReadAsStringAsync();
             if (!resp.IsSuccessStatusCode && !text.StartsWith("{")) throw new EosException((int)resp.StatusCode, "Ошибка сервера СЭД: " + resp.StatusCode);
             return JObject.Parse(text);
