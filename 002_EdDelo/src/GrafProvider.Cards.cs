@@ -40,7 +40,7 @@ namespace EdDelo
         public async Task<bool> IsForwardGroupSelectedForDocGroupAsync(int dgIsn)
         {
             var query =
-                            $"{{docDefaultValuesPg(first:{2000},filter:{{" +
+                            $"{{docDefaultValuesPg(first:2000,filter:{{" +
                             $"and:[{{isnDocgroup:{{equal:{{value:{dgIsn}}}}}}}{{defaultId:{{equal:{{value:\"ISN_CARD_REG_FORWARD_W\"}}}}}}]" +
                             "}){items{value}}}";
             return await ExecuteScalarAsync<string>(query) == "1";
