@@ -14,7 +14,7 @@ namespace EdDelo
     {
         async Task<string> DownloadFile(int rcIsn, int fileIsn, string targetFolder, bool addGuidFolder)
         {
-            var client = await GetClient();
+            await GetClient();
             // Resetting the name first keeps a failed call from leaving the previous file's name
             // behind.
             this.DownloadedFileName = "";
