@@ -51,7 +51,7 @@ namespace EdDelo
                         fileIsn = sber;
                         // The file download starts here but is awaited only after the target
                         // folder is resolved, so the transfer overlaps the folder prompt.
-                        var byteArray = API_GraphDocLoadFile(fileIsn);
+                        var contentDownload = API_GraphDocLoadFile(fileIsn);
 
                         var sRes = await GetTargetFolder(targetFolder, addGuidFolder, new ParamsTargetFolder
                         {
@@ -65,7 +65,7 @@ namespace EdDelo
                         }
 
                         _deloTargets = sRes.targetDownloadFolder;
-                        await byteArray;
+                        await contentDownload;
                         // Success is returned even when no content arrived; the name is set and
                         // the user is told only when content exists.
                         if (DownloadedContent != null)
