@@ -30,7 +30,7 @@ namespace VeldeLin
     /// </summary>
     public List<string> ReReasonTypes { get; set; } = new List<string>();
     public List<int> AppealResponseForm { get; set; } = new List<int>();
-    public SO_СomplaintObject ComplaintObject { get; set; }
+    public SO_ComplaintObject ComplaintObject { get; set; }
     public bool ReAppealIndex { get; set; }
     public bool IdenticalReAppealIndex { get; set; }
     public bool MoreThan30Applicants { get; set; }

@@ -81,7 +81,7 @@ namespace VeldeLin
 
         public Int32 AppealFormOfFeed { get; set; }
 
-        public SO_СomplaintObject ComplaintObject { get; set; }
+        public SO_ComplaintObject ComplaintObject { get; set; }
 
         public bool ReAppealIndex { get; set; }
 

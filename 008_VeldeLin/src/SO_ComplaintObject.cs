@@ -3,7 +3,7 @@ namespace VeldeLin
   /// <summary>
   /// Organisation or person the complaint is about.
   /// </summary>
-  public sealed class SO_СomplaintObject
+  public sealed class SO_ComplaintObject
   {
     public string ComplaintPerson { get; set; }
     public string ComplaintOrgUNP { get; set; }
