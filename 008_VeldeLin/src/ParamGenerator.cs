@@ -15,7 +15,7 @@ namespace VeldeLin
         /// Date-time format for org date filters, for example 2024-03-05 00:00:00. It uses local
         /// time, not UTC.
         /// </summary>
-        public const string format1 = "yyyy-MM-dd HH:mm:ss";
+        public const string DateTimeFormat = "yyyy-MM-dd HH:mm:ss";
 
         /// <summary>
         /// Главная задача загрузка обращений
@@ -31,8 +31,8 @@ namespace VeldeLin
                 Auth_ClientId = SoCore.ClientID,
                 Auth_Signature = CreateSignature(key, ts, SoCore.ClientID),
                 StatusCodes = statusCodes,
-                OrgDateStart = DateTime.Today.AddMonths(-1).ToString(format1),
-                OrgDateEnd = DateTime.Today.AddDays(1).ToString(format1),
+                OrgDateStart = DateTime.Today.AddMonths(-1).ToString(DateTimeFormat),
+                OrgDateEnd = DateTime.Today.AddDays(1).ToString(DateTimeFormat),
                 OnlyNew = true,
             };
             return Newtonsoft.Json.JsonConvert.SerializeObject(pars);
@@ -55,8 +55,8 @@ namespace VeldeLin
                 Auth_Signature = ParamGenerator.CreateSignature(key, ts, SoCore.ClientID),
                 RegNumber = regNum,
                 OnlyNew = false,
-                OrgDateStart = dtStart.ToString(ParamGenerator.format1),
-                OrgDateEnd = dtEnd.ToString(ParamGenerator.format1),
+                OrgDateStart = dtStart.ToString(ParamGenerator.DateTimeFormat),
+                OrgDateEnd = dtEnd.ToString(ParamGenerator.DateTimeFormat),
             };
             return Newtonsoft.Json.JsonConvert.SerializeObject(pars);
         }
@@ -75,8 +75,8 @@ namespace VeldeLin
                 Auth_Signature = CreateSignature(key, ts, clientId),
                 StatusCodes = statusCodes != null && statusCodes.FirstOrDefault() != null ? statusCodes : null,
 
-                OrgDateStart = tsFrom.ToString(format1),
-                OrgDateEnd = tsTo.ToString(format1),
+                OrgDateStart = tsFrom.ToString(DateTimeFormat),
+                OrgDateEnd = tsTo.ToString(DateTimeFormat),
 
 
                 OnlyNew = false
