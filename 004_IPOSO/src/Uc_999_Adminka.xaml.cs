@@ -147,7 +147,7 @@ namespace IPO_SO
 
                 // Only the first page of up to 100 requests created from the picked date is
                 // fetched.
-                var res = await SoCore.GetZaprosesAsync(Trace__Logger.Instance, ss, 1, 100, getRequestsCreateDateDatePicker.SelectedDate, unp, isAnswered: onlyApproved, ifo: null);
+                var res = await SoCore.GetZaprosesAsync(Trace__Logger.Instance, ss, 1, 100, getRequestsCreateDateDatePicker.SelectedDate, unp, isAnswered: onlyApproved, isFromOrg: null);
 
                 if (res.StatusCode != System.Net.HttpStatusCode.OK)
                 {

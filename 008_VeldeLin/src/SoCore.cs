@@ -550,7 +550,7 @@ namespace VeldeLin
             return await ExecuteOperationAsync(logger, subUrl, paramObj, waitForSingleGuid: true);
         }
 
-        public static async Task<RequestResult> GetZaprosesAsync(IEdLogger logger, MyOrgStoredSettings ss, int page, int pageSize, DateTime? createDate, string receiverSearch, bool? isAnswered, bool? ifo)
+        public static async Task<RequestResult> GetZaprosesAsync(IEdLogger logger, MyOrgStoredSettings ss, int page, int pageSize, DateTime? createDate, string receiverSearch, bool? isAnswered, bool? isFromOrg)
         {
             string subUrl = ss.SO_URL + "/AppealRequests/GetRequests";
 
@@ -559,7 +559,7 @@ namespace VeldeLin
             paramObj.pageSize = pageSize;
             paramObj.receiverSearch = receiverSearch;
             paramObj.isAnswered = isAnswered;
-            paramObj.isFromOrg = ifo;
+            paramObj.isFromOrg = isFromOrg;
             // The date is sent as text in the "yyyy-MM-dd HH:mm:ss" format, and it is left unset
             // when no date is given.
             if (createDate.HasValue)
