@@ -29,7 +29,7 @@ namespace VeldeLin
             // recompute the signature from the sent fields.
             string tsStr = ParamGenerator.GetUtcNowStr();
             
-            var gap = new ShortUnloadJsonParams(ss.SO_KEY, regNumber)
+            var shortUnloadParams = new ShortUnloadJsonParams(ss.SO_KEY, regNumber)
             {
                 Auth_TimeStamp = tsStr,
                 Auth_ClientId = SoCore.ClientID,
@@ -37,8 +37,8 @@ namespace VeldeLin
             };
 
             var request = new HttpRequestMessage(HttpMethod.Post, ss.SO_URL + "/Appeal/ShortUnloadJSON");
-            var gapJsonStr = JsonConvert.SerializeObject(gap);
-            request.Content = new StringContent(gapJsonStr, AppVariables.DefaultEncoding, "application/json");
+            var paramsJson = JsonConvert.SerializeObject(shortUnloadParams);
+            request.Content = new StringContent(paramsJson, AppVariables.DefaultEncoding, "application/json");
             string content = string.Empty;
             using (var response = await SoCore.Client.SendAsync(request))
             {

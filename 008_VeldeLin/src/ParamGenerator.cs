@@ -114,12 +114,12 @@ namespace VeldeLin
             // sides must build it in the same order and the same encoding.
             string toSign = tsStr + clientId;
             var enc = AppVariables.DefaultEncoding;
-            System.Security.Cryptography.HMACSHA1 hmm = new System.Security.Cryptography.HMACSHA1(enc.GetBytes(key));
-            hmm.Initialize();
-            byte[] mi = hmm.ComputeHash(enc.GetBytes(toSign));
-            hmm.Dispose();
+            System.Security.Cryptography.HMACSHA1 hmac = new System.Security.Cryptography.HMACSHA1(enc.GetBytes(key));
+            hmac.Initialize();
+            byte[] hash = hmac.ComputeHash(enc.GetBytes(toSign));
+            hmac.Dispose();
             // The result is the Base64 of the 20-byte HMAC-SHA1, which is 28 characters.
-            string i2 = Convert.ToBase64String(mi);
+            string i2 = Convert.ToBase64String(hash);
             return i2;
         }
     }

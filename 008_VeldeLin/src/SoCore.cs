@@ -154,11 +154,11 @@ namespace VeldeLin
                         {
                             // Any other status is read as the common answer shape. Delivered means
                             // only that the errors field is empty, whatever the HTTP status.
-                            var s1 = JsonConvert.DeserializeObject<SoAnswer>(responseText);
+                            var soAnswer = JsonConvert.DeserializeObject<SoAnswer>(responseText);
 
-                            result.Delivered = String.IsNullOrEmpty(s1.errors);
-                            result.SoCode = s1.code;
-                            result.SetSoText(String.IsNullOrEmpty(s1.errors) ? s1.message : s1.errors);
+                            result.Delivered = String.IsNullOrEmpty(soAnswer.errors);
+                            result.SoCode = soAnswer.code;
+                            result.SetSoText(String.IsNullOrEmpty(soAnswer.errors) ? soAnswer.message : soAnswer.errors);
                         }
                     }
                 }
