@@ -101,12 +101,10 @@ namespace VeldeLin
             Type sdType = typeof(ISoDictionary);
             // Only assemblies already loaded into the domain are scanned, so dictionaries in a
             // not-yet-loaded assembly are not found.
-            Type[] types = AppDomain.CurrentDomain.GetAssemblies()
+            return AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(s => s.GetTypes())
                 .Where(p => p.IsClass && !p.IsAbstract && sdType.IsAssignableFrom(p))
                 .ToArray();
-
-            return types;
         }
     }
 }

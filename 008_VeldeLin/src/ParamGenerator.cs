@@ -119,8 +119,7 @@ namespace VeldeLin
             byte[] hash = hmac.ComputeHash(enc.GetBytes(toSign));
             hmac.Dispose();
             // The result is the Base64 of the 20-byte HMAC-SHA1, which is 28 characters.
-            string i2 = Convert.ToBase64String(hash);
-            return i2;
+            return Convert.ToBase64String(hash);
         }
     }
 }

@@ -19,8 +19,7 @@ namespace VeldeLin
             {
                 // Returns null when the code is absent from the address-type file. Each such miss
                 // rescans the file, because misses are not cached.
-                ReAddressTypes_ITEM q4 = ReAddressTypes_SPR.Instance.FindByCodeUsingCache(this.reAddressType.code);
-                return q4;
+                return ReAddressTypes_SPR.Instance.FindByCodeUsingCache(this.reAddressType.code);
             }
         }
 

@@ -236,9 +236,7 @@ namespace VeldeLin
             // post to the same CreateOrg endpoint.
             CreateOrgParams paramObj = new CreateOrgParams(ss.SO_KEY, appealData, data, null, null, filesToSend);
 
-            RequestResult result = await CreateOrgAsyncInternal(logger, subUrl, paramObj);
-
-            return result;
+            return await CreateOrgAsyncInternal(logger, subUrl, paramObj);
         }
 
         /// <summary>
@@ -257,9 +255,7 @@ namespace VeldeLin
             string subUrl = ss.SO_URL + "/Appeal/CreateOrg";
             CreateOrgParams paramObj = new CreateOrgParams(ss.SO_KEY, appealData, null, data, null, filesToSend);
 
-            RequestResult result = await CreateOrgAsyncInternal(logger, subUrl, paramObj);
-
-            return result;
+            return await CreateOrgAsyncInternal(logger, subUrl, paramObj);
         }
 
         /// <summary>
@@ -278,9 +274,7 @@ namespace VeldeLin
             string subUrl = ss.SO_URL + "/Appeal/CreateOrg";
             CreateOrgParams paramObj = new CreateOrgParams(ss.SO_KEY, appealData, null, null, data, filesToSend);
 
-            RequestResult result = await CreateOrgAsyncInternal(logger, subUrl, paramObj);
-
-            return result;
+            return await CreateOrgAsyncInternal(logger, subUrl, paramObj);
         }
 
         /// <summary>
@@ -378,8 +372,7 @@ namespace VeldeLin
             paramObj.ReportSignature = reportSig;
             paramObj.ReportFiles = reportFiles;
 
-            RequestResult result = await ExecuteOperationAsync(logger, subUrl, paramObj);
-            return result;
+            return await ExecuteOperationAsync(logger, subUrl, paramObj);
         }
 
         /// <summary>
@@ -406,8 +399,7 @@ namespace VeldeLin
             paramObj.ReportSignature = reportSig;
             paramObj.ReportFiles = reportFiles;
 
-            RequestResult result = await ExecuteOperationAsync(logger, subUrl, paramObj);
-            return result;
+            return await ExecuteOperationAsync(logger, subUrl, paramObj);
         }
 
         /// <summary>
@@ -695,8 +687,7 @@ namespace VeldeLin
             var subUrl = ss.SO_URL + $"/Appeal/ExportAppeal";
             var paramObj = new ExportAppealParams(ss.SO_KEY, appealIdNum);
 
-            RequestResult result = await ExecuteOperationAsync(logger, subUrl, paramObj);
-            return result;
+            return await ExecuteOperationAsync(logger, subUrl, paramObj);
         }
 
         public static async Task<RequestResult> GetReOrgReceptionPersonsListAsync(IEdLogger logger, MyOrgStoredSettings ss)
