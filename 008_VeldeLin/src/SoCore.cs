@@ -154,11 +154,11 @@ namespace VeldeLin
                         {
                             // Any other status is read as the common answer shape. Delivered means
                             // only that the errors field is empty, whatever the HTTP status.
-                            var s1 = JsonConvert.DeserializeObject<SoAnswer>(responseText);
+                            var soAnswer = JsonConvert.DeserializeObject<SoAnswer>(responseText);
 
-                            result.Delivered = String.IsNullOrEmpty(s1.errors);
-                            result.SoCode = s1.code;
-                            result.SetSoText(String.IsNullOrEmpty(s1.errors) ? s1.message : s1.errors);
+                            result.Delivered = String.IsNullOrEmpty(soAnswer.errors);
+                            result.SoCode = soAnswer.code;
+                            result.SetSoText(String.IsNullOrEmpty(soAnswer.errors) ? soAnswer.message : soAnswer.errors);
                         }
                     }
                 }
@@ -236,9 +236,7 @@ namespace VeldeLin
             // post to the same CreateOrg endpoint.
             CreateOrgParams paramObj = new CreateOrgParams(ss.SO_KEY, appealData, data, null, null, filesToSend);
 
-            RequestResult result = await CreateOrgAsyncInternal(logger, subUrl, paramObj);
-
-            return result;
+            return await CreateOrgAsyncInternal(logger, subUrl, paramObj);
         }
 
         /// <summary>
@@ -257,9 +255,7 @@ namespace VeldeLin
             string subUrl = ss.SO_URL + "/Appeal/CreateOrg";
             CreateOrgParams paramObj = new CreateOrgParams(ss.SO_KEY, appealData, null, data, null, filesToSend);
 
-            RequestResult result = await CreateOrgAsyncInternal(logger, subUrl, paramObj);
-
-            return result;
+            return await CreateOrgAsyncInternal(logger, subUrl, paramObj);
         }
 
         /// <summary>
@@ -278,9 +274,7 @@ namespace VeldeLin
             string subUrl = ss.SO_URL + "/Appeal/CreateOrg";
             CreateOrgParams paramObj = new CreateOrgParams(ss.SO_KEY, appealData, null, null, data, filesToSend);
 
-            RequestResult result = await CreateOrgAsyncInternal(logger, subUrl, paramObj);
-
-            return result;
+            return await CreateOrgAsyncInternal(logger, subUrl, paramObj);
         }
 
         /// <summary>
@@ -378,8 +372,7 @@ namespace VeldeLin
             paramObj.ReportSignature = reportSig;
             paramObj.ReportFiles = reportFiles;
 
-            RequestResult result = await ExecuteOperationAsync(logger, subUrl, paramObj);
-            return result;
+            return await ExecuteOperationAsync(logger, subUrl, paramObj);
         }
 
         /// <summary>
@@ -406,8 +399,7 @@ namespace VeldeLin
             paramObj.ReportSignature = reportSig;
             paramObj.ReportFiles = reportFiles;
 
-            RequestResult result = await ExecuteOperationAsync(logger, subUrl, paramObj);
-            return result;
+            return await ExecuteOperationAsync(logger, subUrl, paramObj);
         }
 
         /// <summary>
@@ -550,7 +542,7 @@ namespace VeldeLin
             return await ExecuteOperationAsync(logger, subUrl, paramObj, waitForSingleGuid: true);
         }
 
-        public static async Task<RequestResult> GetZaprosesAsync(IEdLogger logger, MyOrgStoredSettings ss, int page, int pageSize, DateTime? createDate, string receiverSearch, bool? isAnswered, bool? ifo)
+        public static async Task<RequestResult> GetZaprosesAsync(IEdLogger logger, MyOrgStoredSettings ss, int page, int pageSize, DateTime? createDate, string receiverSearch, bool? isAnswered, bool? isFromOrg)
         {
             string subUrl = ss.SO_URL + "/AppealRequests/GetRequests";
 
@@ -559,7 +551,7 @@ namespace VeldeLin
             paramObj.pageSize = pageSize;
             paramObj.receiverSearch = receiverSearch;
             paramObj.isAnswered = isAnswered;
-            paramObj.isFromOrg = ifo;
+            paramObj.isFromOrg = isFromOrg;
             // The date is sent as text in the "yyyy-MM-dd HH:mm:ss" format, and it is left unset
             // when no date is given.
             if (createDate.HasValue)
@@ -695,8 +687,7 @@ namespace VeldeLin
             var subUrl = ss.SO_URL + $"/Appeal/ExportAppeal";
             var paramObj = new ExportAppealParams(ss.SO_KEY, appealIdNum);
 
-            RequestResult result = await ExecuteOperationAsync(logger, subUrl, paramObj);
-            return result;
+            return await ExecuteOperationAsync(logger, subUrl, paramObj);
         }
 
         public static async Task<RequestResult> GetReOrgReceptionPersonsListAsync(IEdLogger logger, MyOrgStoredSettings ss)
