@@ -34,9 +34,9 @@ namespace IPO_SO
         public ICommand ProcessAppealCommand => _ProcessAppealCommand ?? (_ProcessAppealCommand = new EdRelayCommand(async x =>
         {
             var doc = SelectedDoc;
-            var rc = doc.EntityKind == InEntityKind.ЗО_Запрос ? await Registrator_Step_1.RegisterZaprosAsync(doc)
-                : doc.EntityKind == InEntityKind.ЗО_Ответ ? await Registrator_Step_1.RegisterOtvetAsync(doc)
-                : await Registrator_Step_1.RegisterAppealAsync(doc, true, null, true);
+            var rc = doc.EntityKind == InEntityKind.ЗО_Запрос ? await Registrator.RegisterZaprosAsync(doc)
+                : doc.EntityKind == InEntityKind.ЗО_Ответ ? await Registrator.RegisterOtvetAsync(doc)
+                : await Registrator.RegisterAppealAsync(doc, true, null, true);
             if (rc != null) await RefreshDataAsync();
         }, x => SelectedDoc != null && !Busy));
 
@@ -44,7 +44,7 @@ namespace IPO_SO
         /// <summary>Регистрация обращения, которым заявитель отзывает своё прежнее</summary>
         public ICommand RegisterRevokeCommand => _RegisterRevokeCommand ?? (_RegisterRevokeCommand = new EdRelayCommand(async x =>
         {
-            await Registrator_Step_1.RegisterRevoke(SelectedDoc);
+            await Registrator.RegisterRevoke(SelectedDoc);
             await RefreshDataAsync();
         }, x => SelectedDoc?.EntityKind == InEntityKind.Обращение && !Busy));
 

@@ -16,7 +16,7 @@ using Newtonsoft.Json;
 
 namespace IPO_SO
 {
-    internal abstract class Registrator_Step_1
+    internal abstract class Registrator
     {
 		#region Appeal
 
