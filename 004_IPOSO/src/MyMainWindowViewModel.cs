@@ -361,28 +361,28 @@ namespace IPO_SO
             // Clearing first lets this be called again without duplicating roots.
             MainMenuItems.Clear();
 
-            var mimIn = new MainMenuItem(MainMenuItemKind.ИСХОДЯЩИЕ, "AllOut16.png", true);
-            var mimInApForSend = new MainMenuItem(MainMenuItemKind.ИСХОДЯЩИЕ_00_ДляОтпр, "ForSend16.png", true);
-            var mimInSended = new MainMenuItem(MainMenuItemKind.ИСХОДЯЩИЕ_01_Отправл, "AllSent16.png", true);
-            var mimInAppeals = new MainMenuItem(MainMenuItemKind.ИСХОДЯЩИЕ_02_Принято, "MailGreen16.png", true);
-            var mimInNonReg = new MainMenuItem(MainMenuItemKind.ИСХОДЯЩИЕ_03_НеПринт, "MailRed16.png", true);
+            var mimOut = new MainMenuItem(MainMenuItemKind.ИСХОДЯЩИЕ, "AllOut16.png", true);
+            var mimOutApForSend = new MainMenuItem(MainMenuItemKind.ИСХОДЯЩИЕ_00_ДляОтпр, "ForSend16.png", true);
+            var mimOutSended = new MainMenuItem(MainMenuItemKind.ИСХОДЯЩИЕ_01_Отправл, "AllSent16.png", true);
+            var mimOutAppeals = new MainMenuItem(MainMenuItemKind.ИСХОДЯЩИЕ_02_Принято, "MailGreen16.png", true);
+            var mimOutNonReg = new MainMenuItem(MainMenuItemKind.ИСХОДЯЩИЕ_03_НеПринт, "MailRed16.png", true);
 
-            mimIn.AddChild(mimInApForSend);
-            mimIn.AddChild(mimInSended);
-            mimIn.AddChild(mimInAppeals);
-            mimIn.AddChild(mimInNonReg);
-
-            var mimOut = new MainMenuItem(MainMenuItemKind.ВХОДЯЩИЕ, "AllIn16.png", true);
-            var mimOutNew = new MainMenuItem(MainMenuItemKind.ВХОДЯЩИЕ_00_ДляРег, "ForReg16.png", true);
-            var mimOutReg = new MainMenuItem(MainMenuItemKind.ВХОДЯЩИЕ_01_ЗарСЭД, "Finish16.png", true);
-            var mimOutNonReg = new MainMenuItem(MainMenuItemKind.ВХОДЯЩИЕ_02_Оставл, "NonReg16.png", true);
-
-            mimOut.AddChild(mimOutNew);
-            mimOut.AddChild(mimOutReg);
+            mimOut.AddChild(mimOutApForSend);
+            mimOut.AddChild(mimOutSended);
+            mimOut.AddChild(mimOutAppeals);
             mimOut.AddChild(mimOutNonReg);
 
+            var mimIn = new MainMenuItem(MainMenuItemKind.ВХОДЯЩИЕ, "AllIn16.png", true);
+            var mimInNew = new MainMenuItem(MainMenuItemKind.ВХОДЯЩИЕ_00_ДляРег, "ForReg16.png", true);
+            var mimInReg = new MainMenuItem(MainMenuItemKind.ВХОДЯЩИЕ_01_ЗарСЭД, "Finish16.png", true);
+            var mimInNonReg = new MainMenuItem(MainMenuItemKind.ВХОДЯЩИЕ_02_Оставл, "NonReg16.png", true);
+
+            mimIn.AddChild(mimInNew);
+            mimIn.AddChild(mimInReg);
+            mimIn.AddChild(mimInNonReg);
+
             // Badge area hidden only for the "for registration" item.
-            mimOutNew.NewItemsAreaVisibility = Visibility.Collapsed;
+            mimInNew.NewItemsAreaVisibility = Visibility.Collapsed;
 
             MainMenuItem mimSet = new MainMenuItem(MainMenuItemKind.НАСТРОЙКИ_ПОЛЬЗОВАТЕЛЯ, "Settings16.png", true);
             MainMenuItem mimAL = new MainMenuItem(MainMenuItemKind.ЛИЦЕНЗИЯ______________, "License16.png", true);
@@ -392,8 +392,8 @@ namespace IPO_SO
             MainMenuItem mimAdminka = new MainMenuItem(MainMenuItemKind.АДМИНКА_______, "Admin16.png", true);
             MainMenuItem mimAbout = new MainMenuItem(MainMenuItemKind.О_ПРОГРАММЕ___, "About16.png", true);
 
-            MainMenuItems.Add(mimIn);
             MainMenuItems.Add(mimOut);
+            MainMenuItems.Add(mimIn);
 
             MainMenuItems.Add(mimSet);
             MainMenuItems.Add(mimAL);
