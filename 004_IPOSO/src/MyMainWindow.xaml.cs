@@ -182,12 +182,12 @@ namespace IPO_SO
         {
         }
 
-        bool isct = false;
+        bool ctrlPressed = false;
         private void Window_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
             try
             {
-                if (isct)
+                if (ctrlPressed)
                 {
                     // Each wheel notch changes the font by 0.5 point with no lower or upper limit,
                     // and the new size is saved to the settings file right away.
@@ -209,12 +209,12 @@ namespace IPO_SO
         {
             // Pressing any other key clears the Ctrl state, so zooming works only while Ctrl was
             // the last key pressed.
-            isct = (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl);
+            ctrlPressed = (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl);
         }
 
         private void Window_KeyUp(object sender, KeyEventArgs e)
         {
-                isct = false;
+                ctrlPressed = false;
         }
     }
 }
