@@ -536,14 +536,14 @@ namespace IPO_SO
         /// <summary>
         /// сворачиваем все разделы меню рекурсивно
         /// </summary>
-        void SetModesUnavinable(ObservableCollection<MainMenuItem> childs)
+        void SetModesUnavailable(ObservableCollection<MainMenuItem> childs)
         {
             foreach (var ch in childs)
             {
                 ch.Expanded = false;
                 ch.IsAvailable = false;
                 if (ch.Childs != null)
-                    SetModesUnavinable(ch.Childs);
+                    SetModesUnavailable(ch.Childs);
             }
         }
 
