@@ -22,9 +22,9 @@ namespace IPO_SO
 
             if (Hatiko.ApiKind == DeloApiKind.Direct)
             {
-                var qq = "select isn_node, due, classif_name, cod_okato from region_cl where cod_okato like '%" + soato?.Trim().Replace("'", "''") + "%'";
+                var query = "select isn_node, due, classif_name, cod_okato from region_cl where cod_okato like '%" + soato?.Trim().Replace("'", "''") + "%'";
 
-                DataTable dt = await  Hatiko.CurrentProvider.ExecuteDynamicAsync(qq);
+                DataTable dt = await  Hatiko.CurrentProvider.ExecuteDynamicAsync(query);
                 
                 if (dt.Rows.Count == 0)
                 {
