@@ -140,9 +140,9 @@ namespace IPO_SO
             SaveWindowPositionAndSize();
             DatabaseLogic.AddProt("Закрытие приложения");
 
-			Trace__Logger.Instance.Write(string.Format("------------------- Завершение работы"), "Window_Closing");
-			ReceiveLogger.Instance.Write(string.Format("------------------- Завершение работы"), "Window_Closing");
-			Sender_Logger.Instance.Write(string.Format("------------------- Завершение работы"), "Window_Closing");
+			Trace__Logger.Instance.Write("------------------- Завершение работы", "Window_Closing");
+			ReceiveLogger.Instance.Write("------------------- Завершение работы", "Window_Closing");
+			Sender_Logger.Instance.Write("------------------- Завершение работы", "Window_Closing");
 			// Set after the final log lines, so that the shutdown messages are still written.
 			LogStatiko.StopLog = true;
 
