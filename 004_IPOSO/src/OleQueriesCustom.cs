@@ -20,8 +20,8 @@ namespace IPO_SO
                 var sqlText = "EXECUTE sp_password NULL, ?, ?";
                 OleDbCommand cmd = new OleDbCommand(sqlText, conn);
                 // A null value becomes an empty string.
-                cmd.Parameters.AddWithValue("@new", (object)newPass ?? string.Empty);
-                cmd.Parameters.AddWithValue("@loginame", (object)targetLogin ?? string.Empty);
+                cmd.Parameters.AddWithValue("@new", newPass ?? string.Empty);
+                cmd.Parameters.AddWithValue("@loginame", targetLogin ?? string.Empty);
                 cmd.ExecuteNonQuery();
                 conn.Close();
             }
