@@ -91,11 +91,11 @@ namespace IPO_SO
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 // The resource text must contain a comma; the part before the first comma is
                 // returned.
-                string resName = $"IPO_SO.Resources.BuildDate.txt";
+                string resName = "IPO_SO.Resources.BuildDate.txt";
                 using (Stream stream = assembly.GetManifestResourceStream(resName))
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    string text = (reader.ReadToEnd());
+                    string text = reader.ReadToEnd();
 
                     result = text.Substring(0, text.IndexOf(','));
                 }
