@@ -194,8 +194,7 @@ namespace IPO_SO.Logic
 
                 if (valueType == CellValues.String)
                 {
-                    string __txt = ReplaceHexadecimalSymbols((string)value);
-                    cell.CellValue = new CellValue(__txt);
+                    cell.CellValue = new CellValue(ReplaceHexadecimalSymbols((string)value));
                     cell.DataType = valueType;
                 }
                 else
