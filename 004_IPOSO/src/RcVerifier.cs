@@ -110,7 +110,7 @@ namespace IPO_SO {
                 case SoOperationKind.Предоставить_Ответ_по_существу_Статус_IV: {
                     // The answer-result text file is left out of the extension, count, size and
                     // signature checks, so a ".txt" file does not break the extension rule here.
-                    var filesToSendForAnswer = filesToSend.Where(x => !x.Filename.EqualsIgnoreCase("Результат рассмотрения обращения.txt")).ToArray();
+                    var filesToSendForAnswer = filesToSend.Where(x => !x.Filename.EqualsIgnoreCase(Statiko.APL_CONS_FILENAME)).ToArray();
 
                     CheckRcForIdNumberExistance();
                     if (string.IsNullOrEmpty(rcToSend.Annotat)) Errors.Add("Не заполнено содержание");
