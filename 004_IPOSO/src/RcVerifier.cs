@@ -680,13 +680,13 @@ namespace IPO_SO {
             try {
                 // These calls are made only so that their exceptions get reported. The returned
                 // values are not used.
-                int _AppealFormOfFeed = DataExtractorToSend.Get_FormaPodachiObraschenia(rubricsFromRc, true);
+                DataExtractorToSend.Get_FormaPodachiObraschenia(rubricsFromRc, true);
             } catch (Exception ex) {
                 Errors.Add(ex.GetRootMessage());
             }
 
             try {
-                int _AppealKind = DataExtractorToSend.GetAppealKindByRubric(rubricsFromRc);
+                DataExtractorToSend.GetAppealKindByRubric(rubricsFromRc);
             } catch (Exception ex) {
                 Errors.Add(ex.GetRootMessage());
             }
