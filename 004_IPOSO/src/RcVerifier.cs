@@ -110,7 +110,7 @@ namespace IPO_SO {
                 case SoOperationKind.Предоставить_Ответ_по_существу_Статус_IV: {
                     // The answer-result text file is left out of the extension, count, size and
                     // signature checks, so a ".txt" file does not break the extension rule here.
-                    var filesToSendForAnswer = filesToSend.Where(x => !x.Filename.EqualsIgnoreCase("Результат рассмотрения обращения.txt")).ToArray();
+                    var filesToSendForAnswer = filesToSend.Where(x => !x.Filename.EqualsIgnoreCase(Statiko.APL_CONS_FILENAME)).ToArray();
 
                     CheckRcForIdNumberExistance();
                     if (string.IsNullOrEmpty(rcToSend.Annotat)) Errors.Add("Не заполнено содержание");
@@ -680,13 +680,13 @@ namespace IPO_SO {
             try {
                 // These calls are made only so that their exceptions get reported. The returned
                 // values are not used.
-                int _AppealFormOfFeed = DataExtractorToSend.Get_FormaPodachiObraschenia(rubricsFromRc, true);
+                DataExtractorToSend.Get_FormaPodachiObraschenia(rubricsFromRc, true);
             } catch (Exception ex) {
                 Errors.Add(ex.GetRootMessage());
             }
 
             try {
-                int _AppealKind = DataExtractorToSend.GetAppealKindByRubric(rubricsFromRc);
+                DataExtractorToSend.GetAppealKindByRubric(rubricsFromRc);
             } catch (Exception ex) {
                 Errors.Add(ex.GetRootMessage());
             }
