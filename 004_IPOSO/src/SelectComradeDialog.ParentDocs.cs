@@ -43,12 +43,12 @@ namespace IPO_SO
                     {
                         int isn = Convert.ToInt32(rc.Isn);
                         string num = Convert.ToString(rc.REGNUM);
-                        var dat = (DateTime)Convert.ToDateTime(rc.DOCDATE);
-                        var corr = (string)Convert.ToString(rc.Author[0].Citizen.Name);
+                        DateTime dat = Convert.ToDateTime(rc.DOCDATE);
+                        string corr = Convert.ToString(rc.Author[0].Citizen.Name);
                         string contents;
                         var temp = Convert.ToString(rc.Contents);
                         if (temp != null)
-                            contents = ((string)temp.Trim());
+                            contents = temp.Trim();
                         else
                             contents = null;
                         var pd = new ParentDoc(isn, num, dat, corr, contents);
@@ -66,12 +66,12 @@ namespace IPO_SO
                 {
                     int isn = Convert.ToInt32(item.isnDoc);
                     string num = Convert.ToString(item.freeNum);
-                    var dat = (DateTime)Convert.ToDateTime(item.docDate);
-                    var corr = (string)Convert.ToString(item.refLetters[0].citizen.citizenSurname);
+                    DateTime dat = Convert.ToDateTime(item.docDate);
+                    string corr = Convert.ToString(item.refLetters[0].citizen.citizenSurname);
                     string contents;
                     var temp = Convert.ToString(item.annotat);
                     if (temp != null)
-                        contents = ((string)temp.Trim());
+                        contents = temp.Trim();
                     else
                         contents = null;
 

@@ -24,7 +24,7 @@ namespace IPO_SO
 
 		private void acceptButton_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = new bool?(true);
+			base.DialogResult = true;
 		}
 	}
 }

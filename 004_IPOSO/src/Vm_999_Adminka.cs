@@ -225,7 +225,7 @@ namespace IPO_SO
 						string txt = string.Format("Поиск данных для очистки за период с {0} по {1}", dt, dt2);
 						CleanerLogger.Instance.Write(txt, "FindDataToCleanAsync");
 						await this._cleaner.FindDataToCleanAsync(dt, dt2, orgIds, (this.SelectedCleanKind == 0) ? CleanKind.AllAppealData : CleanKind.JustInFilesContents);
-						this.SizeToClean = "~" + (((decimal)this._cleaner.SizeToClean / 1024m / 1024m).ToString("N2") + " МБ");
+						this.SizeToClean = "~" + ((this._cleaner.SizeToClean / 1024m / 1024m).ToString("N2") + " МБ");
 					}
 					catch (Exception ex)
 					{
