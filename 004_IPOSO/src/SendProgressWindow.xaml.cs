@@ -8,7 +8,7 @@ namespace IPO_SO
 	{
 		private readonly SendProgressWindowViewModel _vm;
 
-		public int SuccessSentCount { get { return _vm.SuccessSentCount + _vm.FailedSentCount; } }
+		public int SentCount { get { return _vm.SuccessSentCount + _vm.FailedSentCount; } }
 
 		internal SendProgressWindow(OutRcViewModel[] rcsToSend)
 		{

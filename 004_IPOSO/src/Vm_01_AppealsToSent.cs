@@ -140,7 +140,7 @@ namespace IPO_SO
         w.ShowDialog();
 
         // The other outgoing screens are refreshed only when at least one card was sent.
-        if (w.SuccessSentCount > 0)
+        if (w.SentCount > 0)
         {
           needRefresh = true;
 
