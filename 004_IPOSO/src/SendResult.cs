@@ -5,12 +5,12 @@ namespace IPO_SO {
 
   /// <summary>
   /// Plain holder for the outcome of one send. Every field is nullable, so a send that never got a
-  /// reply keeps ReceiceDate and ResponseCode null.
+  /// reply keeps ReceiveDate and ResponseCode null.
   /// </summary>
   internal sealed class SendResult {
     public DateTime? SendDate { get; set; }
 
-    public DateTime? ReceiceDate { get; set; }
+    public DateTime? ReceiveDate { get; set; }
 
     public HttpStatusCode? ResponseCode { get; set; }
 
