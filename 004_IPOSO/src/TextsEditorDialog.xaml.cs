@@ -14,15 +14,15 @@ namespace IPO_SO
 	{
 		private readonly TextsEditorDialogViewModel _vm;
 		/// <summary>
-		/// Takes the appeal id and the text kind; the view model only receives them after
+		/// Takes the card ISN and the text kind; the view model only receives them after
 		/// InitializeComponent has created it as the DataContext.
 		/// </summary>
-		public TextsEditorDialog( int ri, TextKind tk )
+		public TextsEditorDialog( int rcIsn, TextKind tk )
 		{
 			InitializeComponent();
 
 			_vm = (TextsEditorDialogViewModel) DataContext;
-			_vm.RI = ri;
+			_vm.RcIsn = rcIsn;
 			_vm.TK = tk;
 		}
 		private void Window_Loaded( object sender, RoutedEventArgs e )
@@ -100,7 +100,7 @@ namespace IPO_SO
 			_db = DCC.Get();
 		}
 
-		public          int      RI;
+		public          int      RcIsn;
 		public TextKind TK;
 
 		public System.Windows.Input.ICommand AddItemCommand      { get; }
@@ -176,7 +176,7 @@ namespace IPO_SO
 			SetItemsCountStr();
 		}
 
-		public void ApplyCurrent() { OutAppealTextLinkRepo.SetText( _db, RI, TK, SelectedItem.Id ); }
+		public void ApplyCurrent() { OutAppealTextLinkRepo.SetText( _db, RcIsn, TK, SelectedItem.Id ); }
 
 		private void MarkAsDefault()
 		{
