@@ -367,7 +367,7 @@ namespace IPO_SO
         /// </summary>
         /// <param name="zom">Данные из ответа на запрос</param>
         /// <returns>Строка с содержанием ответа на запрос</returns>
-        public static String GenerateServiceFileContentO(InZoModel zom)
+        public static String GenerateServiceFileContentForResponse(InZoModel zom)
         {
             StringBuilder result = new StringBuilder();
             result.AppendLine("Служебный файл сформирован ИПО_СО");
@@ -409,7 +409,7 @@ namespace IPO_SO
         /// </summary>
         /// <param name="zom">Данные из запроса</param>
         /// <returns>Строка с содержанием запроса</returns>
-        public static String GenerateServiceFileContentZ(InZoModel zom)
+        public static String GenerateServiceFileContentForRequest(InZoModel zom)
         {
             StringBuilder result = new StringBuilder();
             result.AppendLine("Служебный файл сформирован ИПО_СО");
