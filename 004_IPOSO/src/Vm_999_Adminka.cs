@@ -62,7 +62,7 @@ namespace IPO_SO
 					command = (this._GetAndShowCommand = new EdRelayCommand(new Action<object>(async delegate(object x)
 					{
 						await this.GetAndShowAsync();
-					}), (object x) => this.CanFus1()));
+					}), (object x) => this.IsAppealIdNumEntered()));
 				}
 				return command;
 			}
@@ -77,7 +77,7 @@ namespace IPO_SO
 					command = (this._SendToRegistrationCommand = new EdRelayCommand(new Action<object>(async delegate(object x)
 					{
 						await this.SendToRegistration();
-					}), (object x) => this.CanFus1()));
+					}), (object x) => this.IsAppealIdNumEntered()));
 				}
 				return command;
 			}
@@ -368,11 +368,11 @@ namespace IPO_SO
 				EdMessa.ShowError(ex.GetRootMessage(), "Ошибка");
 			}
 		}
-		private bool CanFus1()
+		private bool IsAppealIdNumEntered()
 		{
 			return !string.IsNullOrEmpty(this.AppealIdNum);
 		}
-		private bool CanFus2()
+		private bool HasReceiveRight()
 		{
 			return UsersRepo.IsMyUserHasReceiveRight();
 		}
@@ -381,7 +381,7 @@ namespace IPO_SO
 			this.Busy = true;
 			try
 			{
-				bool cf2 = this.CanFus2();
+				bool cf2 = this.HasReceiveRight();
 				if (cf2 || AppVariables.DevMode)
 				{
 					MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
@@ -407,7 +407,7 @@ namespace IPO_SO
 			this.Busy = true;
 			try
 			{
-				bool cf2 = this.CanFus2();
+				bool cf2 = this.HasReceiveRight();
 				if (cf2)
 				{
 					MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
