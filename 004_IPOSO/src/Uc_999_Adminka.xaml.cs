@@ -513,15 +513,15 @@ namespace IPO_SO
                         // each other, e.g. ListOfDeletions_2024-03-05_14-07-09.txt.
                         string outFile = System.IO.Path.Combine(outDir, "ListOfDeletions_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".txt");
 
-                        var fbuider = new System.Text.StringBuilder();
+                        var fbuilder = new System.Text.StringBuilder();
 
                         foreach (var item in vm.CleanHistoryItems)
                         {
                             // Fields are separated by two tabs, in the same order as the grid
                             // columns.
-                            fbuider.AppendLine(item.DateTs.ToString() + "\t\t" + item.Action + "\t\t" + item.UserIpo + "\t\t" + item.Host + "\t\t" + item.UserIpoOrgName);
+                            fbuilder.AppendLine(item.DateTs.ToString() + "\t\t" + item.Action + "\t\t" + item.UserIpo + "\t\t" + item.Host + "\t\t" + item.UserIpoOrgName);
                         }
-                        System.IO.File.WriteAllText(outFile, fbuider.ToString(), System.Text.Encoding.UTF8);
+                        System.IO.File.WriteAllText(outFile, fbuilder.ToString(), System.Text.Encoding.UTF8);
 
                         // Opens the folder, not the file, so the user sees all exports.
                         Process.Start(outDir);

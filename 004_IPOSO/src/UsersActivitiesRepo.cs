@@ -80,10 +80,10 @@ namespace IPO_SO
             }
         }
         //----------------------------------------------------------------------
-        public static void ClearActivity(int userNumber)
+        public static void ClearActivity(int userId)
         {
-            // User number 0 is treated as no user and nothing is deleted.
-            if (userNumber == 0) return;
+            // User id 0 is treated as no user and nothing is deleted.
+            if (userId == 0) return;
             if (string.IsNullOrEmpty(AppVariables.ActiveIpoConnectionString)) return;
             try
             {
@@ -92,7 +92,7 @@ namespace IPO_SO
                     // Clears all heartbeat rows for the user on every host, so the user shows
                     // offline at once instead of after 20 seconds.
                     var cmdText = "delete from ipo_users_activities where userId={0}";
-                    cx.Database.ExecuteSqlCommand(cmdText, userNumber);
+                    cx.Database.ExecuteSqlCommand(cmdText, userId);
                 }
             }
             catch (Exception ex)

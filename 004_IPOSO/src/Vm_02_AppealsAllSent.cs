@@ -230,9 +230,9 @@ namespace IPO_SO
                                         // it.
                                         try
                                         {
-                                            var sgList = new EdCryptoW.StdCert(Convert.FromBase64String(report.ReportSig), IntPtr.Zero);
-                                            if (sgList != null)
-                                                sb.AppendLine($"\"{sgList.HolderName}\"");
+                                            var cert = new EdCryptoW.StdCert(Convert.FromBase64String(report.ReportSig), IntPtr.Zero);
+                                            if (cert != null)
+                                                sb.AppendLine($"\"{cert.HolderName}\"");
                                         }
                                         catch { }
                                     }
@@ -263,7 +263,7 @@ namespace IPO_SO
             MainDocsList.Clear();
             var returnVal = false;
             // The filter splits on '+', and every term must match one of the three fields. For
-            // example, "123+Ivan" gives two terms, and a row is kept only when _jj reaches 2.
+            // example, "123+Ivan" gives two terms, and a row is kept only when matchCount reaches 2.
             for (int i = 0; i < SourceDataList.Length; i++)
             {
                 var x = SourceDataList[i];
@@ -271,30 +271,30 @@ namespace IPO_SO
                 if (string.IsNullOrEmpty(DocsFilter)) returnVal = true;
                 else
                 {
-                    string[] _DF = DocsFilter.Split('+');
-                    byte _jj = 0;
-                    foreach (var j in _DF)
+                    string[] terms = DocsFilter.Split('+');
+                    byte matchCount = 0;
+                    foreach (var term in terms)
                     {
-                        if (x.IdentificationNumber.ContainsIgnoreCase(j) ||
-                            x.SedRegNum.ContainsIgnoreCase(j) ||
-                            x.User.FullName.ContainsIgnoreCase(j))
-                            _jj++;
+                        if (x.IdentificationNumber.ContainsIgnoreCase(term) ||
+                            x.SedRegNum.ContainsIgnoreCase(term) ||
+                            x.User.FullName.ContainsIgnoreCase(term))
+                            matchCount++;
                     }
-                    if (_jj == _DF.Length) returnVal = true;
+                    if (matchCount == terms.Length) returnVal = true;
                 }
                 if (returnVal) MainDocsList.Add(x);
             }
 
             // This default is used only if _sentKind matches no case. The menu counter for the
             // mode is then updated with the filtered count.
-            MainMenuItemKind _itemKind = MainMenuItemKind.ИСХОДЯЩИЕ_00_ДляОтпр;
+            MainMenuItemKind itemKind = MainMenuItemKind.ИСХОДЯЩИЕ_00_ДляОтпр;
             switch (_sentKind)
             {
-                case SentKind._0_Sended: _itemKind = MainMenuItemKind.ИСХОДЯЩИЕ_01_Отправл; break;
-                case SentKind._1_Passed: _itemKind = MainMenuItemKind.ИСХОДЯЩИЕ_02_Принято; break;
-                case SentKind._2_Failed: _itemKind = MainMenuItemKind.ИСХОДЯЩИЕ_03_НеПринт; break;
+                case SentKind._0_Sended: itemKind = MainMenuItemKind.ИСХОДЯЩИЕ_01_Отправл; break;
+                case SentKind._1_Passed: itemKind = MainMenuItemKind.ИСХОДЯЩИЕ_02_Принято; break;
+                case SentKind._2_Failed: itemKind = MainMenuItemKind.ИСХОДЯЩИЕ_03_НеПринт; break;
             }
-            Locals.NotifyOnAppealsCountChanged(new CountArg(_itemKind, MainDocsList.Count));
+            Locals.NotifyOnAppealsCountChanged(new CountArg(itemKind, MainDocsList.Count));
             ProcessTitles();
             // Restores a selection in the list view after it was rebuilt, so owner must be set
             // before the first filter.

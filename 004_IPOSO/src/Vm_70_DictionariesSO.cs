@@ -175,9 +175,9 @@ namespace IPO_SO
                     var reRegion = item.GetReRegion();
                     string itemRegionName = reRegion?.name ?? string.Empty;
                     string itemRegionNameBel = reRegion?.nameBel ?? string.Empty;
-                    var reDistict = item.GetReDistrict();
-                    string itemDistrictName = reDistict?.name ?? string.Empty;
-                    string itemDistrictNameBel = reDistict?.nameBel ?? string.Empty;
+                    var reDistrict = item.GetReDistrict();
+                    string itemDistrictName = reDistrict?.name ?? string.Empty;
+                    string itemDistrictNameBel = reDistrict?.nameBel ?? string.Empty;
 
                     if (AdmFilterMatchKind == 0)
                     {
@@ -663,12 +663,12 @@ namespace IPO_SO
         /// output order; weightCounter also keeps counting across nested levels instead of per
         /// parent.
         /// </summary>
-        void AddItemToList(List<AddresToUnload> result, List<ReAdministrativeTerritories_ITEM> sourceJson, int parrentIsn, ref int isnCounter, ref int weightCounter, ReAdministrativeTerritories_ITEM region, bool addObjNum)
+        void AddItemToList(List<AddresToUnload> result, List<ReAdministrativeTerritories_ITEM> sourceJson, int parentIsn, ref int isnCounter, ref int weightCounter, ReAdministrativeTerritories_ITEM region, bool addObjNum)
         {
             var itemForUnload = new AddresToUnload();
             itemForUnload.Name = GetRegionName(region, addObjNum);
             itemForUnload.Isn = isnCounter;
-            itemForUnload.ParentIsn = parrentIsn;
+            itemForUnload.ParentIsn = parentIsn;
             itemForUnload.IsNode = false;
             itemForUnload.Weight = weightCounter;
             // reLocalityType and reATerNumber are dereferenced without null checks; an item

@@ -131,11 +131,11 @@ namespace IPO_SO
                 // the address then stays null.
                 if (soadr != null)
                 {
-                    var soadrSerializeject = JsonConvert.SerializeObject(soadr, Formatting.Indented);
+                    var soadrJson = JsonConvert.SerializeObject(soadr, Formatting.Indented);
                     // GetTempFileName creates an empty file, and adding ".json" gives a second
                     // path, so the file with the original name is left behind empty.
                     var f = Path.GetTempFileName() + ".json";
-                    File.WriteAllText(f, soadrSerializeject);
+                    File.WriteAllText(f, soadrJson);
                     Process.Start(f);
                 }
             }
@@ -189,10 +189,10 @@ namespace IPO_SO
                 using (var aps = new AppealSender(storedSettings))
                 {
                     var flatRc = await Hatiko.CurrentProvider.GetFlatRcSqlAsync(_mdl.SelectedDoc.Isn);
-                    var p210obj = await aps.Create_310_ParamAsync(_mdl.SelectedDoc, flatRc);
+                    var p310obj = await aps.Create_310_ParamAsync(_mdl.SelectedDoc, flatRc);
                     var tempFile = Path.GetTempFileName() + ".json";
-                    var p210str = JsonConvert.SerializeObject(p210obj, Formatting.Indented);
-                    File.WriteAllText(tempFile, p210str);
+                    var p310str = JsonConvert.SerializeObject(p310obj, Formatting.Indented);
+                    File.WriteAllText(tempFile, p310str);
                     Process.Start(tempFile);
                 }
             }
