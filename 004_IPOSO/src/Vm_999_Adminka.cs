@@ -34,8 +34,7 @@ namespace IPO_SO
 		{
 			this._cleaner = new Cleaner();
 			this.SetOrgsToClearStr(0);
-			DateTime dateTime = DateTime.Today.AddMonths(-2);
-			this.CleanDbDate1 = dateTime.Date;
+			this.CleanDbDate1 = DateTime.Today.AddMonths(-2).Date;
 			this.CleanDbDate2 = DateTime.Today.AddMonths(-1);
 			this.ItemsToClean = new ObservableCollection<ItemToClean>();
 			this.OrgsToClear = new ObservableCollection<OrgToClear>();
@@ -381,8 +380,7 @@ namespace IPO_SO
 			this.Busy = true;
 			try
 			{
-				bool cf2 = this.HasReceiveRight();
-				if (cf2 || AppVariables.DevMode)
+				if (this.HasReceiveRight() || AppVariables.DevMode)
 				{
 					MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
 					ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
@@ -407,8 +405,7 @@ namespace IPO_SO
 			this.Busy = true;
 			try
 			{
-				bool cf2 = this.HasReceiveRight();
-				if (cf2)
+				if (this.HasReceiveRight())
 				{
 					MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
 					ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
