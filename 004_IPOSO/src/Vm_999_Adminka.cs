@@ -223,7 +223,7 @@ namespace IPO_SO
 					{
 						string txt = string.Format("Поиск данных для очистки за период с {0} по {1}", dt, dt2);
 						CleanerLogger.Instance.Write(txt, "FindDataToCleanAsync");
-						await this._cleaner.FindDataToCleanAsync(dt, dt2, orgIds, (this.SelectedCleanKind == 0) ? CleanKind.AllAppealData : CleanKind.JustInFilesContents);
+						await this._cleaner.FindDataToCleanAsync(dt, dt2, orgIds, (this.SelectedCleanKind == (int)CleanKind.AllAppealData) ? CleanKind.AllAppealData : CleanKind.JustInFilesContents);
 						this.SizeToClean = "~" + ((this._cleaner.SizeToClean / 1024m / 1024m).ToString("N2") + " МБ");
 					}
 					catch (Exception ex)
@@ -282,7 +282,7 @@ namespace IPO_SO
 						this.Busy = false;
 						return;
 					}
-					string tu = (this.SelectedCleanKind == 0) ? "Удалить всё" : "Только содержимое файлов";
+					string tu = (this.SelectedCleanKind == (int)CleanKind.AllAppealData) ? "Удалить всё" : "Только содержимое файлов";
 					string[] orgsToCleanStr = (from x in this.OrgsToClear
 					where x.IsChecked
 					select x.OrgName).ToArray<string>();
