@@ -137,7 +137,7 @@ namespace IPO_SO
                         item.DistrictName = dis.FirstOrDefault(x => item.reDistrict != null && x.code == item.reDistrict.code)?.name;
                         item.LocalityName = loc.FirstOrDefault(x => item.reLocalityType != null && x.code == item.reLocalityType.code)?.name;
                     }
-                    // Raising AdmFilter triggers RefreshAdmSoatosF through the OnPropertyChanged
+                    // Raising AdmFilter triggers FilterAdmSoatos through the OnPropertyChanged
                     // override, rebuilding the grid list from the new source.
                     OnPropertyChanged(nameof(AdmFilter));
                 }
@@ -157,7 +157,7 @@ namespace IPO_SO
         /// match and mode 1 is whole-field equality, both ignoring case. Does nothing while
         /// AdmSource is not loaded.
         /// </summary>
-        public void RefreshAdmSoatosF()
+        public void FilterAdmSoatos()
         {
             if (AdmSource == null) return;
             AdmItems = new List<ReAdministrativeTerritories_ITEM>();
@@ -228,7 +228,7 @@ namespace IPO_SO
             {
                 case nameof(AdmFilter):
                 case nameof(AdmFilterMatchKind):
-                    RefreshAdmSoatosF();
+                    FilterAdmSoatos();
                     break;
 
                 default: return;
