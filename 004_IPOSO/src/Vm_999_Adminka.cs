@@ -34,8 +34,7 @@ namespace IPO_SO
 		{
 			this._cleaner = new Cleaner();
 			this.SetOrgsToClearStr(0);
-			DateTime dateTime = DateTime.Today.AddMonths(-2);
-			this.CleanDbDate1 = dateTime.Date;
+			this.CleanDbDate1 = DateTime.Today.AddMonths(-2).Date;
 			this.CleanDbDate2 = DateTime.Today.AddMonths(-1);
 			this.ItemsToClean = new ObservableCollection<ItemToClean>();
 			this.OrgsToClear = new ObservableCollection<OrgToClear>();
@@ -62,7 +61,7 @@ namespace IPO_SO
 					command = (this._GetAndShowCommand = new EdRelayCommand(new Action<object>(async delegate(object x)
 					{
 						await this.GetAndShowAsync();
-					}), (object x) => this.CanFus1()));
+					}), (object x) => this.IsAppealIdNumEntered()));
 				}
 				return command;
 			}
@@ -77,7 +76,7 @@ namespace IPO_SO
 					command = (this._SendToRegistrationCommand = new EdRelayCommand(new Action<object>(async delegate(object x)
 					{
 						await this.SendToRegistration();
-					}), (object x) => this.CanFus1()));
+					}), (object x) => this.IsAppealIdNumEntered()));
 				}
 				return command;
 			}
@@ -224,8 +223,8 @@ namespace IPO_SO
 					{
 						string txt = string.Format("Поиск данных для очистки за период с {0} по {1}", dt, dt2);
 						CleanerLogger.Instance.Write(txt, "FindDataToCleanAsync");
-						await this._cleaner.FindDataToCleanAsync(dt, dt2, orgIds, (this.SelectedCleanKind == 0) ? CleanKind.AllAppealData : CleanKind.JustInFilesContents);
-						this.SizeToClean = "~" + (((decimal)this._cleaner.SizeToClean / 1024m / 1024m).ToString("N2") + " МБ");
+						await this._cleaner.FindDataToCleanAsync(dt, dt2, orgIds, (this.SelectedCleanKind == (int)CleanKind.AllAppealData) ? CleanKind.AllAppealData : CleanKind.JustInFilesContents);
+						this.SizeToClean = "~" + ((this._cleaner.SizeToClean / 1024m / 1024m).ToString("N2") + " МБ");
 					}
 					catch (Exception ex)
 					{
@@ -283,7 +282,7 @@ namespace IPO_SO
 						this.Busy = false;
 						return;
 					}
-					string tu = (this.SelectedCleanKind == 0) ? "Удалить всё" : "Только содержимое файлов";
+					string tu = (this.SelectedCleanKind == (int)CleanKind.AllAppealData) ? "Удалить всё" : "Только содержимое файлов";
 					string[] orgsToCleanStr = (from x in this.OrgsToClear
 					where x.IsChecked
 					select x.OrgName).ToArray<string>();
@@ -368,11 +367,11 @@ namespace IPO_SO
 				EdMessa.ShowError(ex.GetRootMessage(), "Ошибка");
 			}
 		}
-		private bool CanFus1()
+		private bool IsAppealIdNumEntered()
 		{
 			return !string.IsNullOrEmpty(this.AppealIdNum);
 		}
-		private bool CanFus2()
+		private bool HasReceiveRight()
 		{
 			return UsersRepo.IsMyUserHasReceiveRight();
 		}
@@ -381,8 +380,7 @@ namespace IPO_SO
 			this.Busy = true;
 			try
 			{
-				bool cf2 = this.CanFus2();
-				if (cf2 || AppVariables.DevMode)
+				if (this.HasReceiveRight() || AppVariables.DevMode)
 				{
 					MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
 					ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
@@ -407,8 +405,7 @@ namespace IPO_SO
 			this.Busy = true;
 			try
 			{
-				bool cf2 = this.CanFus2();
-				if (cf2)
+				if (this.HasReceiveRight())
 				{
 					MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
 					ResponseInfo ri = await this.GetObrAsync(ss, this.AppealIdNum);
