@@ -16,7 +16,7 @@ namespace IPO_SO
 
         public static async Task<InAppealVM[]> GetFor_01_RegisteredAppealsAsync()
         {
-            ((IPO_SO_Loggers.LoggerBase<IPO_SO_Loggers.Trace__Logger>)IPO_SO_Loggers.LoggerBase<IPO_SO_Loggers.Trace__Logger>.Instance).Write(">>>GetFor_01_RegisteredAppealsAsync", "GetFor_01_RegisteredAppealsAsync");
+            Trace__Logger.Instance.Write(">>>GetFor_01_RegisteredAppealsAsync", "GetFor_01_RegisteredAppealsAsync");
             InAppealVM[] DataOut = null;
             // The period starts at midnight today minus InsDaysPeriod days; with a period of 7 and
             // today being the 10th, appeals dated from the 3rd onward are included. A period of
@@ -261,7 +261,7 @@ namespace IPO_SO
                 }
             }
 
-            ((IPO_SO_Loggers.LoggerBase<IPO_SO_Loggers.Trace__Logger>)IPO_SO_Loggers.LoggerBase<IPO_SO_Loggers.Trace__Logger>.Instance).Write("<<<GetFor_01_RegisteredAppealsAsync", "GetFor_01_RegisteredAppealsAsync");
+            Trace__Logger.Instance.Write("<<<GetFor_01_RegisteredAppealsAsync", "GetFor_01_RegisteredAppealsAsync");
             // DataOut is always set inside the using block, so the fallback only matters if that
             // assignment is ever moved.
             return DataOut ?? Array.Empty<InAppealVM>();
