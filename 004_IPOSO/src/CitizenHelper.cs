@@ -169,7 +169,7 @@ namespace IPO_SO
 
       if (sedRegionBySOATO == null && idd.Address?.CountryCode != null)
       {
-        var esp = BaseSoDictionary<ReCountries_SPR, ReCountries_ITEM>.Instance.FindByCodeUsingCache(idd.Address.CountryCode.Value);
+        var esp = ReCountries_SPR.Instance.FindByCodeUsingCache(idd.Address.CountryCode.Value);
         if (esp != null)
         {
           ADDRINDEX += $@" [{esp.name} [КОД:{esp.code}]]";
@@ -185,7 +185,7 @@ namespace IPO_SO
       var DUE_ADDR_GROUP = sedRegionBySOATO?.DUE ?? "";
       if (string.IsNullOrEmpty(ADDR_GROUP))
       {
-        var lt = BaseSoDictionary<ReAdministrativeTerritories_SPR, ReAdministrativeTerritories_ITEM>.Instance.FindBy_SOATO(idd.Address?.AdministrativeTerritoryCode);
+        var lt = ReAdministrativeTerritories_SPR.Instance.FindBy_SOATO(idd.Address?.AdministrativeTerritoryCode);
         if (lt != null)
         {
           ADDR_GROUP = lt.GetReLocalityType()?.nameShort + " " + lt.name;

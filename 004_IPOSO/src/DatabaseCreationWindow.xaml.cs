@@ -314,7 +314,7 @@ namespace IPO_SO
                 {
                     // The error is shown here and, through lastMessage, again in
                     // CreateDatabaseAsync.
-                    LoggerBase<Trace__Logger>.Instance.Write(x2, nameof(CreateDatabaseInternal));
+                    Trace__Logger.Instance.Write(x2, nameof(CreateDatabaseInternal));
                     EdMessa.ShowError(x2, "При создании базы данных произошла ошибка");
                     lastMessage = x2.GetRootMessage();
                     IsDBCreated = false;

@@ -31,7 +31,7 @@ namespace IPO_SO
         {
             // Logged before the update, so an entry appears even if the record is not found or the
             // save fails.
-            IPO_SO_Loggers.LoggerBase<Trace__Logger>.Instance.Write($"Регистрация: РК (isn:{rcIsn}), обновление записи ИПО_СО (id:{id}) isn:{rcIsn} №{rcRegNum} от {rcRegDat}...", "UpdateInAppealAfterRegAsync");
+            Trace__Logger.Instance.Write($"Регистрация: РК (isn:{rcIsn}), обновление записи ИПО_СО (id:{id}) isn:{rcIsn} №{rcRegNum} от {rcRegDat}...", "UpdateInAppealAfterRegAsync");
 
             using (IpoContext db = DCC.Get())
             {
@@ -48,7 +48,7 @@ namespace IPO_SO
                 appFromDb.SED_REG_NUMBER = rcRegNum;
                 appFromDb.SED_REG_DATE = rcRegDat;
 
-                await db.SaveChangesCustomAsync(IPO_SO_Loggers.LoggerBase<Trace__Logger>.Instance);
+                await db.SaveChangesCustomAsync(Trace__Logger.Instance);
             }
         }
 
@@ -68,7 +68,7 @@ namespace IPO_SO
                     // The user is loaded through this same context so the saved reference points
                     // to a tracked row; null if the current user has no row in the users table.
                     item.RegisteredBy = db.DB_IpoUsers.FirstOrDefault(x => x.Id == DatabaseLogic.CurrentUser.Id);
-                    await db.SaveChangesCustomAsync(IPO_SO_Loggers.LoggerBase<Trace__Logger>.Instance);
+                    await db.SaveChangesCustomAsync(Trace__Logger.Instance);
                 }
             }
         }
@@ -89,11 +89,11 @@ namespace IPO_SO
                     // The user ID comes from AppVariables here, while the log message below uses
                     // DatabaseLogic.CurrentUser.
                     item.WITHOUT_REG_USER = AppVariables.CurrentUserId;
-                    await db.SaveChangesCustomAsync(IPO_SO_Loggers.LoggerBase<Trace__Logger>.Instance);
+                    await db.SaveChangesCustomAsync(Trace__Logger.Instance);
 
                     string logMessage = $"Пользователь {DatabaseLogic.CurrentUser?.Login} оставил без регистрации в СЭД обр: {item.IdentificationNumber}";
                     
-                    IPO_SO_Loggers.LoggerBase<Trace__Logger>.Instance.Write(logMessage, "LeaveNonRegAsync");
+                    Trace__Logger.Instance.Write(logMessage, "LeaveNonRegAsync");
                     // Runs after SaveChangesCustomAsync and is given the same context, so whether
                     // the log entry is saved depends on that method.
                     DB_UserLog_Repo_Wrapper.Add(db, logMessage, UserLogKind.InAppealLeavedNonReg);
