@@ -38,9 +38,9 @@ namespace IPO_SO
                         && e.OwnerOrg.Id == AppVariables.CurrentUserOrgId
                         && e.SenderName == sender
 
-                        && ((int)s.StatusIPO == 40
-                            || (int)s.StatusIPO == 50
-                            || (int)s.StatusIPO == 180)
+                        && (s.StatusIPO == SoStatusInIpo._040_Зарегистрировано_в_СО
+                            || s.StatusIPO == SoStatusInIpo._050_Зарегистрировано_в_СО_с_нарушением_сроков
+                            || s.StatusIPO == SoStatusInIpo._180_На_исполнении_в_СО)
                         orderby e.IN_APPEAL_DATE descending
                         select new
                         {
