@@ -221,9 +221,8 @@ namespace IPO_SO
                 Trace__Logger.Instance.Write("line 184", nameof(AddRc_1_Async));
                 if (addedRc != null) Trace__Logger.Instance.Write("РК создана, isn:" + addedRc.Isn, nameof(AddRc_1_Async));
             }
-            catch (Exception tm)
+            catch (Exception ex)
             {
-                var ex = tm;
                 // A reserved number is handed back only when ReserveNumbersAsync actually reserved
                 // one; a failure before reservation leaves rn null and nothing is returned.
                 if (rn != null && rn.aOrderNum != null)
@@ -258,9 +257,8 @@ namespace IPO_SO
                     await AddLinksAsync(rcIsn, otozIsns, OrgSettingsInDB.LinkForOtoz_Isn.Value, false);
                     Trace__Logger.Instance.Write("line 215", nameof(AddRc_1_Async));
                 }
-                catch (Exception tm)
+                catch (Exception ex)
                 {
-                    var ex = tm;
                     string err = "Ошибка при добавлении связок:\r\n\r\n" + ex.GetRootMessage() + ".";
                     Trace__Logger.Instance.Write(err, nameof(AddRc_1_Async));
                     EdMessa.ShowStop(err, "Регистрация");
@@ -295,9 +293,8 @@ namespace IPO_SO
                     Trace__Logger.Instance.Write("line 249", nameof(AddRc_1_Async));
                 }
             }
-            catch (Exception tm)
+            catch (Exception ex)
             {
-                var ex = tm;
                 Trace__Logger.Instance.Write(ex, nameof(AddRc_1_Async));
                 EdMessa.ShowError(ex, "Обновление доп. реквизитов РК");
             }
@@ -468,9 +465,8 @@ namespace IPO_SO
                     }
                 }
             }
-            catch (Exception tm)
+            catch (Exception ex)
             {
-                var ex = tm;
                 if (rn != null && rn.aOrderNum != null)
                 {
                     Trace__Logger.Instance.Write("return num 349", nameof(AddRc_2_Async));
@@ -490,9 +486,8 @@ namespace IPO_SO
                 // Only the status attribute is set here; the operation attribute is left as it is.
                 await ArHelper.SetValueAsync(addedRc.Isn, addedRc.NUM, addedRc.DAT, "soappealstatusipo", rkStatusSed);
             }
-            catch (Exception tm)
+            catch (Exception ex)
             {
-                var ex = tm;
                 Trace__Logger.Instance.Write(ex, nameof(AddRc_2_Async));
                 EdMessa.ShowError(ex, "Обновление доп. реквизитов РК");
             }

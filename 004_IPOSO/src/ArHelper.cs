@@ -18,10 +18,9 @@ namespace IPO_SO
     /// <summary>
     /// The enum value is stored as its description text, always as a string attribute.
     /// </summary>
-    public static async Task SetValueAsync<T>(int isn, string num, DateTime? dat, string arName, T value) where T : Enum
+    public static async Task SetValueAsync<T>(int isn, string num, DateTime? dat, string apiName, T value) where T : Enum
     {
       var rci = $"РК №{num} от {dat?.ToShortDateString()}";
-      var apiName = arName;
       var arValue = value.GetDescription();
 
       var msg1 = $"Изменён доп. реквизита для РК isn:{isn} ({rci}) доп.рек:'{apiName}' значение:'{arValue}'";

@@ -108,7 +108,7 @@ namespace IPO_SO
 		/// IsHaveValidationErrors.
 		/// </summary>
 		public virtual string this[string columnName]
-		{ get { string err = null; return err; } }
+		{ get { return null; } }
 
 
 		#endregion Валидация

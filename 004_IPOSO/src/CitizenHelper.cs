@@ -53,8 +53,7 @@ namespace IPO_SO
 
       };
 
-      var r = await GetCitizenInternalAsync(idd, led);
-      return r;
+      return await GetCitizenInternalAsync(idd, led);
     }
 
 
@@ -198,9 +197,8 @@ namespace IPO_SO
       var ADDR_CATEGORY = (string)null;
       if (led != null && string.IsNullOrEmpty(led.UNP))
       {
-        var res = Hatiko.ApiKind == DeloApiKind.Direct ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select ISN_LCLASSIF from ADDR_CATEGORY_CL where lower(classif_name) = 'обособленное подразделение'") :
+        ADDR_CATEGORY = Hatiko.ApiKind == DeloApiKind.Direct ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select ISN_LCLASSIF from ADDR_CATEGORY_CL where lower(classif_name) = 'обособленное подразделение'") :
            await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"{{addrCategoryClsPg(filter:{{classifName:{{equal:{{value:""обособленное подразделение""}}}}}}){{items{{isnLclassif}}}}}}");
-        ADDR_CATEGORY = res;
       }
 
       var int_cit_id_sed = await Hatiko.CurrentProvider.StoredProcedures.SaveCitizenWebAsync(

@@ -40,9 +40,8 @@ namespace IPO_SO
                     dic.Status = DictionaryStatusKind.Updated;
                     // Example: a 5000-byte file gives (5000 + 1000) / 1024 = 5, so even a tiny
                     // file rounds up to at least 1 KB.
-                    var dl = 1024L;
                     var fi = new FileInfo(sdic.GetPath());
-                    dic.Size = (fi.Length + 1000L) / dl;
+                    dic.Size = (fi.Length + 1000L) / 1024L;
                     dic.Updated = DateTime.Now;
                     dic.Checked = false;
                 }

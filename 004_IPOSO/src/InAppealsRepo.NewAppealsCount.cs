@@ -25,12 +25,9 @@ namespace IPO_SO
                 {
                     DB.Fux();
 
-                    var InAppealQuery = DB.Table_In_Appeals;
-                    var AppealsStatusesQuery = DB.Table_AppealsStatuses;
-
                     // An appeal with several status records sharing its identification number
                     // yields its id once per record, so ids can repeat.
-                    result = await InAppealQuery.Join(AppealsStatusesQuery,
+                    result = await DB.Table_In_Appeals.Join(DB.Table_AppealsStatuses,
                         e => e.IdentificationNumber,
                         s => s.IdentificationNumber,
                         (e, s) => new

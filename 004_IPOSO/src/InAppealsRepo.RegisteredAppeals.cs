@@ -27,12 +27,11 @@ namespace IPO_SO
             {
                 dcc.Fux();
 
-                DbSet<DB_InAppeal> TABLE_InAppeals = dcc.Table_In_Appeals; DbSet<DB_AppealStatus> TABLE_AppealStatus = dcc.Table_AppealsStatuses;
                 // The join is an inner join on IdentificationNumber, so an appeal with no status
                 // row is left out, and an appeal with several status rows comes back once for each
                 // of them.
-                var Docs = await TABLE_InAppeals.Join(
-                            TABLE_AppealStatus,
+                var Docs = await dcc.Table_In_Appeals.Join(
+                            dcc.Table_AppealsStatuses,
                             e => e.IdentificationNumber,
                             s => s.IdentificationNumber,
                             (e, s) => new { e, s })
