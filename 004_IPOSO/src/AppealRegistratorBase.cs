@@ -792,14 +792,14 @@ namespace IPO_SO
         /// Reserves the registration number for a group and card due code; rn.aOrderNum is what the
         /// callers hand back on failure.
         /// </summary>
-        public static async Task<ReservedNum> ReserveNumbersAsync(EdDocGroupModel docg, string сartDue)
+        public static async Task<ReservedNum> ReserveNumbersAsync(EdDocGroupModel docg, string cardDue)
         {
             Trace__Logger.Instance.Write($"ReserveNumbersAsync  565", nameof(ReserveNumbersAsync));
             // Only patterns holding {2} or {@2} reserve a real number; any other pattern gets
             // order number 0, and the exact pattern {@} gets a free number made of the current
             // time, e.g. 14:03:07.250 gives "б/н 14030725".
             var rn = (docg.Pattern.Contains("{2}") || docg.Pattern.Contains("{@2}"))
-                ? await Hatiko.CurrentProvider.StoredProcedures.ReserveNumAsync(docg.DCode, сartDue)
+                ? await Hatiko.CurrentProvider.StoredProcedures.ReserveNumAsync(docg.DCode, cardDue)
                 : new ReservedNum(0, docg.Pattern.Equals("{@}") ? $"б/н {DateTime.Now:HHmmssFFF}" : null);
             Trace__Logger.Instance.Write($"ReserveNumbersAsync  569", nameof(ReserveNumbersAsync));
             return rn;
