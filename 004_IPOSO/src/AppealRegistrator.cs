@@ -65,7 +65,7 @@ namespace IPO_SO
                 var rr = await SoCore.RegistrationAsync(Sender_Logger.Instance, ss, ad.IdentificationNumber, rc.NUM, ad.ReAppealIndex,
                     ad.ReReasonTypes.Select(int.Parse).ToList(), ad.PreviousAppealRegNum);
                 if (rr.StatusCode != HttpStatusCode.OK) throw new Exception(rr.SoText);
-                AppealsStatusesRepo.SetStatutes(ad.IdentificationNumber, SoStatusCode._07_Зарегистрировано, SoStatusInIpo.Зарегистрировано);
+                AppealsStatusesRepo.SetStatuses(ad.IdentificationNumber, SoStatusCode._07_Зарегистрировано, SoStatusInIpo.Зарегистрировано);
             }
             catch (Exception ex)
             {

@@ -95,7 +95,7 @@ namespace IPO_SO
                         // The service status is looked up again here. The local status repo is
                         // updated only when the service returns a code.
                         var aplStatusRaw = await AppealsDownloader.GetAppealStatusCodeAsync(_ss, idn);
-                        if (aplStatusRaw.HasValue) AppealsStatusesRepo.SetStatutes(idn, aplStatusRaw.Value, soStatusInIPO);
+                        if (aplStatusRaw.HasValue) AppealsStatusesRepo.SetStatuses(idn, aplStatusRaw.Value, soStatusInIPO);
                         if (soStatusInIPO.HasValue) outAppelToSave.StatusIpo = soStatusInIPO.Value;
                         outAppelToSave.Sender = outRC.SenderName;
                         if (this.apKind != null) outAppelToSave.AppealKind = this.apKind.code;
@@ -871,7 +871,7 @@ namespace IPO_SO
 
             if (aplStatusRaw.HasValue)
             {
-                AppealsStatusesRepo.SetStatutes(rcToSend.AppealIdNumber, aplStatus, null);
+                AppealsStatusesRepo.SetStatuses(rcToSend.AppealIdNumber, aplStatus, null);
             }
 
             var arStatusIpoValue = await Hatiko.CurrentProvider.GetRcArValueAsync(rcToSend.Isn, "soappealstatusipo");
@@ -916,7 +916,7 @@ namespace IPO_SO
                 await AppealsDownloader.GetAppealStatusCodeAsync(ss, rcToSend.AppealIdNumber);
             if (aplStatusRaw.HasValue)
             {
-                AppealsStatusesRepo.SetStatutes(rcToSend.AppealIdNumber, aplStatusRaw.Value, null);
+                AppealsStatusesRepo.SetStatuses(rcToSend.AppealIdNumber, aplStatusRaw.Value, null);
                 result = ConvertStatus(aplStatusRaw.Value);
             }
 

@@ -20,7 +20,7 @@ namespace IPO_SO
         /// Upserts the status row for idn, with idn matched ignoring case. Null arguments leave
         /// that status unchanged, and if both are null nothing is written.
         /// </summary>
-        static public void SetStatutes(string idn, SoStatusCode? ssc, SoStatusInIpo? ssii)
+        static public void SetStatuses(string idn, SoStatusCode? ssc, SoStatusInIpo? ssii)
         {
             if (!ssc.HasValue && !ssii.HasValue) return;
             using (var db = DCC.Get())

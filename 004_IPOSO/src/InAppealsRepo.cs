@@ -43,7 +43,7 @@ namespace IPO_SO
                 // fields are not. A request or an answer carries the number of its appeal, whose
                 // status stays as it is.
                 if (appFromDb.EntityKind == InEntityKind.Обращение)
-                    AppealsStatusesRepo.SetStatutes(appFromDb.IdentificationNumber, null, SoStatusInIpo.ZAREGISTR_V_SED_RK);
+                    AppealsStatusesRepo.SetStatuses(appFromDb.IdentificationNumber, null, SoStatusInIpo.ZAREGISTR_V_SED_RK);
                 appFromDb.SED_ISN = rcIsn;
                 appFromDb.SED_REG_NUMBER = rcRegNum;
                 appFromDb.SED_REG_DATE = rcRegDat;
