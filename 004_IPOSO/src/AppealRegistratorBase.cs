@@ -21,10 +21,10 @@ namespace IPO_SO
     {
         #region Добавление РК 
 
-        protected async Task<AddedRc> AddRc_1_Async(SO_Appeal ap, InAppealVM incomeAppeal, SoOperationKind sok, string aDueOrganiz, string aCorrespSign, int? aIsnCitizen, int aIsCollective, int aIsAnonim, bool manual,
+        protected async Task<AddedRc> AddAppealRcAsync(SO_Appeal ap, InAppealVM incomeAppeal, SoOperationKind sok, string aDueOrganiz, string aCorrespSign, int? aIsnCitizen, int aIsCollective, int aIsAnonim, bool manual,
             FillGroupAndCardResult figa)
         {
-            Trace__Logger.Instance.Write("Создание РК...", nameof(AddRc_1_Async));
+            Trace__Logger.Instance.Write("Создание РК...", nameof(AddAppealRcAsync));
             AddedRc addedRc = null;
 
             // addOtozLink and otozIsns stay false and empty unless the automatic recount check
@@ -38,7 +38,7 @@ namespace IPO_SO
             // so it applies to this one registration.
             if (Statiko.RAK == AppealActionKind.RecountAutomatic)
             {
-                Trace__Logger.Instance.Write("Проверка существования РК для обр " + ap.AppealDetails.IdentificationNumber + "...", nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write("Проверка существования РК для обр " + ap.AppealDetails.IdentificationNumber + "...", nameof(AddAppealRcAsync));
                 if (Hatiko.ApiKind == DeloApiKind.Direct)
                 {
                     // Single quotes are doubled so the identification number cannot end the SQL
@@ -99,22 +99,22 @@ namespace IPO_SO
             // group, so registration stops before any number is reserved.
             if (!await CheckAddPropsAsync(figa.DocGroup)) return null;
 
-            Trace__Logger.Instance.Write("line 131", nameof(AddRc_1_Async));
+            Trace__Logger.Instance.Write("line 131", nameof(AddAppealRcAsync));
             ReservedNum rn = null;
             int rcIsn = 0;
 
             try
             {
-                Trace__Logger.Instance.Write("line 138", nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write("line 138", nameof(AddAppealRcAsync));
                 string note = NoteHelper.SetIdnNote(ap.AppealDetails.IdentificationNumber);
                 // The withdrawal date is added to the note so a withdrawn appeal can be seen on
                 // the card.
                 if (incomeAppeal.StatusSo == SoStatusCode.Withdrawn) note += "; Дата отзыва: " + ap.AppealDetails.AppealWithdrawalDate;
 
-                Trace__Logger.Instance.Write("line 144 +", nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write("line 144 +", nameof(AddAppealRcAsync));
                 if (ap.ControlReOrgs?.FirstOrDefault() != null) note += "; На контроле в СО";
 
-                Trace__Logger.Instance.Write("line 149", nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write("line 149", nameof(AddAppealRcAsync));
                 int? aIsnNomenc = null;
                 // A pattern holding {3} needs a nomenclature; if the user cancels the choice,
                 // registration stops before any number is reserved.
@@ -125,7 +125,7 @@ namespace IPO_SO
                     else return null;
                 }
 
-                Trace__Logger.Instance.Write("line 161", nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write("line 161", nameof(AddAppealRcAsync));
                 MyOrgStoredSettings ss = await OrgSettingsInDB.GetMyOrgStoredSettingsAsync();
                 // The anonymous flag is passed to the card only when the organisation setting
                 // keeps it; otherwise it is forced to 0.
@@ -141,7 +141,7 @@ namespace IPO_SO
 
                     rn = await ReserveNumbersAsync(figa.DocGroup, figa.CardDue);
 
-                    Trace__Logger.Instance.Write("line 166", nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write("line 166", nameof(AddAppealRcAsync));
                     rcIsn = await Hatiko.CurrentProvider.StoredProcedures.CreateDocRcInEapiAsync(figa.CardDue, figa.DocGroup.DCode, rn.aOrderNum, rn.aFreeNum, DateTime.Now, 1, "1",
                         refIsnSed: null,
                         aDueDate: null,
@@ -176,7 +176,7 @@ namespace IPO_SO
                         aIsnLang: null,
                         aIsDispatch: null,
                         aIsResponse: null);
-                    Trace__Logger.Instance.Write("line 172", nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write("line 172", nameof(AddAppealRcAsync));
                 }
                 else
                 {
@@ -188,7 +188,7 @@ namespace IPO_SO
 
                     rn = await ReserveNumbersAsync(figa.DocGroup, figa.CardDue);
 
-                    Trace__Logger.Instance.Write("line 166", nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write("line 166", nameof(AddAppealRcAsync));
                     // The GraphQL call takes the registration card's isn, so the due code is
                     // resolved to a department first.
                     var card = await Hatiko.CurrentProvider.GetDepartmentByDueAsync(figa.CardDue);
@@ -208,18 +208,18 @@ namespace IPO_SO
                         isEdoc: figa.DocGroup.EDocument,
                         IsAnonim: aIsAnonim == 1,
                         IsCollective: aIsCollective == 1);
-                    Trace__Logger.Instance.Write("line 172", nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write("line 172", nameof(AddAppealRcAsync));
                 }
 
 
 
-                Trace__Logger.Instance.Write("line 182", nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write("line 182", nameof(AddAppealRcAsync));
                 // The card is read back to get its number, date and card due code; it can be null
                 // if the card is not found.
                 addedRc = await GetAddedRcAsync(rcIsn);
 
-                Trace__Logger.Instance.Write("line 184", nameof(AddRc_1_Async));
-                if (addedRc != null) Trace__Logger.Instance.Write("РК создана, isn:" + addedRc.Isn, nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write("line 184", nameof(AddAppealRcAsync));
+                if (addedRc != null) Trace__Logger.Instance.Write("РК создана, isn:" + addedRc.Isn, nameof(AddAppealRcAsync));
             }
             catch (Exception ex)
             {
@@ -227,15 +227,15 @@ namespace IPO_SO
                 // one; a failure before reservation leaves rn null and nothing is returned.
                 if (rn != null && rn.aOrderNum != null)
                 {
-                    Trace__Logger.Instance.Write("line 192", nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write("line 192", nameof(AddAppealRcAsync));
                     // ReturnNum is called without await, so the error message below does not wait
                     // for the number to be released.
                     Hatiko.CurrentProvider.StoredProcedures.ReturnNum(figa.DocGroup.DCode, rn.aOrderNum);
-                    Trace__Logger.Instance.Write("line 194", nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write("line 194", nameof(AddAppealRcAsync));
                 }
 
                 string err = "Ошибка при добавлении РК:\r\n\r\n" + ex.GetRootMessage() + ".";
-                Trace__Logger.Instance.Write(err, nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write(err, nameof(AddAppealRcAsync));
                 EdMessa.ShowStop(err, "Регистрация невозможна [181]");
                 return null;
             }
@@ -251,20 +251,20 @@ namespace IPO_SO
             {
                 try
                 {
-                    Trace__Logger.Instance.Write("line 213", nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write("line 213", nameof(AddAppealRcAsync));
                     // A failure while linking is shown to the user but does not stop registration;
                     // the earlier cards still get their status below.
                     await AddLinksAsync(rcIsn, otozIsns, OrgSettingsInDB.LinkForOtoz_Isn.Value, false);
-                    Trace__Logger.Instance.Write("line 215", nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write("line 215", nameof(AddAppealRcAsync));
                 }
                 catch (Exception ex)
                 {
                     string err = "Ошибка при добавлении связок:\r\n\r\n" + ex.GetRootMessage() + ".";
-                    Trace__Logger.Instance.Write(err, nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write(err, nameof(AddAppealRcAsync));
                     EdMessa.ShowStop(err, "Регистрация");
                 }
 
-                Trace__Logger.Instance.Write("line 224", nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write("line 224", nameof(AddAppealRcAsync));
                 // Each earlier card is marked as recounted with the RA status, while the new card
                 // gets RO.
                 foreach (int otozIsn in otozIsns)
@@ -273,7 +273,7 @@ namespace IPO_SO
                     await ArHelper.SetValueAsync(flat.Isn, flat.RegNumber, flat.RegDate, "sooperation", SoOperationKind.RecountAutomatic);
                     await ArHelper.SetValueAsync(flat.Isn, flat.RegNumber, flat.RegDate, "soappealstatusipo", SoStatusInIpo.RubricatorCreatedRA);
                 }
-                Trace__Logger.Instance.Write("line 232", nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write("line 232", nameof(AddAppealRcAsync));
             }
 
             try
@@ -284,18 +284,18 @@ namespace IPO_SO
                     // below and shown as an attribute error.
                     await ArHelper.SetValueAsync(addedRc.Isn, addedRc.NUM, addedRc.DAT, "sooperation", SoOperationKind.RecountAutomatic);
                     await ArHelper.SetValueAsync(addedRc.Isn, addedRc.NUM, addedRc.DAT, "soappealstatusipo", SoStatusInIpo.RubricatorCreatedRO);
-                    Trace__Logger.Instance.Write("line 242", nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write("line 242", nameof(AddAppealRcAsync));
                 }
                 else
                 {
                     await ArHelper.SetValueAsync(addedRc.Isn, addedRc.NUM, addedRc.DAT, "soappealstatusipo", rkStatusSed);
                     await ArHelper.SetValueAsync(addedRc.Isn, addedRc.NUM, addedRc.DAT, "sooperation", sok);
-                    Trace__Logger.Instance.Write("line 249", nameof(AddRc_1_Async));
+                    Trace__Logger.Instance.Write("line 249", nameof(AddAppealRcAsync));
                 }
             }
             catch (Exception ex)
             {
-                Trace__Logger.Instance.Write(ex, nameof(AddRc_1_Async));
+                Trace__Logger.Instance.Write(ex, nameof(AddAppealRcAsync));
                 EdMessa.ShowError(ex, "Обновление доп. реквизитов РК");
             }
 
@@ -306,22 +306,22 @@ namespace IPO_SO
         /// Registers a request or answer card; isResp chooses whether aplRespId is noted as an
         /// answer or as a request.
         /// </summary>
-        protected async Task<AddedRc> AddRc_2_Async(bool isResp, string idn, string aplRespId, string aplReqId, string content, FillGroupAndCardResult figa,
+        protected async Task<AddedRc> AddZoRcAsync(bool isResp, string idn, string aplRespId, string aplReqId, string content, FillGroupAndCardResult figa,
             string aDueOrganiz, string aCorrespSign, int? aIsnCitizen, int aIsCollective, int aIsAnonim, bool addLink, bool isZapros)
         {
-            Trace__Logger.Instance.Write("Создание РК...", nameof(AddRc_2_Async));
+            Trace__Logger.Instance.Write("Создание РК...", nameof(AddZoRcAsync));
             AddedRc addedRc = null;
             SoStatusInIpo rkStatusSed = SoStatusInIpo.InProgress;
 
             ReservedNum rn = null;
 
-            Trace__Logger.Instance.Write("CheckAddPropsAsync 269", nameof(AddRc_2_Async));
+            Trace__Logger.Instance.Write("CheckAddPropsAsync 269", nameof(AddZoRcAsync));
             bool r = await CheckAddPropsAsync(figa.DocGroup);
             if (!r) return null;
 
             try
             {
-                Trace__Logger.Instance.Write("sett note 278", nameof(AddRc_2_Async));
+                Trace__Logger.Instance.Write("sett note 278", nameof(AddZoRcAsync));
                 // The note carries the identification number and both ids, which the link search
                 // below finds in other cards' notes.
                 string note = isResp ?
@@ -331,7 +331,7 @@ namespace IPO_SO
                 int? aIsnNomenc = null;
                 if (figa.DocGroup.Pattern.Contains("{3}"))
                 {
-                    Trace__Logger.Instance.Write("select nom 286", nameof(AddRc_2_Async));
+                    Trace__Logger.Instance.Write("select nom 286", nameof(AddZoRcAsync));
                     var nom = await Hatiko.CurrentProvider.SelectNomenclAsync();
                     if (nom != null) aIsnNomenc = nom.ISN_LCLASSIF;
                     else return null;
@@ -347,10 +347,10 @@ namespace IPO_SO
                     int dc = await Hatiko.CurrentProvider.ExecuteScalarAsync<int>($"select count(isn_lclassif) from delivery_cl where isn_lclassif={ss.DeliveryKindIsn}");
                     if (dc == 0) throw new Exception($"Вид доставки с isn {ss.DeliveryKindIsn} не найден в БД СЭД, проверьте настройки");
 
-                    Trace__Logger.Instance.Write("reserve num 296", nameof(AddRc_2_Async));
+                    Trace__Logger.Instance.Write("reserve num 296", nameof(AddZoRcAsync));
                     rn = await ReserveNumbersAsync(figa.DocGroup, figa.CardDue);
 
-                    Trace__Logger.Instance.Write("add rc 298", nameof(AddRc_2_Async));
+                    Trace__Logger.Instance.Write("add rc 298", nameof(AddZoRcAsync));
                     rcIsn = await Hatiko.CurrentProvider.StoredProcedures.CreateDocRcInEapiAsync(figa.CardDue, figa.DocGroup.DCode, rn.aOrderNum, rn.aFreeNum, DateTime.Now, 1, "1",
                      refIsnSed: null,
                      aDueDate: null,
@@ -392,10 +392,10 @@ namespace IPO_SO
                     if ((await Hatiko.CurrentProvider.ExecuteDynamicAsync($"{{getDeliveryCl(isnLclassif:{ss.DeliveryKindIsn}){{isnLclassif}}}}")).data.getDeliveryCl == null)
                         throw new Exception($"Вид доставки с isn {ss.DeliveryKindIsn} не найден в БД СЭД, проверьте настройки");
 
-                    Trace__Logger.Instance.Write("reserve num 296", nameof(AddRc_2_Async));
+                    Trace__Logger.Instance.Write("reserve num 296", nameof(AddZoRcAsync));
                     rn = await ReserveNumbersAsync(figa.DocGroup, figa.CardDue);
 
-                    Trace__Logger.Instance.Write("add rc 298", nameof(AddRc_2_Async));
+                    Trace__Logger.Instance.Write("add rc 298", nameof(AddZoRcAsync));
                     var card = await Hatiko.CurrentProvider.GetDepartmentByDueAsync(figa.CardDue);
                     rcIsn = await Hatiko.CurrentProvider.StoredProcedures.CreateDocRcInGrafAsync(figa.DocGroup, card.Isn, DateTime.Now, 1, "1",
                         refIsnSed: null,
@@ -412,12 +412,12 @@ namespace IPO_SO
                         isEdoc: figa.DocGroup.EDocument,
                         IsAnonim: aIsAnonim == 1,
                         IsCollective: aIsCollective == 1);
-                    Trace__Logger.Instance.Write("line 320", nameof(AddRc_2_Async));
+                    Trace__Logger.Instance.Write("line 320", nameof(AddZoRcAsync));
                 }
 
 
                 addedRc = await GetAddedRcAsync(rcIsn);
-                if (addedRc != null) Trace__Logger.Instance.Write("РК создана, isn:" + addedRc.Isn, nameof(AddRc_2_Async));
+                if (addedRc != null) Trace__Logger.Instance.Write("РК создана, isn:" + addedRc.Isn, nameof(AddZoRcAsync));
 
                 // Linking runs inside the try block, so a failure here returns the reserved number
                 // and drops the card from the result.
@@ -430,22 +430,22 @@ namespace IPO_SO
 
                     if (Hatiko.ApiKind == DeloApiKind.Direct)
                     {
-                        Trace__Logger.Instance.Write("line 327", nameof(AddRc_2_Async));
+                        Trace__Logger.Instance.Write("line 327", nameof(AddZoRcAsync));
                         // The note is lowercased so the search ignores case; quotes are doubled to
                         // keep the link inside the SQL literal.
                         string msql = "select isn_doc from doc_rc where lower(note) like '%" + link.Replace("'", "''") + "%'";
-                        Trace__Logger.Instance.Write("line 330", nameof(AddRc_2_Async));
+                        Trace__Logger.Instance.Write("line 330", nameof(AddZoRcAsync));
                         DataTable dt = await Hatiko.CurrentProvider.ExecuteDynamicAsync(msql);
                         foreach (DataRow dr in dt.Rows)
                         {
                             if (Convert.ToInt32(dr[0]) == addedRc.Isn) continue;
                             await Hatiko.CurrentProvider.StoredProcedures.AddRefLinkAsync(addedRc.Isn, Convert.ToInt32(dr[0]), OrgSettingsInDB.LinkForZo_Isn.Value);
                         }
-                        Trace__Logger.Instance.Write("line 336", nameof(AddRc_2_Async));
+                        Trace__Logger.Instance.Write("line 336", nameof(AddZoRcAsync));
                     }
                     else
                     {
-                        Trace__Logger.Instance.Write("line 354", nameof(AddRc_2_Async));
+                        Trace__Logger.Instance.Write("line 354", nameof(AddZoRcAsync));
 
                         // Up to 2000 matching cards are read; the new card's own note can match,
                         // so it is skipped below.
@@ -461,7 +461,7 @@ namespace IPO_SO
 
                             await Hatiko.CurrentProvider.StoredProcedures.AddRefLinkAsync(addedRc.Isn, Convert.ToInt32(item.isnDoc), OrgSettingsInDB.LinkForZo_Isn.Value);
                         }
-                        Trace__Logger.Instance.Write("line 362", nameof(AddRc_2_Async));
+                        Trace__Logger.Instance.Write("line 362", nameof(AddZoRcAsync));
                     }
                 }
             }
@@ -469,12 +469,12 @@ namespace IPO_SO
             {
                 if (rn != null && rn.aOrderNum != null)
                 {
-                    Trace__Logger.Instance.Write("return num 349", nameof(AddRc_2_Async));
+                    Trace__Logger.Instance.Write("return num 349", nameof(AddZoRcAsync));
                     Hatiko.CurrentProvider.StoredProcedures.ReturnNum(figa.DocGroup.DCode, rn.aOrderNum);
                 }
 
                 string err = "Ошибка при добавлении РК [316]:\r\n\r\n" + ex.GetRootMessage() + ".";
-                Trace__Logger.Instance.Write(err, nameof(AddRc_2_Async));
+                Trace__Logger.Instance.Write(err, nameof(AddZoRcAsync));
                 EdMessa.ShowStop(err, "Регистрация невозможна");
                 return null;
             }
@@ -482,13 +482,13 @@ namespace IPO_SO
 
             try
             {
-                Trace__Logger.Instance.Write("ser ar value 360", nameof(AddRc_2_Async));
+                Trace__Logger.Instance.Write("ser ar value 360", nameof(AddZoRcAsync));
                 // Only the status attribute is set here; the operation attribute is left as it is.
                 await ArHelper.SetValueAsync(addedRc.Isn, addedRc.NUM, addedRc.DAT, "soappealstatusipo", rkStatusSed);
             }
             catch (Exception ex)
             {
-                Trace__Logger.Instance.Write(ex, nameof(AddRc_2_Async));
+                Trace__Logger.Instance.Write(ex, nameof(AddZoRcAsync));
                 EdMessa.ShowError(ex, "Обновление доп. реквизитов РК");
             }
 

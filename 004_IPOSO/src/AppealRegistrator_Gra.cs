@@ -61,7 +61,7 @@ namespace IPO_SO
 			// null when no citizen is resolved.
 			if(ap.SenderCategory != AppealSenderCategoryKind.Анонимное && citizenIsn == null) return null;
 			
-			var addedRc = await AddRc_1_Async(ap, incomeAppeal, SoOperationKind.Раскладка, "",
+			var addedRc = await AddAppealRcAsync(ap, incomeAppeal, SoOperationKind.Раскладка, "",
 				null, citizenIsn, 
 				aIsCollective, aIsAnonim, regByUser, figa);
 

@@ -77,7 +77,7 @@ namespace IPO_SO
 			int? citizenIsn = null;
 			// Organization appeals carry no citizen. The correspondent is the organization's
 			// DCode, and the signing person's full name is passed only when a signer is given.
-			var addedRc = await AddRc_1_Async(ap, incomeAppeal, SoOperationKind.Раскладка, org_corr.DCode, ap.LegalEntityDetails.SignAppealPerson?.GetFio(), citizenIsn, 
+			var addedRc = await AddAppealRcAsync(ap, incomeAppeal, SoOperationKind.Раскладка, org_corr.DCode, ap.LegalEntityDetails.SignAppealPerson?.GetFio(), citizenIsn, 
 							aIsCollective, aIsAnonim, manual, figa);
 
 
@@ -127,8 +127,8 @@ namespace IPO_SO
 			int? citizenIsn = null;
 
 			// The registration number and id apply to request cards and requestId to response
-			// cards. isResp and isZapros tell AddRc_2_Async which of them to use.
-			var addedRc = await AddRc_2_Async(
+			// cards. isResp and isZapros tell AddZoRcAsync which of them to use.
+			var addedRc = await AddZoRcAsync(
 				isResp,
 				ap.appealRegNumber.ToString(), // for ZAP
 				ap.id.ToString(), // for ZAP
@@ -176,7 +176,7 @@ namespace IPO_SO
 			var citIsn = await CitizenHelper.GetCitizen(ap.LegalEntityDetails);
 			if (citIsn != null)
 			{
-				addedRc = await AddRc_1_Async(ap, incomeAppeal, SoOperationKind.Раскладка, null, null, citIsn, 
+				addedRc = await AddAppealRcAsync(ap, incomeAppeal, SoOperationKind.Раскладка, null, null, citIsn, 
 					aIsCollective, aIsAnonim, manual, figa);
 
 				if (addedRc != null)
