@@ -34,20 +34,20 @@ namespace IPO_SO {
                         if (in_file_data != null && in_file_signature != null) {
                             // A unique folder per call keeps files with equal names from
                             // overwriting each other.
-                            var foo1 = Path.Combine(AppFolders.PathToTemp, Guid.NewGuid().ToString().ToUpper());
-                            Directory.CreateDirectory(foo1);
+                            var tempFolder = Path.Combine(AppFolders.PathToTemp, Guid.NewGuid().ToString().ToUpper());
+                            Directory.CreateDirectory(tempFolder);
 
-                            var foo2 = PathInFolder(foo1, in_file.NAME + in_file.EXTENSION);
-                            File.WriteAllBytes(foo2, in_file_data.FILE_CONTENT);
+                            var filePath = PathInFolder(tempFolder, in_file.NAME + in_file.EXTENSION);
+                            File.WriteAllBytes(filePath, in_file_data.FILE_CONTENT);
 
                             // The signature is stored as Base64 text, so an invalid string throws
                             // here and is reported by the catch below.
-                            var foo3 = Convert.FromBase64String(in_file_signature.CONTENT);
+                            var signatureBytes = Convert.FromBase64String(in_file_signature.CONTENT);
                             // The signature file takes the data file's full name plus ".ps7".
-                            var foo4 = PathInFolder(foo1, in_file.NAME + in_file.EXTENSION + ".ps7");
-                            File.WriteAllBytes(foo4, foo3);
+                            var signaturePath = PathInFolder(tempFolder, in_file.NAME + in_file.EXTENSION + ".ps7");
+                            File.WriteAllBytes(signaturePath, signatureBytes);
 
-                            WindowHelper.ShowPkcsMessageInfo(MyMainWindow.Instance, foo2, null, foo4);
+                            WindowHelper.ShowPkcsMessageInfo(MyMainWindow.Instance, filePath, null, signaturePath);
                         }
                     }
                 }
