@@ -106,17 +106,17 @@ namespace IPO_SO
             return soadr;
         }
 
-        public static SO_Address GenerateAddressFoSoByCit(DpAuthor org)
+        public static SO_Address GenerateAddressFoSoByCit(DpAuthor author)
         {
 
-            DpRegion region = org.Region;
-            var address = org.Address;
-            var index = org.PIndex;
-            var name = org.SignerFIO;
+            DpRegion region = author.Region;
+            var address = author.Address;
+            var index = author.PIndex;
+            var name = author.SignerFIO;
 
             Sender_Logger.Instance.Write("Генерация адреса для СО '" + address + "'...", nameof(GenerateAddressFoSoByCit));
 
-            var region_okato = region?.OKATO ?? GetSoatoFromNote(org.Note);
+            var region_okato = region?.OKATO ?? GetSoatoFromNote(author.Note);
 
             if (string.IsNullOrEmpty(region_okato))
                 throw new Exception("У адресата " + name + " не задан регион/код страны");

@@ -768,8 +768,8 @@ namespace IPO_SO
         /// </summary>
         internal async Task<string> CreateOrgBy_NAME_Async(MyOrgStoredSettings ss, string orgUnp, string orgName, string email, SO_Address adr)
         {
-            var orgsByUnp = await Hatiko.CurrentProvider.GetOrganizationListV2Async(Trace__Logger.Instance, SearchCondition.NameOrAcr, orgName, false, nameof(CreateOrgBy_NAME_Async));
-            switch (orgsByUnp.Count)
+            var orgsByName = await Hatiko.CurrentProvider.GetOrganizationListV2Async(Trace__Logger.Instance, SearchCondition.NameOrAcr, orgName, false, nameof(CreateOrgBy_NAME_Async));
+            switch (orgsByName.Count)
             {
                 case 0:
                     string city = null;
@@ -781,9 +781,9 @@ namespace IPO_SO
                     var r2 = await Hatiko.CurrentProvider.StoredProcedures.SaveOrganizWebAsync("I", 0, null, ss.NewOrgVertexDCode, orgName, null, city, null, null, null, orgUnp, null, email);
                     return r2.Item2;
                 case 1:
-                    return orgsByUnp[0].DCode;
+                    return orgsByName[0].DCode;
                 default:
-                    var orgg = orgsByUnp.FirstOrDefault(x => x.Inn == orgUnp) ?? orgsByUnp.First();
+                    var orgg = orgsByName.FirstOrDefault(x => x.Inn == orgUnp) ?? orgsByName.First();
                     return orgg.DCode;
             }
         }

@@ -105,22 +105,22 @@ namespace IPO_SO
 		{
 			// Same flow as the overload above, but for InZoModel senders. No email, postal index
 			// or address is available, so the organization is created from name and UNP only.
-			var irto = ap.sender;
+			var sender = ap.sender;
 			var orgs = await Hatiko.CurrentProvider.GetOrganizationListV2Async(Trace__Logger.Instance,
-				SearchCondition.полное_название, irto.fullNameRus, false, "RegisterAsIncomeAsync");
+				SearchCondition.полное_название, sender.fullNameRus, false, "RegisterAsIncomeAsync");
 
 			#region CreateOrgIfNeed
 			switch (orgs.Count)
 			{
 				case 0:
-					orgs = await CreateOrganizationOrContactAsync(irto.fullNameRus, irto.unp, string.Empty, string.Empty, null);
+					orgs = await CreateOrganizationOrContactAsync(sender.fullNameRus, sender.unp, string.Empty, string.Empty, null);
 					goto case 1;
 				case 1:
 					if (orgs.Count == 0)
-						throw new Exception("Регистрация не может быть выполнена. Не удалось добавить организацию '" + irto.fullNameRus + "' в справочник организаций в СЭД.");
+						throw new Exception("Регистрация не может быть выполнена. Не удалось добавить организацию '" + sender.fullNameRus + "' в справочник организаций в СЭД.");
 					break;
 				default:
-					throw new Exception("Регистрация не может быть выполнена. Устраните дублирование представителей СМДО в справочнике организаций СЭД. Следующие организации имеют одинаковый код СМДО (" + irto.fullNameRus + "):" + Environment.NewLine + Environment.NewLine + string.Join(";\r\n", orgs.Select(x => x.Name)));
+					throw new Exception("Регистрация не может быть выполнена. Устраните дублирование представителей СМДО в справочнике организаций СЭД. Следующие организации имеют одинаковый код СМДО (" + sender.fullNameRus + "):" + Environment.NewLine + Environment.NewLine + string.Join(";\r\n", orgs.Select(x => x.Name)));
 			}
 			#endregion
 			var org_corr = orgs.Count > 0 ? orgs[0] : null;

@@ -94,11 +94,11 @@ namespace IPO_SO
                 int deleted = 0;
                 for (int i = 0; i < checkins.Length; i++)
                 {
-                    var tm = checkins[i];
+                    var checkin = checkins[i];
                     string lastActivityUserName;
-                    if (!UsersActivitiesRepo.IsUserOnline(null, tm.UserId, out lastActivityUserName))
+                    if (!UsersActivitiesRepo.IsUserOnline(null, checkin.UserId, out lastActivityUserName))
                     {
-                        db.Table_Checkins.Remove(tm);
+                        db.Table_Checkins.Remove(checkin);
                         deleted++;
                     }
                 }
