@@ -76,7 +76,7 @@ namespace IPO_SO
 
             if (dus == DictionaryUpdateSource._0_SoSite)
             {
-                var request = CreateRequets(ss, dictionaryKind);
+                var request = CreateRequest(ss, dictionaryKind);
                 try
                 {
                     using (WebResponse wrs = await request.GetResponseAsync())
@@ -126,7 +126,7 @@ namespace IPO_SO
             }
         }
 
-        static WebRequest CreateRequets(MyOrgStoredSettings ss, DictionaryKind dictionaryKind)
+        static WebRequest CreateRequest(MyOrgStoredSettings ss, DictionaryKind dictionaryKind)
         {
             string json = ParamGenerator.GenerateForDictionariesStr(ss.SO_KEY, SoCore.ClientID);
 
