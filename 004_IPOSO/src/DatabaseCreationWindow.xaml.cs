@@ -9,7 +9,7 @@ using System.Windows.Controls;
 namespace IPO_SO
 {
     /// <summary>
-    /// Логика взаимодействия для NewDatabaseDialog.xaml
+    /// Логика взаимодействия для DatabaseCreationWindow.xaml
     /// </summary>
     public partial class DatabaseCreationWindow : Window
     {
