@@ -53,8 +53,7 @@ namespace IPO_SO
 
       };
 
-      var r = await GetCitizenInternalAsync(idd, led);
-      return r;
+      return await GetCitizenInternalAsync(idd, led);
     }
 
 
@@ -169,7 +168,7 @@ namespace IPO_SO
 
       if (sedRegionBySOATO == null && idd.Address?.CountryCode != null)
       {
-        var esp = BaseSoDictionary<ReCountries_SPR, ReCountries_ITEM>.Instance.FindByCodeUsingCache(idd.Address.CountryCode.Value);
+        var esp = ReCountries_SPR.Instance.FindByCodeUsingCache(idd.Address.CountryCode.Value);
         if (esp != null)
         {
           ADDRINDEX += $@" [{esp.name} [КОД:{esp.code}]]";
@@ -185,7 +184,7 @@ namespace IPO_SO
       var DUE_ADDR_GROUP = sedRegionBySOATO?.DUE ?? "";
       if (string.IsNullOrEmpty(ADDR_GROUP))
       {
-        var lt = BaseSoDictionary<ReAdministrativeTerritories_SPR, ReAdministrativeTerritories_ITEM>.Instance.FindBy_SOATO(idd.Address?.AdministrativeTerritoryCode);
+        var lt = ReAdministrativeTerritories_SPR.Instance.FindBy_SOATO(idd.Address?.AdministrativeTerritoryCode);
         if (lt != null)
         {
           ADDR_GROUP = lt.GetReLocalityType()?.nameShort + " " + lt.name;
@@ -198,9 +197,8 @@ namespace IPO_SO
       var ADDR_CATEGORY = (string)null;
       if (led != null && string.IsNullOrEmpty(led.UNP))
       {
-        var res = Hatiko.ApiKind == DeloApiKind.Direct ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select ISN_LCLASSIF from ADDR_CATEGORY_CL where lower(classif_name) = 'обособленное подразделение'") :
+        ADDR_CATEGORY = Hatiko.ApiKind == DeloApiKind.Direct ? await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"select ISN_LCLASSIF from ADDR_CATEGORY_CL where lower(classif_name) = 'обособленное подразделение'") :
            await Hatiko.CurrentProvider.ExecuteScalarAsync<string>($@"{{addrCategoryClsPg(filter:{{classifName:{{equal:{{value:""обособленное подразделение""}}}}}}){{items{{isnLclassif}}}}}}");
-        ADDR_CATEGORY = res;
       }
 
       var int_cit_id_sed = await Hatiko.CurrentProvider.StoredProcedures.SaveCitizenWebAsync(

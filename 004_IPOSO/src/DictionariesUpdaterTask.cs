@@ -40,9 +40,8 @@ namespace IPO_SO
                     dic.Status = DictionaryStatusKind.Updated;
                     // Example: a 5000-byte file gives (5000 + 1000) / 1024 = 5, so even a tiny
                     // file rounds up to at least 1 KB.
-                    var dl = 1024L;
                     var fi = new FileInfo(sdic.GetPath());
-                    dic.Size = (fi.Length + 1000L) / dl;
+                    dic.Size = (fi.Length + 1000L) / 1024L;
                     dic.Updated = DateTime.Now;
                     dic.Checked = false;
                 }
@@ -77,7 +76,7 @@ namespace IPO_SO
 
             if (dus == DictionaryUpdateSource._0_SoSite)
             {
-                var request = CreateRequets(ss, dictionaryKind);
+                var request = CreateRequest(ss, dictionaryKind);
                 try
                 {
                     using (WebResponse wrs = await request.GetResponseAsync())
@@ -127,7 +126,7 @@ namespace IPO_SO
             }
         }
 
-        static WebRequest CreateRequets(MyOrgStoredSettings ss, DictionaryKind dictionaryKind)
+        static WebRequest CreateRequest(MyOrgStoredSettings ss, DictionaryKind dictionaryKind)
         {
             string json = ParamGenerator.GenerateForDictionariesStr(ss.SO_KEY, SoCore.ClientID);
 

@@ -16,7 +16,7 @@ namespace IPO_SO
 
         public static async Task<InAppealVM[]> GetFor_01_RegisteredAppealsAsync()
         {
-            ((IPO_SO_Loggers.LoggerBase<IPO_SO_Loggers.Trace__Logger>)IPO_SO_Loggers.LoggerBase<IPO_SO_Loggers.Trace__Logger>.Instance).Write(">>>GetFor_01_RegisteredAppealsAsync", "GetFor_01_RegisteredAppealsAsync");
+            Trace__Logger.Instance.Write(">>>GetFor_01_RegisteredAppealsAsync", "GetFor_01_RegisteredAppealsAsync");
             InAppealVM[] DataOut = null;
             // The period starts at midnight today minus InsDaysPeriod days; with a period of 7 and
             // today being the 10th, appeals dated from the 3rd onward are included. A period of
@@ -27,12 +27,11 @@ namespace IPO_SO
             {
                 dcc.DisableProxiesAndLazyLoading();
 
-                DbSet<DB_InAppeal> TABLE_InAppeals = dcc.Table_In_Appeals; DbSet<DB_AppealStatus> TABLE_AppealStatus = dcc.Table_AppealsStatuses;
                 // The join is an inner join on IdentificationNumber, so an appeal with no status
                 // row is left out, and an appeal with several status rows comes back once for each
                 // of them.
-                var Docs = await TABLE_InAppeals.Join(
-                            TABLE_AppealStatus,
+                var Docs = await dcc.Table_In_Appeals.Join(
+                            dcc.Table_AppealsStatuses,
                             e => e.IdentificationNumber,
                             s => s.IdentificationNumber,
                             (e, s) => new { e, s })
@@ -261,7 +260,7 @@ namespace IPO_SO
                 }
             }
 
-            ((IPO_SO_Loggers.LoggerBase<IPO_SO_Loggers.Trace__Logger>)IPO_SO_Loggers.LoggerBase<IPO_SO_Loggers.Trace__Logger>.Instance).Write("<<<GetFor_01_RegisteredAppealsAsync", "GetFor_01_RegisteredAppealsAsync");
+            Trace__Logger.Instance.Write("<<<GetFor_01_RegisteredAppealsAsync", "GetFor_01_RegisteredAppealsAsync");
             // DataOut is always set inside the using block, so the fallback only matters if that
             // assignment is ever moved.
             return DataOut ?? Array.Empty<InAppealVM>();
