@@ -127,7 +127,7 @@ namespace VeldeLin
             // Local time, not UTC, unlike the signature timestamp in GetShortAppealAsync.
             result.RequestTimeStamp = DateTime.Now;
 
-            WebRequest request = CreateRequets(ss, authJson);
+            WebRequest request = CreateRequest(ss, authJson);
             // Если выбрать один и тот же файл для всех запросов, то даже если запрос вернул ошибку, будет показан файл предыдущего удачного сохранения
             // Следовательно, каждый получается файл должен иметь характерное только ему имя
             result.FilePath = isManual ? Path.Combine(AppFolders.PathToTemp, $"{Guid.NewGuid()}.json") : Path.Combine(AppFolders.PathToTemp, $"auto.json");
@@ -171,7 +171,7 @@ namespace VeldeLin
         [SuppressMessage("ReSharper", "SuggestVarOrType_BuiltInTypes")]
         public async static Task<string> DEV_GetAppealsToFileAsync(MyOrgStoredSettings ss, string authJson)
         {
-            WebRequest request = CreateRequets(ss, authJson);
+            WebRequest request = CreateRequest(ss, authJson);
             // Appends "json" straight to the temp name with no dot, and the empty file made by
             // GetTempFileName is left behind, so CreateNew works on a different, fresh path.
             string tempFilePath = Path.GetTempFileName() + "json";
@@ -197,7 +197,7 @@ namespace VeldeLin
         /// <param name="ss">API-ключ</param>
         /// <param name="authJson">Строка с объектом аутентификации</param>
         /// <returns>Объект размещения запроса</returns>
-        private static WebRequest CreateRequets(MyOrgStoredSettings ss, string authJson)
+        private static WebRequest CreateRequest(MyOrgStoredSettings ss, string authJson)
         {
             var soUrl = ss.SO_URL + "/Appeal/UnloadJSON";
             var request = WebRequest.Create(soUrl);
