@@ -891,7 +891,7 @@ namespace IPO_SO
             //
             await SaveInfoInDb(rcToSend.Isn, rq, rcToSend.AppealIdNumber, rcToSend, null, customsAdrsIsns);
 
-            var historyStr = $"<{rq.ResponseDate} {rcToSend.SoOperation.GetСaption()}: {rq.SoText} Статус СО: {aplStatus.GetСaption()}>{arHistoryValue}";
+            var historyStr = $"<{rq.ResponseDate} {rcToSend.SoOperation.GetCaption()}: {rq.SoText} Статус СО: {aplStatus.GetCaption()}>{arHistoryValue}";
             //
             await ArHelper.EditArAsync(rcToSend.Isn, rcToSend.Number, rcToSend.DocDat, "soappealstatushistory", historyStr.Trim());
 

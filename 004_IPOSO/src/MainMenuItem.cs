@@ -77,8 +77,8 @@ namespace IPO_SO
             _childs = new List<MainMenuItem>();
             Childs = new ObservableCollection<MainMenuItem>();
             Kind = kind;
-            Caption = kind.GetСaption();
-            Title = kind.GetСaption();
+            Caption = kind.GetCaption();
+            Title = kind.GetCaption();
             ImagePath = "/Images/UserMenu/" + imagePath;
             IsAvailable = isAvail;
 
@@ -128,14 +128,14 @@ namespace IPO_SO
         {
             if (Kind == MainMenuItemKind.ИСХОДЯЩИЕ)
             {
-                Title = $"{Kind.GetСaption()} [за {AppSettingsHelper.Main.OutsDaysPeriod} дней]";
+                Title = $"{Kind.GetCaption()} [за {AppSettingsHelper.Main.OutsDaysPeriod} дней]";
             }
             else if (Kind == MainMenuItemKind.ВХОДЯЩИЕ)
             {
-                Title = $"{Kind.GetСaption()} [за {AppSettingsHelper.Main.InsDaysPeriod} дней]";
+                Title = $"{Kind.GetCaption()} [за {AppSettingsHelper.Main.InsDaysPeriod} дней]";
             }
             else
-                Title = Kind.GetСaption();
+                Title = Kind.GetCaption();
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace IPO_SO
         /// <summary>
         /// Throws KeyNotFoundException for a kind that has no entry in the filled dictionary.
         /// </summary>
-        public static string GetСaption(this MainMenuItemKind source)
+        public static string GetCaption(this MainMenuItemKind source)
         {
             return _descriptions[source];
         }

@@ -27,7 +27,7 @@ namespace IPO_SO
         public int IsControl { get; set; }
         public string AppealIdNumber { get; set; }
         public SoOperationKind SoOperation { get; set; }
-        public string SoOperationCaption => SoOperation.GetСaption();
+        public string SoOperationCaption => SoOperation.GetCaption();
         public string SenderName { get; set; }
         public string ReportTxtToSend { get; set; }
         public string ReportSigToSend { get; set; }

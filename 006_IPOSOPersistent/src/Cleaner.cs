@@ -89,7 +89,7 @@ namespace IPO_SO_Persistent
 					// for the whole registration text.
 					ItemToClean rcv = new ItemToClean(item.Id, ObjToDeleteKind.OutAppeal, item.CREATE_DATE, item.OwnerOrg?.OrgName, string.IsNullOrEmpty(item.SedRegNumber)? "-": $"№ {item.SedRegNumber} от {(item.SedRegDate.ToString("dd.MM.yyyy"))}");
 					rcv.IdNumber = item.IdentificationNumber;
-					rcv.SentOperation = item.SoOperation.GetСaption();
+					rcv.SentOperation = item.SoOperation.GetCaption();
 
 					List<DB_AppealFile> coverLettersFiles = db.Table_CoverLetters.FirstOrDefault(x => x.OUT_APPEAL != null && x.OUT_APPEAL.Id == item.Id)?.FILES ?? new List<DB_AppealFile>();
 					subSize += coverLettersFiles.Where(x => x.FILE_DATA?.FILE_CONTENT != null).Sum(x => x.SIZE);

@@ -24,7 +24,7 @@ namespace IPO_SO_Persistent
 			set
 			{
 				_StatusSO = value;
-				StatusSO_Name = value.GetСaption();
+				StatusSO_Name = value.GetCaption();
 			}
 		}
 		public string StatusSO_Name { get; set; }
@@ -39,7 +39,7 @@ namespace IPO_SO_Persistent
 			set
 			{
 				_StatusIPO = value;
-				StatusIPO_Name = value.GetСaption();
+				StatusIPO_Name = value.GetCaption();
 			}
 		}
 		public string StatusIPO_Name { get; set; }

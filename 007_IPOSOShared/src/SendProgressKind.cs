@@ -72,7 +72,7 @@ namespace IPO_SO_Shared {
     /// Throws KeyNotFoundException for a value that is not a declared member, for example one cast
     /// from an int.
     /// </summary>
-    public static string GetСaption(this SendProgressKind source) {
+    public static string GetCaption(this SendProgressKind source) {
       return _descriptions[source];
     }
   }

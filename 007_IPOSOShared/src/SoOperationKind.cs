@@ -107,7 +107,7 @@ namespace IPO_SO_Shared {
     static SoOperationKindExtensions() {
       EdEnumExtensions.FillPairs<SoOperationKind>(ref _descriptions);
     }
-    public static string GetСaption(this SoOperationKind source) {
+    public static string GetCaption(this SoOperationKind source) {
       return _descriptions[source];
     }
 

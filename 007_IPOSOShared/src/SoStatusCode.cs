@@ -88,7 +88,7 @@ namespace IPO_SO_Shared {
     /// <summary>
     /// Throws for an undeclared value.
     /// </summary>
-    public static string GetСaption(this SoStatusCode source) {
+    public static string GetCaption(this SoStatusCode source) {
       return _cache[source];
     }
 

@@ -148,7 +148,7 @@ namespace IPO_SO_Shared {
     /// <summary>
     /// Throws for an undeclared value.
     /// </summary>
-    public static string GetСaption(this SoStatusInIpo source) {
+    public static string GetCaption(this SoStatusInIpo source) {
       return _descriptions[source];
     }
   }

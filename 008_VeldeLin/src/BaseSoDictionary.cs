@@ -52,7 +52,7 @@ namespace VeldeLin
         {
             this.Kind = kind;
             this.Name = this.Kind.ToString();
-            this.Caption = this.Kind.GetСaption();
+            this.Caption = this.Kind.GetCaption();
             // The file name is the kind name plus ".json". ControlCompleteStatuses_GACCS, for
             // example, reads ControlCompleteStatuses_GACCS.json.
             this.DictionaryFilePath = Path.Combine(AppFolders.PathToDictionaries, $"{this.Kind}.json");

@@ -12,7 +12,7 @@ namespace VeldeLin
         private static Dictionary<DictionaryKind, string> _descriptions;
 
         /// <summary>
-        /// A kind missing from the filled map makes GetСaption throw KeyNotFoundException, and so
+        /// A kind missing from the filled map makes GetCaption throw KeyNotFoundException, and so
         /// does any dictionary constructor using it.
         /// </summary>
         static DictionaryKindExtensions() =>
@@ -21,7 +21,7 @@ namespace VeldeLin
         /// <summary>получить описание</summary>
         /// <param name="source"></param>
         /// <returns>описание типа</returns>
-        public static string GetСaption(this DictionaryKind source) =>
+        public static string GetCaption(this DictionaryKind source) =>
             _descriptions[source];
     }
 }

@@ -45,9 +45,9 @@ namespace IPO_SO.Tests.Base {
 
     [Fact]
     public void EnumCaptionsAndSynonyms() {
-      Assert.Equal("(210) Создать резолюцию", SoOperationKind._210_Создать_резолюцию.GetСaption());
+      Assert.Equal("(210) Создать резолюцию", SoOperationKind._210_Создать_резолюцию.GetCaption());
       // синоним берёт значение и подпись кода, и подпись разбирается обратно
-      Assert.Equal(SoOperationKind._016_Перенаправить_обращение, SoOperationKindExtensions.Parse(SoOperationKind.Переадресовать_обращение_полностью.GetСaption()));
+      Assert.Equal(SoOperationKind._016_Перенаправить_обращение, SoOperationKindExtensions.Parse(SoOperationKind.Переадресовать_обращение_полностью.GetCaption()));
       Assert.Equal(SoStatusCode.Denied, SoStatusCodeExtensions.Parse("Отказано в удовлетворении"));
       Assert.Equal(SoStatusCode.Denied, SoStatusCodeExtensions.Parse(" Отказано в удовлетворении "));
       // подписи с общим началом "К-во" различаются
