@@ -12,11 +12,11 @@ using Xunit;
 namespace IPO_SO.Tests.Base {
   public class LoggersTests {
     static string ShippedConfig([CallerFilePath] string here = "") =>
-      Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", "004_IPOSO", "NLog.config");
+      Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", "IPO_SO", "NLog.config");
 
     [Fact]
     public void LoggersWriteThroughShippedConfigToDataDirAndTraceCanBeSwitchedOff() {
-      // NLog.config, который поставляется с программой (004_IPOSO); логи - в LOGS папки -dataDir=
+      // NLog.config, который поставляется с программой (IPO_SO); логи - в LOGS папки -dataDir=
       NLog.LogManager.Configuration = new XmlLoggingConfiguration(ShippedConfig());
       AppFolders.SetExecutableFolder(Path.Combine(Path.GetTempPath(), "ipo_so_logs_" + Guid.NewGuid().ToString("N")));
       var log = Path.Combine(AppFolders.PathToLogs, DateTime.Now.ToString("yyyy-MM-dd") + ".log");
