@@ -32,7 +32,7 @@ namespace IPO_SO.Tests.Persistent {
   public class ModelTests {
     static ModelTests() { NoServerDbConfiguration.Use(); }
 
-    // Таблицы и колонки, которые называет SQL в исходниках (Cleaner, репозитории 004, DbUpdater)
+    // Таблицы и колонки, которые называет SQL в исходниках (Cleaner, репозитории IPO_SO, DbUpdater)
     static readonly (string table, string[] columns)[] RawSql = {
       ("USER_REQUEST", new[] { "id", "REQUEST_DATA_Id" }),
       ("USER_REQUEST_DATA", new[] { "Id", "DATA" }),
